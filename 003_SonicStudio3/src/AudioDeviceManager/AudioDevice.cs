@@ -402,7 +402,7 @@ namespace AudioDeviceManager
                 byte[] baWaveFormat = null;
                 try
                 {
-                    baWaveFormat = (byte[])_mmDevice.Properties[PropertyKeys.PKEY_DeviceFormatForUI].Value;
+                    baWaveFormat = (byte[])_mmDevice.Properties[PropertyKeys.PKEY_AudioEngine_DeviceFormat].Value;
                 }
                 catch
                 {

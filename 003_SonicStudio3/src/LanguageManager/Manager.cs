@@ -79,8 +79,8 @@ namespace LanguageManager
             // reported through LanguageChanged.
             languageManagerCOM.RegisterNotificationClient(this);
 
-            LanguageManagerCOMLib.ENhLanguage eRegLanguage;
-            languageManagerCOM.GetNhLanguage(out eRegLanguage);
+            LanguageManagerCOMLib.ENhLanguage eRegLanguage = LanguageManagerCOMLib.ENhLanguage.EN;
+            languageManagerCOM.GetNhLanguage(ref eRegLanguage);
             // English is always merged first as the base, so keys missing from another language's
             // file still resolve to the English text.
             LoadResources(resources, LanguageManagerCOMLib.ENhLanguage.EN);

@@ -181,7 +181,7 @@ namespace SonicStudio3
             }
             else
             {
-                areEffectsCompatible = AudioDevicesService.AreEffectsCompatibleWithDefaultDevice;
+                areEffectsCompatible = SonicStudio.AudioDevicesService.AreEffectsCompatibleWithDefaultDevice;
             }
 
             this.AreEffectsCompatibleWithCurrentDevice = areEffectsCompatible;
@@ -213,7 +213,7 @@ namespace SonicStudio3
                 // reload adds another subscription to the same profile.
                 this.DeviceRoutingProfile.PropertyChanged += new PropertyChangedEventHandler(DeviceRoutingProfile_PropertyChanged);
 
-                AudioDevicesService.OnDefaultDeviceChanged += new DefaultDeviceChangedHandler(AudioDevicesService_OnDefaultDeviceChanged);
+                SonicStudio.AudioDevicesService.OnDefaultDeviceChanged += new DefaultDeviceChangedHandler(AudioDevicesService_OnDefaultDeviceChanged);
 
                 // Registers this control for endpoint property changes; OnPropertyValueChanged is
                 // the only callback that acts.
@@ -240,7 +240,7 @@ namespace SonicStudio3
 
                 // Removing a new delegate works because delegates with the same target and method
                 // compare equal.
-                AudioDevicesService.OnDefaultDeviceChanged -= new DefaultDeviceChangedHandler(AudioDevicesService_OnDefaultDeviceChanged);
+                SonicStudio.AudioDevicesService.OnDefaultDeviceChanged -= new DefaultDeviceChangedHandler(AudioDevicesService_OnDefaultDeviceChanged);
 
                 _loaded = false;
             }

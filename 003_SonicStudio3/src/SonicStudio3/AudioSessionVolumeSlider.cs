@@ -7,6 +7,7 @@ using NahimicSettingsWPFControls;
 using System.Diagnostics;
 using System.Threading;
 using SonicStudio3.Tools;
+using AudioDeviceManager;
 
 namespace SonicStudio3
 {
@@ -46,7 +47,7 @@ namespace SonicStudio3
         /// </summary>
         private bool IsCurrentApplicationSession(AudioSessionControl session)
         {
-            if (session.IsSystemIsSystemSoundsSession == true)
+            if (session.IsSystemSoundsSession == true)
             {
                 return false;
             }
@@ -62,7 +63,7 @@ namespace SonicStudio3
             else
             {
                 // get plus match with process name or StoreApp
-                int processId = (int)session.ProcessID;
+                int processId = (int)session.GetProcessID;
 
                 Process process = null;
                 try
@@ -284,7 +285,7 @@ namespace SonicStudio3
                 try
                 {
                     //retriece masterVolume
-                    float masterVolume = audioSessionContext.Session.SimpleAudioVolume.MasterVolume;
+                    float masterVolume = audioSessionContext.Session.SimpleAudioVolume.Volume;
 
                     // compare with current max
                     if (masterVolume > volume)
@@ -316,7 +317,7 @@ namespace SonicStudio3
                 {
                     // A session can expire between events; a failed write is skipped so the other
                     // sessions still get updated.
-                    audioSessionContext.Session.SimpleAudioVolume.MasterVolume = newValue;
+                    audioSessionContext.Session.SimpleAudioVolume.Volume = newValue;
                 }
                 catch
                 {	// silent catch here and do nothing as if it hadn't count			
@@ -450,7 +451,7 @@ namespace SonicStudio3
                 this.IsActiveAudioSession = _audioSessionVolumeSliderContextList.Count > 0;
                 // Sets the slider to the new session's volume, even when the session is inactive
                 // and outside the set.
-                this.ChangeSliderValue(session.SimpleAudioVolume.MasterVolume);
+                this.ChangeSliderValue(session.SimpleAudioVolume.Volume);
             }
         }
 

@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using NahimicSettingsControlLib;
 using NahimicSettingsControlExpertLib;
 using SonicStudio3.Tools.NahimicSettings;
+using ENahimicSetting = NahimicSettingsControlLib.ENahimicSetting;
 
 namespace SonicStudio3
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using SonicStudio3.Tools;
 
 namespace SonicStudio3
 {

@@ -190,7 +190,7 @@ namespace SonicStudio3
 			}
 			else
 			{
-				_currentDeviceRoutingOption = new DeviceRoutingOption(null, isDefaultFromUser: true);
+				_currentDeviceRoutingOption = new DeviceRoutingOption(null, IsDefaultFromUser: true);
 			}
 			// The enumerator must exist before the list is built, because the list is only filled
 			// from active render endpoints when it is set.
@@ -441,7 +441,7 @@ namespace SonicStudio3
 						MMDevice device = _mmEnumerator.GetDevice(_currentDeviceRoutingOption.MMDeviceID);
 						if (device.State != DeviceState.Active)
 						{
-							DeviceRoutingOption deviceRoutingOption = new DeviceRoutingOption(_currentDeviceRoutingOption.MMDeviceID, isDefaultFromUser: false, isFallbackDefault: true);
+							DeviceRoutingOption deviceRoutingOption = new DeviceRoutingOption(_currentDeviceRoutingOption.MMDeviceID, IsDefaultFromUser: false, IsFallbackDefault: true);
 							DeviceRoutingOptionsList.Add(deviceRoutingOption);
 							UpdateCurrentDeviceRoutingOptions(deviceRoutingOption);
 						}
@@ -463,7 +463,7 @@ namespace SonicStudio3
 			// shows the fallback instead.
 			if (_currentDeviceRoutingOption != null && !_currentDeviceRoutingOption.IsFallbackDefault)
 			{
-				DeviceRoutingOption deviceRoutingOption2 = new DeviceRoutingOption("", isDefaultFromUser: true);
+				DeviceRoutingOption deviceRoutingOption2 = new DeviceRoutingOption("", IsDefaultFromUser: true);
 				DeviceRoutingOptionsList.Add(deviceRoutingOption2);
 				if (_currentDeviceRoutingOption.IsDefaultFromUser | flag)
 				{

@@ -30,6 +30,11 @@ namespace SonicStudio3
 			_mmEnumerator.RegisterEndpointNotificationCallback(this);
 		}
 
+		public bool IsAECEnabled()
+		{
+			return _aecState;
+		}
+
 		public void SetAECState(bool bActivate)
 		{
 			_aecState = bActivate;

@@ -17,7 +17,9 @@ namespace SonicStudio3
         {
             InitializeComponent();
             _aecFx = AECFactory.getAECFXImpl();
-            _aecFx.PropertyChanged += AEC_PropertyChanged;
+            // No echo cancellation without a capture device of a known vendor.
+            if (_aecFx != null)
+                _aecFx.PropertyChanged += AEC_PropertyChanged;
 
         }
         /// <summary>

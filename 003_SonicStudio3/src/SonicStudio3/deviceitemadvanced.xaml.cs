@@ -1,5 +1,6 @@
 using AsusWebStorage;
 using AudioDeviceManager;
+using Common;
 using DevicePresetsController;
 using Lang;
 using NAudio.CoreAudioApi;
@@ -159,7 +160,7 @@ namespace SonicStudio3 {
 
 		private void InjectButton_PropertyChanged (object sender, PropertyChangedEventArgs e) {
 			//Show the warning window when the injection feedback is hidden, if enabled in settings
-			if( e.PropertyName == nameof( InjectButton.IsFeedbackVisible ) && ! ( bool ) InjectButton.IsFeedbackVisible &&
+			if( e.PropertyName == nameof( InjectButton.IsFeedbackVisible ) && InjectButton.IsFeedbackVisible != Visibility.Visible &&
 				AppSettings.ShowApoInjectionWarningWindow ) {
 				ApoInjectionWarningWindow apoInjectionWarningWindow = new ApoInjectionWarningWindow( MainPage.Instance );
 				apoInjectionWarningWindow.Show( );
