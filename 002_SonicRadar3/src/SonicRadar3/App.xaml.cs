@@ -44,6 +44,7 @@ namespace SonicRadar3
 
             appLanguageManager = new LanguageManager.Manager(LanguageManager.Manager.LocalizationResourceType.LocalizationFileGenerated);
             appLanguageManager.InitializeUILanguage(Resources);
+            Dispatcher.ShutdownStarted += Dispatcher_ShutdownStarted;
 
             Win32Helpers.Shell.SetCurrentProcessExplicitAppUserModelID("ObroDor COMPUTER INC.SS3.SonicRadar3");
 

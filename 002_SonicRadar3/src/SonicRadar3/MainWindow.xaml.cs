@@ -199,7 +199,8 @@ namespace SonicRadar3
             _commonGraphicsStore = (DataSystem.IStore)_commonGraphicsStoreItem;
 
             // Set onstore monitor
-            _commonGraphicsStore.RegisterMonitor(this);
+            DataSystem.IStoreMonitorCom monitor = this;
+            _commonGraphicsStore.RegisterMonitor(ref monitor);
 
             //Recuperation du data item du test mode
             _commonGraphicsStore.GetValueItem("bTestMode", out _testModeItem);
@@ -220,7 +221,8 @@ namespace SonicRadar3
         {
             // Stop store notifications before the window goes away so OnValueChanged is never
             // called on a closed window.
-            _commonGraphicsStore.UnregisterMonitor(this);
+            DataSystem.IStoreMonitorCom monitor = this;
+            _commonGraphicsStore.UnregisterMonitor(ref monitor);
             RadarPlayer.Uninit();
         }
 

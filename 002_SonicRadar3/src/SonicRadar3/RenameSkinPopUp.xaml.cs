@@ -8,7 +8,7 @@ namespace SonicRadar3
     /// <summary>
     /// Interaction logic for RenameSkinPopUp.xaml
     /// </summary>
-    public partial class RenameSkinPopUp : AutoCloseDialog, INotifyPropertyChanged
+    public partial class RenameSkinPopUp : SonicStudio3.AutoCloseDialog, INotifyPropertyChanged
     {
         public RenameSkinPopUp()
         {
