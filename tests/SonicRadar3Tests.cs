@@ -91,5 +91,25 @@ namespace Tests
                 skin.Name = old;
             }
         }
+
+        [Fact]
+        public void GamesListTheProfilesWithCertifiedGamesFirst()
+        {
+            var apps = new CObservableSortedSet<ApplicationInfo>();
+            foreach (string path in Children(Open("SonicMapperDataSystem", "Profiles")))
+                apps.Add(new ApplicationInfo(path));
+            Assert.Equal(new[] { "Counter-Strike: Global Offensive", "PUBG: Battlegrounds", "Dota 2" }, apps.Select(a => a.Name));
+            Assert.Equal("Profiles.Profile[0]", apps.First().StorePath);
+        }
+
+        [Fact]
+        public void TheEnglishDictionaryShipsUnderTheNameTheManagerLoads()
+        {
+            var exe = typeof(SkinInfo).Assembly;
+            string code = new LanguageManager.Language(LanguageManagerCOMLib.ENhLanguage.NH_ENG_LANG).CodeName;
+            using (var reader = new System.Resources.ResourceReader(exe.GetManifestResourceStream("SonicRadar3.g.resources")))
+                Assert.Contains(("Localization/Localization." + code + ".baml").ToLowerInvariant(),
+                    reader.Cast<System.Collections.DictionaryEntry>().Select(e => (string)e.Key));
+        }
     }
 }

@@ -32,9 +32,11 @@ namespace SonicRadar3
 
             if(runningInstances.Count() > 1)
             {
-                // Shutdown does not return from this handler, so the remaining startup steps still
-                // run.
+                // Shutdown returns to this handler, so the remaining startup steps and the main
+                // window of StartupUri are skipped here.
+                StartupUri = null;
                 App.Current.Shutdown();
+                return;
             }
 
             TextWarning = null;

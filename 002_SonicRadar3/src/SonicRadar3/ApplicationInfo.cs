@@ -56,11 +56,11 @@ namespace SonicRadar3
         /// <param name="path">id storage service path</param>
         public ApplicationInfo(string path)
         {
-            // "SonicMapper.ApplicationTable.CSGORussieEnv.MapperApplication.CSGO"
-            string blabla = "SonicMapper.";
-            // Strips the "SonicMapper." prefix by length only, without checking its text. The
-            // example above becomes "ApplicationTable.CSGORussieEnv.MapperApplication.CSGO". A
-            // path shorter than the prefix throws ArgumentOutOfRangeException.
+            // "SonicMapperDataSystem.Profiles.Profile[0]"
+            string blabla = "SonicMapperDataSystem.";
+            // Strips the "SonicMapperDataSystem." prefix by length only, without checking its text.
+            // The example above becomes "Profiles.Profile[0]". A path shorter than the prefix throws
+            // ArgumentOutOfRangeException.
             _storePath = path.Substring(blabla.Length);
 
             // The store path is relative to the data system opened by this name.

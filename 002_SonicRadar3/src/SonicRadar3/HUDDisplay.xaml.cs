@@ -134,11 +134,11 @@ namespace SonicRadar3
         /// <summary>
         /// All three placeholders are kept on the same skin index.
         /// </summary>
-        private void UpdateCurrentSkinId(int index)
+        private void UpdateCurrentSkinId(string skinStorePath)
         {
-            EnhancerPlaceHolder.UpdateCurrentSkinIndex(index);
-            RadarPlaceHolder.UpdateCurrentSkinIndex(index);
-            Cursor3DPlaceHolder.UpdateCurrentSkinIndex(index);
+            EnhancerPlaceHolder.UpdateCurrentSkinIndex(skinStorePath);
+            RadarPlaceHolder.UpdateCurrentSkinIndex(skinStorePath);
+            Cursor3DPlaceHolder.UpdateCurrentSkinIndex(skinStorePath);
         }
 
         /// <summary>
@@ -171,14 +171,14 @@ namespace SonicRadar3
             RadarPlaceHolder.Init(myCanvas, HUDType.Radar);
             Cursor3DPlaceHolder.Init(myCanvas, HUDType.Pointer3D);
 
-            // Skin index 0 is used until a skin is set.
+            // The first skin of the store is used until a skin is set.
             if (CurrentSkin != null)
             {
-                UpdateCurrentSkinId(CurrentSkin.iId);
+                UpdateCurrentSkinId(CurrentSkin.StorePath);
             }
             else
             {
-                UpdateCurrentSkinId(0);
+                UpdateCurrentSkinId("Skins.Skin[0]");
             }
 
             // This order is the hand-over order used when a placeholder is turned off: Radar, then
@@ -310,7 +310,7 @@ namespace SonicRadar3
         // DEPENDENCY PROPERTIES          //
         // ****************************** //
 
-        public static readonly DependencyProperty IsPreviewModeproperty = DependencyProperty.Register(
+        public static readonly DependencyProperty IsPreviewModeProperty = DependencyProperty.Register(
 
                                      "IsPreviewMode",                            // Property Name
                                      typeof(bool),                               // Property Type
@@ -323,11 +323,11 @@ namespace SonicRadar3
         {
             get
             {
-                return (bool)GetValue(IsPreviewModeproperty);
+                return (bool)GetValue(IsPreviewModeProperty);
             }
             set
             {
-                SetValue(IsPreviewModeproperty, value);
+                SetValue(IsPreviewModeProperty, value);
             }
         }
 
@@ -339,28 +339,24 @@ namespace SonicRadar3
 
 
 
-        public static readonly DependencyProperty CurrentRadarPlaceHolderProperty = DependencyProperty.Register(
+        public static readonly DependencyProperty CurrentHUDPlaceHolderProperty = DependencyProperty.Register(
 
-                                    "CurrentRadarPlaceHolder",                         // Property Name
+                                    "CurrentHUDPlaceHolder",                         // Property Name
                                      typeof(HUDPlaceHolder),                           // Property Type
                                      typeof(HUDDisplay),                               // Dependency object.
                                      new PropertyMetadata(OnCurrentHUDPlaceHolderChanged) // Property Metadata
 
                                      );
 
-        /// <summary>
-        /// Backed by the property registered as "CurrentRadarPlaceHolder", so bindings and styles
-        /// must use that name.
-        /// </summary>
         public HUDPlaceHolder CurrentHUDPlaceHolder
         {
             get
             {
-                return (HUDPlaceHolder)GetValue(CurrentRadarPlaceHolderProperty);
+                return (HUDPlaceHolder)GetValue(CurrentHUDPlaceHolderProperty);
             }
             set
             {
-                SetValue(CurrentRadarPlaceHolderProperty, value);
+                SetValue(CurrentHUDPlaceHolderProperty, value);
             }
         }
 
@@ -398,9 +394,9 @@ namespace SonicRadar3
             SkinInfo currSkin = (SkinInfo)e.NewValue;
             // Before Initialize the placeholders are not set up. Initialize reads CurrentSkin
             // itself, so an earlier change is not lost.
-            if (hudDisplay._isInitialized)
+            if (hudDisplay._isInitialized && currSkin != null)
             {
-                hudDisplay.UpdateCurrentSkinId(currSkin.iId);
+                hudDisplay.UpdateCurrentSkinId(currSkin.StorePath);
             }
         }
 

@@ -52,7 +52,7 @@ namespace SonicRadar3
         private IStore _cursor3DStoreItem;
 
         private bool _displayState;
-        private int _currentSkinIndex;
+        private string _currentSkinStorePath;
         private IValueBool _displayStateValue;
         private IValueFloat _objectPosXRatioValueFloat;
         private IValueFloat _objectPosYRatioValueFloat;
@@ -333,12 +333,13 @@ namespace SonicRadar3
 
         #region Data System
         /// <summary>
-        /// Rebinds position and scale to Skin[index].&lt;channel&gt;.Render of the Skins store and
-        /// lays the placeholder out from it. For Pointer3D only the skin name properties change.
+        /// Rebinds position and scale to &lt;skin store path&gt;.&lt;channel&gt;.Render, for example
+        /// "Skins.Skin[2].Radar.Render", and lays the placeholder out from it. For Pointer3D only
+        /// the skin name properties change.
         /// </summary>
-        public void UpdateCurrentSkinIndex(int index)
+        public void UpdateCurrentSkinIndex(string skinStorePath)
         {
-            _currentSkinIndex = index;
+            _currentSkinStorePath = skinStorePath;
             OnPropertyChanged("SkinRenderStoreName");
             OnPropertyChanged("SkinDesignStoreName");
 
@@ -352,7 +353,7 @@ namespace SonicRadar3
                 // their new values, and the rest keep the previous skin's items.
                 try
                 {
-                    _SkinsStoreItem.GetStoreItem("Skin[" + _currentSkinIndex + "]." + ChannelName + ".Render", out currentSkinItem);
+                    _dataSystemStore.GetStoreItem(_currentSkinStorePath + "." + ChannelName + ".Render", out currentSkinItem);
                     _CurrentSkinStoreItem = (IStore)currentSkinItem;
                     _CurrentSkinStoreItem.GetValueItem("fObjectPosXRatio", out objectPosXRatioItem);
                     _CurrentSkinStoreItem.GetValueItem("fObjectPosYRatio", out objectPosYRatioItem);
@@ -462,8 +463,8 @@ namespace SonicRadar3
                 _cursor3DPosX.Get(out c3dPosX);
                 _cursor3DPosY.Get(out c3dPosY);
 
-                _objectPosXRatioValueFloatPath = GetItemPath(_objectPosXRatioValueFloat);
-                _objectPosYRatioValueFloatPath = GetItemPath(_objectPosYRatioValueFloat);
+                _objectPosXRatioValueFloatPath = GetItemPath(_cursor3DPosX);
+                _objectPosYRatioValueFloatPath = GetItemPath(_cursor3DPosY);
                 _cursor3DWidthValuePath = GetItemPath(_cursor3DWidth);
                 _cursor3DHeightValuePath = GetItemPath(_cursor3DHeight);
 
@@ -477,6 +478,7 @@ namespace SonicRadar3
             hudBackground.Color = type == HUDType.Radar
                     ? Color.FromArgb(0x32, 0xff, 0x00, 0x00)
                     : Color.FromArgb(0x32, 0x0, 0x00, 0xff);
+            Background = hudBackground;
 
             // The cursor and border hit-test are recomputed whenever the dispatcher goes idle.
             ComponentDispatcher.ThreadIdle += new EventHandler(OnIdle);
@@ -838,14 +840,13 @@ namespace SonicRadar3
 
         #region SkinRenderStoreName
         /// <summary>
-        /// Full path from the store root, with the Skins prefix. UpdateCurrentSkinIndex uses the
-        /// same path relative to the Skins store.
+        /// Full path from the store root, with the Skins prefix, as UpdateCurrentSkinIndex uses it.
         /// </summary>
         public string SkinRenderStoreName
         {
             get
             {
-                return "Skins.Skin[" + _currentSkinIndex + "]." + ChannelName + ".Render";
+                return _currentSkinStorePath + "." + ChannelName + ".Render";
             }
         }
         #endregion
@@ -855,7 +856,7 @@ namespace SonicRadar3
         {
             get
             {
-                return "Skins.Skin[" + _currentSkinIndex + "]." + ChannelName + ".Design";
+                return _currentSkinStorePath + "." + ChannelName + ".Design";
             }
         }
         #endregion

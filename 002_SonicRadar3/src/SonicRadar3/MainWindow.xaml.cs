@@ -368,9 +368,9 @@ namespace SonicRadar3
                     case "Design":
                         {
                             DataSystem.IItem currentItem;
-                            // Store path has the form "Skin[<iId>].<channel>.<category>", for
-                            // example "Skin[2].Radar.Render".
-                            skinsStore.GetStoreItem("Skin[" + SkinComboBox.SelectedSkin.iId + "]." + name + "." + categoryElement.Name, out   currentItem);
+                            // Store path has the form "<skin store path>.<channel>.<category>",
+                            // for example "Skins.Skin[2].Radar.Render".
+                            _dataSystemStore.GetStoreItem(SkinComboBox.SelectedSkin.StorePath + "." + name + "." + categoryElement.Name, out   currentItem);
                             DataSystem.IStore store = (DataSystem.IStore)currentItem;
                             // The whole category is reset first, then the values from the XML are
                             // written over it.
@@ -386,10 +386,12 @@ namespace SonicRadar3
 
         private void ResetElements(DataSystem.IStore store, XmlNode categoryElement)
         {
-            // Every child is taken as a float value item named after the element. A child with no
-            // Value attribute throws a NullReferenceException.
+            // Every element child with a Value attribute is taken as a float value item named
+            // after the element; other nodes are skipped.
             for (XmlNode element = categoryElement.FirstChild; element != null; element = element.NextSibling)
             {
+                if (element.Attributes == null || element.Attributes.GetNamedItem("Value") == null)
+                    continue;
                 DataSystem.IItem currentItem;
                 store.GetValueItem(element.Name, out currentItem);
                 DataSystem.IValueFloat valueFloat = (DataSystem.IValueFloat)currentItem;

@@ -87,7 +87,7 @@ namespace SonicRadar3
 
         public static readonly DependencyProperty SkinListProperty = DependencyProperty.Register(
             "SkinList",
-            typeof(Common.CObservableSortedSet<SkinInfo>),
+            typeof(IEnumerable<SkinInfo>),
             typeof(RenameSkinPopUp));
 
         private void OkButton_Click(object sender, RoutedEventArgs e)

@@ -62,18 +62,20 @@ namespace SonicRadar3
             
             System.Guid pGuidUserProfile = System.Guid.Empty;
             DataSystem.IItemEnumTargetCom pEnumTarget = this;
+            // The bound list is changed on the UI thread only, rebuilt from each scan.
+            Dispatcher.BeginInvoke(new Action(() => _appList.Clear()));
             // Each root-level item is reported back through OnEnumeratedItem.
             pUserProfilesStore.EnumItems(ref pEnumTarget, DataSystem.EItemEnumDepth.EItemEnumDepth_Root, ref pGuidUserProfile);
         }
 
         void DataSystem.IItemEnumTargetCom.OnEnumeratedItem(string path, out bool pvbStop)
         {
-            // Left false so the whole store is listed. An entry named like this application's own
-            // domain is skipped.
+            // Left false so the whole store is listed. An entry for this application's own exe is
+            // skipped.
             pvbStop = false;
             ApplicationInfo app = new ApplicationInfo(path);
-            if(app.Name != AppDomain.CurrentDomain.FriendlyName)
-                _appList.Add(app);
+            if(app.ExeName != AppDomain.CurrentDomain.FriendlyName)
+                Dispatcher.BeginInvoke(new Action(() => _appList.Add(app)));
         }
 
         private void ApplicationRefreshButton_Click(object sender, RoutedEventArgs e)
