@@ -6,7 +6,9 @@
 // An element with child elements is a store, an element with a Value attribute is a value (its
 // type taken from the name prefix "sz" or from the text: bool, Guid, uint for "u"/"dw", float,
 // else string; Min/Max attributes give the range); sibling elements sharing a name are indexed
-// "Name[0]", "Name[1]". State is static: callers make a new COM object per call.
+// "Name[0]", "Name[1]". CreateItem("Name") appends a copy of the first "Name" store read there; an
+// element with Prototype="true" serves only as that copy. State is static: callers make a new COM
+// object per call.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -220,6 +222,12 @@ namespace DataSystem
                     Store store = new Store(child.Name, this);
                     store.Load(child);
                     item = store;
+                }
+                if (child.GetAttribute("Prototype") == "true")
+                {
+                    _indexed.Add(child.Name);
+                    _prototypes[child.Name] = item;
+                    continue;
                 }
                 Children.Add(item);
                 if (!_prototypes.ContainsKey(child.Name))
