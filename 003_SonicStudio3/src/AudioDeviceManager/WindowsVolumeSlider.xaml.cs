@@ -383,6 +383,7 @@ namespace AudioDeviceManager
 
             m_deviceEnum.UnregisterEndpointNotificationCallback(m_deviceNotification);
             m_deviceNotification = null;
+            this.MouseWheel -= new MouseWheelEventHandler(WindowsVolumeSlider_MouseWheel);
 
             _loaded = false;
         }

@@ -49,7 +49,7 @@ namespace SonicStudio3
             {
                 // Case-insensitive substring match, so the IDs can match anywhere in the hardware
                 // ID.
-                if (deviceHwid.ToLower().Contains(deviceId.ToLower()))
+                if (deviceHwid != null && deviceHwid.ToLower().Contains(deviceId.ToLower()))
                 {
                     isCompatible = true;
                     break;
@@ -70,7 +70,7 @@ namespace SonicStudio3
             {
                 var deviceHwid = AudioDevice.GetHardwareId(device);
                 var result = from element in idsToCheck
-                             where deviceHwid.ToLower().Contains(element.ToLower())
+                             where deviceHwid != null && deviceHwid.ToLower().Contains(element.ToLower())
                              select element;
                 if (result.Any())
                 {

@@ -288,7 +288,7 @@ namespace SonicStudio3
         }
         /// <summary>
         /// The list is '|'-separated, so more ids can be appended to the string. Matching is a
-        /// case-insensitive substring test on the hardware id, and HWID must not be null.
+        /// case-insensitive substring test on the hardware id, and a null HWID matches nothing.
         /// </summary>
         public static bool IsAudioDeviceCompatibleWithEq(string HWID)
         {
@@ -297,7 +297,7 @@ namespace SonicStudio3
             string[] LIST_EQ_Enabled = LIST_EQ_ENABLED_SUBSYSTEM_ID.Split(delimiters);
             foreach (string subsystemId in LIST_EQ_Enabled)
             {
-                if (HWID.ToLower().Contains(subsystemId.ToLower()))
+                if (HWID != null && HWID.ToLower().Contains(subsystemId.ToLower()))
                 {
                     return true;
                 }

@@ -17,9 +17,9 @@ namespace SonicStudio3
 
         private static string GetName(Guid nsDeviceId)
         {
-            // The lookup indexes the dictionary directly, so an id not listed here throws
-            // KeyNotFoundException rather than returning null. Keys are lowercase because
-            // Guid.ToString() gives the "D" format, lowercased before matching.
+            // An id not listed here gives null. Keys are lowercase because Guid.ToString() gives
+            // the "D" format, lowercased before matching.
+            string name;
             return new Dictionary<string, string>()
             {
                 { "17140c6c-f3be-4829-a1bb-e27ed83f7776", "ASUS ROG Vulcan" },
@@ -32,7 +32,7 @@ namespace SonicStudio3
                 { "908abdab-112a-48c2-afac-760927876ce6", "ASTRO A40 TR" },
                 { "c52f2b37-45f8-4e62-b336-5f4ef6258800", "ASUS STRIX Pro" },
                 { "ebdf534d-3f6b-4e80-9c12-5e461b57b1c9", "Sennheiser HD 558" }
-            }[nsDeviceId.ToString().ToLower()];
+            }.TryGetValue(nsDeviceId.ToString().ToLower(), out name) ? name : null;
         }
 
         public CorrectionImageWindow(Guid nsDeviceId, UIElement owner) : base(owner)

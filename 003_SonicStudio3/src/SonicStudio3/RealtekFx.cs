@@ -80,7 +80,7 @@ namespace SonicStudio3
 			// enabled.
 			foreach (MMDevice item in _mmEnumerator.EnumerateAudioEndPoints(DataFlow.Capture, DeviceState.Active | DeviceState.Disabled))
 			{
-				if (item != null && AudioDevice.GetHardwareId(item).ToLower().Contains("ven_10ec"))
+				if (item != null && AudioDevice.GetHardwareId(item)?.ToLower().Contains("ven_10ec") == true)
 				{
 					AudioDeviceManager.PropVariant value2 = default(AudioDeviceManager.PropVariant);
 					// The property is written as an unsigned integer, 1 for on and 0 for off.

@@ -7,6 +7,7 @@ using NAudio.CoreAudioApi;
 using NAudio.CoreAudioApi.Interfaces;
 using NahimicSettingsControlLib;
 using NahimicSettingsWPFControls;
+using SonicStudio3.Tools.NahimicSettings;
 using System;
 using System.ComponentModel;
 using System.Windows;
@@ -147,6 +148,21 @@ namespace SonicStudio3 {
 				MMDevice device = new MMDeviceEnumerator( ).GetDefaultAudioEndpoint( DataFlow.Render, Role.Multimedia );
 				if( device != null ) {
 					AudioDevice = new AudioDevice( device, false );
+				}
+			}
+			// The driver's devices, and the one that holds this endpoint's settings.
+			if( _deviceProfiles.Count == 0 ) {
+				for( int index = 0; index < NSDeviceList.Instance.Count; ++index ) {
+					_deviceProfiles.Add( NSDeviceList.Instance[index] );
+				}
+			}
+			if( AudioDevice != null ) {
+				try {
+					string name;
+					NSDeviceSelector.SelectNSDevice( NahimicSettingsControlExpert.s_NahimicSettings, AudioDevice.NahimicType, AudioDevice.Hwid ).GetName( out name );
+					SelectedNSDeviceName = name;
+				} catch( System.Runtime.InteropServices.COMException ) {
+					SelectedNSDeviceName = null;
 				}
 			}
 			// Subscribed on load and removed on unload, so a control that is reloaded keeps
