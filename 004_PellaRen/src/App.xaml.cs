@@ -23,6 +23,34 @@ namespace PellaRen
         public static bool noUI = false;                                // Flag to indicate if UI will be hide or not
         public static bool delayedShutdown = false;                     // Flag to indicate if shutdown will be delayed
         public static string command = "";                              // Launch command
+        public static bool noFX = false;
+        public static uint message = 0;
+        public static uint launcherMessage = 0;
+
+        public static System.Windows.Point location = new System.Windows.Point();
+        public static int width = 0;
+        public static int height = 0;
+        public static float opacity = 0;
+
+        /// <summary>
+        /// Re-entrancy counter for CheckNhLauncherState. Only the call that raises it from 0 to 1
+        /// does the work.
+        /// </summary>
+        public static int nhStateCount = 0;
+        public static System.Threading.Timer nhStateTimer = null;
+
+        public static NhBaseConfig.ELanguage language;
+        /// <summary>
+        /// -1 means no preset has been chosen yet.
+        /// </summary>
+        public static int activePresetID = -1;
+        public static int advancedActivePresetID = -1;
+
+        /// <summary>
+        /// Relative path, so it resolves against the process's current directory and not the
+        /// executable's folder.
+        /// </summary>
+        public static string xmlParameters = "Parameters.xml";
 
 		/// On application startup
 		private void App_Startup(object sender, System.Windows.StartupEventArgs e)
@@ -83,6 +111,9 @@ namespace PellaRen
 						this.Shutdown();
 					}
 				} // if(!noUI)
+
+                // Ends a process whose main window has gone (see CheckNhLauncherState).
+                LaunchNhLauncherCheck();
 			} // try
 			catch (System.Exception exc)
 			{
@@ -152,6 +183,11 @@ namespace PellaRen
                             NhBaseConfig.NhLauncher.SetBarColor(ap.Enhancer4BarRGBColor);
                         }
                     } // if (ap != null)
+                    // A monochrome bar takes the colour chosen in the Advanced window.
+                    if (!p.UseEnhancerColor)
+                    {
+                        NhBaseConfig.NhLauncher.SetBarColor(p.BarRGBColor);
+                    }
                 } // if (p.BarModel != EModel.kModel_None)
 
                 // Looks up the preset again when the bar branch was skipped. It is null only for
@@ -398,6 +434,8 @@ namespace PellaRen
                     Preset ap = p.PresetManager.GetPresetFromID(p.ActivePresetID);
                     if (ap != null)
                     {
+                        // Same as the launcher's ToggleAudioFiltering command.
+                        p.EnableAudioFiltering = !p.EnableAudioFiltering;
                         ap.ToggleAudioEnhancerState();
                     }
                 }
@@ -513,6 +551,110 @@ namespace PellaRen
             // Marking the exception handled keeps the app running after any UI-thread exception;
             // it is only logged.
             e.Handled = true;
+        }
+
+        /// <summary>
+        /// Timer callback that runs on a thread-pool thread. It ends the process once the main
+        /// window is gone.
+        /// </summary>
+        public static void CheckNhLauncherState(object o)
+        {
+            try
+            {
+                // The timer may fire again while an earlier check is still blocked on the
+                // dispatcher. Overlapping calls see a count above 1 and skip the check.
+                if (System.Threading.Interlocked.Increment(ref nhStateCount) == 1)
+                {
+                    if (noUI)
+                    {
+                        System.Windows.Window mainWindow = App.Current.MainWindow;
+                        if (mainWindow == null)
+                        {
+                            // In no-UI mode the main window is read straight from the timer thread
+                            // without marshalling to the UI thread.
+                            System.Environment.Exit(0);
+                        }
+                    }
+                    else
+                    {
+                        System.Windows.Window mainWindow = App.Current.MainWindow;
+
+                        bool ret = IsWindowAlive(mainWindow);
+
+                        if (ret == false)
+                        {
+                            // The exit runs on the UI thread, so it waits behind any work already
+                            // queued there.
+                            System.Windows.Application.Current.Dispatcher.Invoke((System.Action)delegate
+                            {
+                                System.Environment.Exit(0);
+                            });
+                        }
+                    }
+
+                    // The count is reset only on a normal finish. If an exception is thrown above,
+                    // the count stays above zero and every later tick skips the check.
+                    System.Threading.Interlocked.Exchange(ref nhStateCount, 0);
+                }
+            }
+            catch (System.Exception ex)
+            {
+                App.LogToFile("CheckNhLauncherState : " + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Returns false when there is no window, or when the main window looked up on the UI
+        /// thread is null.
+        /// </summary>
+        private static bool IsWindowAlive(System.Windows.Window win)
+        {
+            bool ret = true;
+            if (win == null)
+            {
+                ret = false;
+            }
+            else if (!win.Dispatcher.CheckAccess())
+            {
+                // The window type name is passed only to satisfy the delegate signature;
+                // IsWindowAliveDispatch ignores it.
+                object[] args = { win.GetType().Name };
+                // Synchronous marshal to the UI thread. It blocks this timer thread until the
+                // dispatcher runs the lookup.
+                System.Windows.Window w = System.Windows.Application.Current.Dispatcher.Invoke((System.Func<string, System.Windows.Window>)IsWindowAliveDispatch, args) as System.Windows.Window;
+                if (w == null)
+                {
+                    ret = false;
+                }
+                else
+                {
+                    // Only the result of the null test matters. The reassigned local is not used
+                    // afterwards.
+                    win = w;
+                }
+            }
+            return ret;
+        }
+
+        /// <summary>
+        /// Has to run on the UI thread, because Application.MainWindow is owned by the dispatcher.
+        /// </summary>
+        private static System.Windows.Window IsWindowAliveDispatch(string name)
+        {
+            return App.Current.MainWindow;
+        }
+
+        /// <summary>
+        /// Idempotent: the timer is created once and then checks every 30 s, with the first check
+        /// after 30 s.
+        /// </summary>
+        public static void LaunchNhLauncherCheck()
+        {
+            if (nhStateTimer == null)
+            {
+                System.Threading.TimerCallback c = new System.Threading.TimerCallback(CheckNhLauncherState);
+                nhStateTimer = new System.Threading.Timer(c, null, 30000, 30000);
+            }
         }
     }
 }

@@ -37,10 +37,10 @@ namespace PellaRen
         public GamesManager GamesManager;
         public PresetManager PresetManager;
         /// <summary>
-        /// Has no initializer, so it takes the enum's default value until set; /loadparameters
-        /// overwrites it.
+        /// Starts as the diamond model, as the Advanced window handles only the shown models;
+        /// /loadparameters overwrites it.
         /// </summary>
-        public EModel BarModel;
+        public EModel BarModel = EModel.kModel_Diamond;
 
         public void ActiveSmoothness(double smoothness)
         {

@@ -154,9 +154,14 @@ namespace PellaRen
             }
         }
 
+        /// <summary>
+        /// Writes and shows the gain state that UpdateGain just applied: on when any slot has
+        /// GainState.
+        /// </summary>
         public void DisplayAudioEnhancerState()
         {
-            bool state = false;
+            bool state = (Enhancer1 != null && Enhancer1.GainState) || (Enhancer2 != null && Enhancer2.GainState)
+                || (Enhancer3 != null && Enhancer3.GainState) || (Enhancer4 != null && Enhancer4.GainState);
             INSStore store1;
             INSSetting setting1;
             NahimicSettingsControl.s_NahimicSettings.OpenStore(out store1);
@@ -178,11 +183,12 @@ namespace PellaRen
         }
 
         /// <summary>
-        /// Same as UpdateAll without UpdateVisual, so filter coefficients and block states in the
-        /// store are not rewritten.
+        /// Applies the enhancer choice: block states and filters, the shared gain, then the
+        /// launcher display and colour.
         /// </summary>
         public void UpdateEnhancer(bool useEnhancerColor)
         {
+            UpdateVisual();
             UpdateGain();
             DisplayCurrentEnhancer();
             ChangeBarColor(useEnhancerColor);
@@ -191,10 +197,14 @@ namespace PellaRen
         /// <summary>
         /// Picks the colour by the same first-active-slot rule as DisplayCurrentEnhancer, so the
         /// display and the colour stay in step. With no active slot the bar keeps its previous
-        /// colour.
+        /// colour. With a monochrome bar (useEnhancerColor false) the chosen colour is kept.
         /// </summary>
         public void ChangeBarColor(bool useEnhancerColor)
         {
+            if (!useEnhancerColor)
+            {
+                return;
+            }
             if (Enhancer1 != null && Enhancer1.State)
             {
                 NhBaseConfig.NhLauncher.SetBarColor(Enhancer1BarRGBColor);

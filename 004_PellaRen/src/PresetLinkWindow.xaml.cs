@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Nahimic.NahimicAPOSettingsWPFControls.Collections;
 using System.Windows.Media.Animation;
 
 namespace PellaRen

@@ -311,9 +311,7 @@ namespace PellaRen
             Preset2.Enhancer3.GainBiquadNumber = 2;
 	         
 	         
-            // The constructor number 3 is repeated here from Enhancer3 above. EnhancerID is the
-            // value that distinguishes the two.
-            Preset2.Enhancer4 = new Enhancer(3);
+            Preset2.Enhancer4 = new Enhancer(4);
             Preset2.Enhancer4.Name = "GunFireDictKey";
             Preset2.Enhancer4.ImageName = "gun_fire_icon";
 
@@ -358,7 +356,7 @@ namespace PellaRen
             
             // The icon is taken from the Battle War3 pathfinder enhancer, and the name key differs
             // from that enhancer's.
-            Preset3.Enhancer1 = new Enhancer(3);
+            Preset3.Enhancer1 = new Enhancer(1);
             Preset3.Enhancer1.Name = "SentinelModeDictKey";
             Preset3.Enhancer1.ImageName = "pathfinder_movement_icon";
 
@@ -437,7 +435,7 @@ namespace PellaRen
             Preset3.Enhancer2.GainBiquadNumber = 2;
 	         
 	         
-            Preset3.Enhancer3 = new Enhancer(2);
+            Preset3.Enhancer3 = new Enhancer(3);
             Preset3.Enhancer3.Name = "GunshotDictKey";
             Preset3.Enhancer3.ImageName = "gun_fire_icon";
 
@@ -488,7 +486,7 @@ namespace PellaRen
 
             // None of the enhancers in this preset set EnhancerID or ImageName, and their Name
             // values are plain text rather than DictKey keys.
-            Preset4.Enhancer1 = new Enhancer(2);
+            Preset4.Enhancer1 = new Enhancer(1);
             Preset4.Enhancer1.Name = "Gunshot localization";
 
             Preset4.Enhancer1.ColdFreq = 300;
@@ -558,7 +556,7 @@ namespace PellaRen
 	        Preset4.Enhancer2.GainBiquad2[3] = new float[] {1.000000f, 0.8471392f, 0.30141607f, 0.5371388f, 1.0742776f, 0.5371388f}; 
             Preset4.Enhancer2.GainBiquadNumber = 2;
 
-            Preset4.Enhancer3 = new Enhancer(2);
+            Preset4.Enhancer3 = new Enhancer(3);
             Preset4.Enhancer3.Name = "Ticking time bomb";
 
             Preset4.Enhancer3.ColdFreq = 300;
@@ -588,11 +586,14 @@ namespace PellaRen
 	        Preset4.Enhancer3.Biquad3[3] = new float[] {1.000000f, 0.8471392f, 0.30141607f, 0.5371388f, 1.0742776f, 0.5371388f}; 
 			Preset4.Enhancer3.BiquadNumber = 3;      
 	         
-	        // Gain row 0 scales the last three values by about 1.414: 0.6209457 / 0.4390749. Gain
-	        // row 2 repeats the plain values unscaled, and row 1 is not assigned.
+	        // Gain rows 0 and 1 scale the last three values by about 1.414: 0.6209457 / 0.4390749.
+	        // Gain row 2 repeats the plain values unscaled.
 	        Preset4.Enhancer3.GainBiquad1[0] = new float[] {1.000000f, -1.6513164f, 0.9861396f, 0.6209457f, -0.92970526f, 0.4972679f}; 
 	        Preset4.Enhancer3.GainBiquad2[0] = new float[] {1.000000f, -0.75626194f, 0.9770577f, 0.6589082f, -0.42578194f, 0.45419222f}; 
 	        Preset4.Enhancer3.GainBiquad3[0] = new float[] {1.000000f, 0.75626194f, 0.9770577f, 0.6589082f, 0.42578194f, 0.45419222f}; 
+	        Preset4.Enhancer3.GainBiquad1[1] = new float[] {1.000000f, -1.6513164f, 0.9861396f, 0.6209457f, -0.92970526f, 0.4972679f}; 
+	        Preset4.Enhancer3.GainBiquad2[1] = new float[] {1.000000f, -0.75626194f, 0.9770577f, 0.6589082f, -0.42578194f, 0.45419222f}; 
+	        Preset4.Enhancer3.GainBiquad3[1] = new float[] {1.000000f, 0.75626194f, 0.9770577f, 0.6589082f, 0.42578194f, 0.45419222f}; 
 	        Preset4.Enhancer3.GainBiquad1[2] = new float[] {1.000000f, -1.6513164f, 0.9861396f, 0.4390749f, -0.6574009f, 0.3516215f}; 
 	        Preset4.Enhancer3.GainBiquad2[2] = new float[] {1.000000f, -0.75626194f, 0.9770577f, 0.46591845f, -0.30107328f, 0.3211624f}; 
 	        Preset4.Enhancer3.GainBiquad3[2] = new float[] {1.000000f, 0.75626194f, 0.9770577f, 0.46591845f, 0.30107328f, 0.3211624f}; 

@@ -297,6 +297,7 @@ namespace PellaRen
             // outside. Otherwise the value would be written back to _opacity and sent to the
             // launcher again.
             _isOpacityBlind = true;
+            _opacity = opacity;
             OpacitySlider.Value = opacity * kPercent;
             _isOpacityBlind = false;
         }
@@ -556,6 +557,10 @@ namespace PellaRen
             {
                 NhLauncher.SetBarColor(preset.Enhancer4BarRGBColor);
             }
+            if (!_oldValueOfUseEnhancerColor)
+            {
+                NhLauncher.SetBarColor(_parameters.BarRGBColor);
+            }
         }
 
         /// <summary>
@@ -793,6 +798,9 @@ namespace PellaRen
 
         void MonochromaticColor_Checked(object sender, RoutedEventArgs e)
         {
+            _useEnhancerColor = false;
+            _parameters.UseEnhancerColor = _useEnhancerColor;
+            NhLauncher.SetBarColor(_barRGBColor);
         }
 
         void ColorPanel_Checked(object sender, RoutedEventArgs e)
@@ -839,6 +847,10 @@ namespace PellaRen
             if (MonochromaticColorRadioButton.IsChecked != true)
             {
                 MonochromaticColorRadioButton.IsChecked = true;
+            }
+            else
+            {
+                NhLauncher.SetBarColor(_barRGBColor);
             }
         }
 

@@ -148,10 +148,10 @@ namespace PellaRen
                 _pGFXClient = SonicMapperDisplay.Init(true);
 
                 HwndSource displaySource = (HwndSource)PresentationSource.FromVisual(SonicMapperDisplayImage);
-                int displayWidth = (int)SonicMapperDisplayImage.ActualWidth;
-                int displayHeight = (int)SonicMapperDisplayImage.ActualHeight;
-                // Size comes from the laid-out image. The XAML Border is 300x300, so a fully sized
-                // image gives a 300x300 target.
+                // The image has no source yet, so the size comes from its 300x300 Border, like the
+                // bitmap below.
+                int displayWidth = (int)SonicMapperDisplayBorder.ActualWidth;
+                int displayHeight = (int)SonicMapperDisplayBorder.ActualHeight;
                 SonicMapperDisplay.SetTarget(_pGFXClient, displaySource.Handle, IntPtr.Zero, displayWidth, displayHeight);
 
                 // transparent background
@@ -251,11 +251,14 @@ namespace PellaRen
             windowsHasBeenLoaded = true;
 
             // Toggling Topmost brings the window in front of other applications without leaving it
-            // pinned on top.
-            Topmost = true;
-            Show();
-            Activate();
-            Topmost = false;
+            // pinned on top. A no-UI window stays hidden.
+            if (!App.noUI)
+            {
+                Topmost = true;
+                Show();
+                Activate();
+                Topmost = false;
+            }
         }
 
         /// <summary>
@@ -387,6 +390,11 @@ namespace PellaRen
                                 else if (preset != null && preset.Enhancer4 != null && preset.Enhancer4.State)
                                 {
                                     NhLauncher.SetBarColor(preset.Enhancer4BarRGBColor);
+                                }
+                                // A monochrome bar takes the colour chosen in the Advanced window.
+                                if (!nhConfigWindow.appParameters.UseEnhancerColor)
+                                {
+                                    NhLauncher.SetBarColor(nhConfigWindow.appParameters.BarRGBColor);
                                 }
                             }
 
@@ -592,9 +600,8 @@ namespace PellaRen
                             {
                                 break;
                             }
-                            // The key is copied and validated but not stored in appParameters,
-                            // unlike the hide and opacity keys.
                             Marshal.Copy(copyData.lpData, switchOverlayPosKey, 0, switchOverlayPosKey.Length);
+                            nhConfigWindow.appParameters.SwitchOverlayPosKey = switchOverlayPosKey;
                         }
                         break;
 
@@ -630,6 +637,7 @@ namespace PellaRen
                                 break;
                             }
                             Marshal.Copy(copyData.lpData, adjustOverlaySizeKey, 0, adjustOverlaySizeKey.Length);
+                            nhConfigWindow.appParameters.AdjustOverlaySizeKey = adjustOverlaySizeKey;
                         }
                         break;
 
@@ -641,6 +649,7 @@ namespace PellaRen
                                 break;
                             }
                             Marshal.Copy(copyData.lpData, switchEnhancerKey, 0, switchEnhancerKey.Length);
+                            nhConfigWindow.appParameters.SwitchEnhancerKey = switchEnhancerKey;
                         }
                         break;
 
@@ -714,10 +723,13 @@ namespace PellaRen
                 // Saving happens before the native display is stopped. A serialization exception
                 // skips the timer stop and the native cleanup.
                 App.SerializeToXML(appParameters);
-                // This line assumes the UI-mode setup in WindowLoaded ran.
-                m_updateSonicMapperDisplayTimer.Stop();
-                SonicMapperDisplay.Stop(_pGFXClient);
-                SonicMapperDisplay.Uninit(_pGFXClient);
+                // The display only exists when the UI-mode setup in WindowLoaded ran.
+                if (m_updateSonicMapperDisplayTimer != null)
+                {
+                    m_updateSonicMapperDisplayTimer.Stop();
+                    SonicMapperDisplay.Stop(_pGFXClient);
+                    SonicMapperDisplay.Uninit(_pGFXClient);
+                }
             }
         }
 

@@ -1,0 +1,15 @@
+namespace PellaRen
+{
+    /// <summary>
+    /// Bar models of the overlay, sent to the launcher as uint and stored by name in the settings
+    /// file. kModel_None is the default of a field that was never set.
+    /// </summary>
+    public enum EModel
+    {
+        kModel_None = 0,
+        kModel_Radar,
+        kModel_Diamond,
+        kModel_Triangle,
+        kModel_Line
+    }
+}

@@ -1,0 +1,275 @@
+using System;
+using System.IO;
+using System.Xml.Serialization;
+using NahimicSettingsControlLib;
+using NahimicSettingsWPFControls;
+using NhBaseConfig;
+using PellaRen;
+using Xunit;
+
+namespace Tests
+{
+    public class PellaRenTests
+    {
+        static INSSetting Setting(ENahimicSetting id)
+        {
+            INSStore store;
+            NahimicSettingsControl.s_NahimicSettings.OpenStore(out store);
+            INSSetting setting;
+            store.OpenSetting(id, out setting);
+            return setting;
+        }
+
+        static bool Bool(ENahimicSetting id)
+        {
+            bool value;
+            Setting(id).GetBoolSetting(out value);
+            return value;
+        }
+
+        static float[] Floats(ENahimicSetting id)
+        {
+            return (float[])((NSSettingClass)Setting(id)).Value;
+        }
+
+        static bool[] Blocks()
+        {
+            return new[] { Bool(ENahimicSetting.Enh1_NahimicEQ_BlockState), Bool(ENahimicSetting.Enh2_NahimicEQ_BlockState),
+                Bool(ENahimicSetting.Enh3_NahimicEQ_BlockState), Bool(ENahimicSetting.Enh4_NahimicEQ_BlockState) };
+        }
+
+        [Fact]
+        public void ApplyingGenericPreset_WritesItsBlocksAndShowsItsFirstEnhancer()
+        {
+            PresetManager pm = new PresetManager();
+            pm.Preset1.UpdateAll(true);
+
+            Assert.Equal(new[] { true, false, false, false }, Blocks());
+            Assert.Equal(24, Floats(ENahimicSetting.Enh1_NahimicEQ_BiquadCoef).Length);
+            Assert.Equal(48, Floats(ENahimicSetting.Enh3_NahimicEQ_BiquadCoef).Length);
+            Assert.False(Bool(ENahimicSetting.NahimicEQ_GainState));
+            Assert.Equal(EEnhancer.NH_HEQ_NORMAL_2, NhLauncher.DisplayedEnhancer);
+            Assert.Equal(pm.Preset1.Enhancer1BarRGBColor, NhLauncher.BarColor);
+        }
+
+        [Fact]
+        public void EverySlotOfEveryPreset_WritesItsOwnDriverBlock()
+        {
+            PresetManager pm = new PresetManager();
+            foreach (Preset preset in new[] { pm.Preset1, pm.Preset2, pm.Preset3, pm.Preset4 })
+            {
+                Enhancer[] slots = { preset.Enhancer1, preset.Enhancer2, preset.Enhancer3, preset.Enhancer4 };
+                for (int active = 0; active < 4; active++)
+                {
+                    if (slots[active] == null)
+                    {
+                        continue;
+                    }
+                    for (int k = 0; k < 4; k++)
+                    {
+                        if (slots[k] != null)
+                        {
+                            slots[k].State = k == active;
+                        }
+                    }
+                    preset.UpdateAll(true);
+                    for (int k = 0; k < 4; k++)
+                    {
+                        Assert.True(Blocks()[k] == (k == active), preset.ID + ": slot " + (active + 1) + " active, block " + (k + 1));
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public void SlotPrecedence_FirstGainSlotGivesGain_FirstActiveSlotIsShown()
+        {
+            PresetManager pm = new PresetManager();
+            Preset p = pm.Preset1;
+            p.Enhancer1.State = false;
+            p.Enhancer3.State = true;
+            p.Enhancer4.State = true;
+            p.Enhancer2.GainState = true;
+            p.Enhancer4.GainState = true;
+            p.UpdateAll(true);
+
+            Assert.True(Bool(ENahimicSetting.NahimicEQ_GainState));
+            float[] gain = Floats(ENahimicSetting.NahimicEQ_GainBiquadCoef);
+            Assert.Equal(24, gain.Length);
+            Assert.Equal(p.Enhancer2.GainBiquad1[0][3], gain[3]);
+            Assert.Equal(EEnhancer.NH_LEQ_ERB_MID_SMALLER_2, NhLauncher.DisplayedEnhancer);
+            Assert.Equal(p.Enhancer3BarRGBColor, NhLauncher.BarColor);
+        }
+
+        [Fact]
+        public void ShooterPreset_GainOnThirdEnhancer_IsApplied()
+        {
+            Preset p = new PresetManager().Preset4;
+            p.Enhancer3.State = true;
+            p.Enhancer3.GainState = true;
+            p.Enhancer1.GainState = false;
+            p.UpdateAll(true);
+
+            Assert.True(Bool(ENahimicSetting.NahimicEQ_GainState));
+            Assert.Equal(72, Floats(ENahimicSetting.NahimicEQ_GainBiquadCoef).Length);
+            Assert.Equal(new[] { false, false, true, false }, Blocks());
+        }
+
+        [Fact]
+        public void NextEnhancer_WrapsOverEmptySlots_KeepsGain_AndSwitchesDriverBlock()
+        {
+            Preset p = new Preset("test");
+            p.Enhancer1 = new Enhancer(1) { State = false };
+            p.Enhancer3 = new Enhancer(3) { State = true, GainState = true };
+            p.UpdateAll(true);
+
+            p.ActiveNextEnhancer(true);
+
+            Assert.True(p.Enhancer1.State && p.Enhancer1.GainState);
+            Assert.False(p.Enhancer3.State || p.Enhancer3.GainState);
+            Assert.Equal(new[] { true, false, false, false }, Blocks());
+            Assert.True(Bool(ENahimicSetting.NahimicEQ_GainState));
+            Assert.Equal(p.Enhancer1BarRGBColor, NhLauncher.BarColor);
+        }
+
+        [Fact]
+        public void ToggleEnhancerState_TurnsFilteringOnThenOff()
+        {
+            Preset p = new PresetManager().Preset2;
+            p.UpdateAll(true);
+
+            p.ToggleAudioEnhancerState();
+            Assert.True(Bool(ENahimicSetting.NahimicEQ_GainState));
+            Assert.True(NhLauncher.AudioEnhancerState);
+
+            p.ToggleAudioEnhancerState();
+            Assert.False(Bool(ENahimicSetting.NahimicEQ_GainState));
+            Assert.False(NhLauncher.AudioEnhancerState);
+        }
+
+        [Fact]
+        public void MonochromeBar_KeepsItsColour_EnhancerColourFollowsActiveSlot()
+        {
+            Preset p = new PresetManager().Preset1;
+            NhLauncher.SetBarColor(new[] { 1, 2, 3 });
+            p.UpdateEnhancer(false);
+            Assert.Equal(new[] { 1, 2, 3 }, NhLauncher.BarColor);
+
+            p.UpdateEnhancer(true);
+            Assert.Equal(p.Enhancer1BarRGBColor, NhLauncher.BarColor);
+        }
+
+        [Fact]
+        public void Smoothness_IsScaledIntoTheSettingsTraits_AndWrittenForTheActivePreset()
+        {
+            NSControl saved = NahimicSettingsControl.s_NahimicSettings;
+            TraitsControl fake = new TraitsControl();
+            NahimicSettingsControl.s_NahimicSettings = fake;
+            try
+            {
+                Parameters p = new Parameters { PresetManager = new PresetManager(), ActivePresetID = 2 };
+                p.ActiveSmoothness(0.25);
+
+                Assert.Equal(20f, p.PresetManager.Preset3.Enhancer2.SmoothTime);
+                Assert.Equal(20f, fake.Store.Written[ENahimicSetting.Enh1_NahimicEQ_SmoothTime]);
+                Assert.Equal(20f, fake.Store.Written[ENahimicSetting.Enh4_NahimicEQ_SmoothTime]);
+            }
+            finally
+            {
+                NahimicSettingsControl.s_NahimicSettings = saved;
+            }
+        }
+
+        [Fact]
+        public void GameDetection_AddsNewGamesUnlinked_AndFindsLinkedPreset()
+        {
+            Parameters p = new Parameters { PresetManager = new PresetManager(), GamesManager = new GamesManager() };
+            Game added = p.GamesManager.AddGame("shooter.exe");
+            Assert.Equal(-1, added.PresetID);
+            Assert.Null(p.PresetManager.GetPresetFromID(added.PresetID));
+
+            added.PresetID = 3;
+            Game found = p.GamesManager.AddGame("shooter.exe");
+            Assert.Same(added, found);
+            Assert.Same(p.PresetManager.Preset3, p.PresetManager.GetPresetFromID(found.PresetID));
+            Assert.Single(p.GamesManager.ListOfGame);
+
+            Assert.Null(p.GamesManager.AddGame("pellaren"));
+        }
+
+        [Fact]
+        public void SettingsFile_KeepsEveryFieldThroughSaveAndLoad_FreshFileHasABarModel()
+        {
+            XmlSerializer ser = new XmlSerializer(typeof(Parameters));
+            Parameters fresh = (Parameters)ser.Deserialize(new StringReader("<Parameters/>"));
+            Assert.Equal(EModel.kModel_Diamond, fresh.BarModel);
+
+            Parameters p = new Parameters { PresetManager = new PresetManager(), GamesManager = new GamesManager() };
+            p.GamesManager.AddGame("game.exe").PresetID = 2;
+            p.BarModel = EModel.kModel_Line;
+            p.Opacity = 0.3;
+            p.Position = new System.Windows.Point(0.1, 0.9);
+            p.UseEnhancerColor = false;
+            p.HideKey = new[] { 1, 2, 3, 4 };
+            p.PresetManager.Preset2.Enhancer3.GainState = true;
+
+            StringWriter first = new StringWriter();
+            ser.Serialize(first, p);
+            Parameters loaded = (Parameters)ser.Deserialize(new StringReader(first.ToString()));
+            StringWriter second = new StringWriter();
+            ser.Serialize(second, loaded);
+
+            Assert.Equal(first.ToString(), second.ToString());
+            Assert.Equal(EModel.kModel_Line, loaded.BarModel);
+            Assert.Equal(0.9, loaded.Position.Y);
+            Assert.True(loaded.PresetManager.Preset2.Enhancer3.GainState);
+            Assert.Equal(2, loaded.GamesManager.ListOfGame[0].PresetID);
+        }
+
+        /// <summary>
+        /// Settings store whose float settings range from 10 to 50; records the floats written.
+        /// </summary>
+        class TraitsControl : NSControl
+        {
+            public readonly TraitsStore Store = new TraitsStore();
+            public void OpenStore(out INSStore store) { store = Store; }
+            public void SetUseGlobalProfile(bool useGlobalProfile) { throw new NotSupportedException(); }
+            public void OpenApplicationById(Guid id, out INSApplication application) { throw new NotSupportedException(); }
+            public void OpenProfile(Guid id, out INSProfile profile) { throw new NotSupportedException(); }
+            public void SetGlobalProfile(INSProfile profile) { throw new NotSupportedException(); }
+            public void GetGlobalProfile(out INSProfile profile) { throw new NotSupportedException(); }
+            public void AddProfileFromGUID(string name, Guid id, ref INSProfile profile) { throw new NotSupportedException(); }
+            public void OpenApplication(string name, out INSApplication application) { throw new NotSupportedException(); }
+            public void AddApplicationWithId(string name, Guid id, ref INSApplication application) { throw new NotSupportedException(); }
+            public void GetApplicationCount(ref int count) { throw new NotSupportedException(); }
+            public void GetApplication(int index, ref INSApplication application) { throw new NotSupportedException(); }
+            public void GetProfileCount(ref int count) { throw new NotSupportedException(); }
+            public void GetProfile(int index, ref INSProfile profile) { throw new NotSupportedException(); }
+        }
+
+        class TraitsStore : INSStore
+        {
+            public readonly System.Collections.Generic.Dictionary<ENahimicSetting, float> Written = new System.Collections.Generic.Dictionary<ENahimicSetting, float>();
+            public void OpenSetting(ENahimicSetting setting, out INSSetting nsSetting) { nsSetting = new TraitsSetting(this, setting); }
+            public void CanBeModified(ref bool canBeModified) { canBeModified = true; }
+        }
+
+        class TraitsSetting : INSSetting
+        {
+            readonly TraitsStore _store;
+            readonly ENahimicSetting _id;
+            public TraitsSetting(TraitsStore store, ENahimicSetting id) { _store = store; _id = id; }
+            public void GetFloatTraits(out float defaultValue, out float minValue, out float maxValue) { defaultValue = 30; minValue = 10; maxValue = 50; }
+            public void SetFloatSetting(float value) { _store.Written[_id] = value; }
+            public void GetType(out ENahimicSettingType type) { throw new NotSupportedException(); }
+            public void GetBoolSetting(out bool value) { throw new NotSupportedException(); }
+            public void GetLongSetting(out int value) { throw new NotSupportedException(); }
+            public void GetFloatSetting(out float value) { throw new NotSupportedException(); }
+            public void GetStringSetting(out string value) { throw new NotSupportedException(); }
+            public void SetBoolSetting(bool value) { throw new NotSupportedException(); }
+            public void SetLongSetting(int value) { throw new NotSupportedException(); }
+            public void SetStringSetting(string value) { throw new NotSupportedException(); }
+            public void SetFltArraySetting(FltArray value) { throw new NotSupportedException(); }
+        }
+    }
+}
