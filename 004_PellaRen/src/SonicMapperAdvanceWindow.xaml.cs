@@ -856,8 +856,8 @@ namespace PellaRen
 
         /// <summary>
         /// Builds display text from virtual-key codes and skips entries that are 0 or negative. The
-        /// separator is added for any slot after the first. For example, nonzero codes in slots 0
-        /// and 1 with zeros after them give "K0 + K1". An empty or all-zero array gives "".
+        /// separator goes between shown keys. For example, nonzero codes in slots 0 and 3 with zeros
+        /// between give "K0 + K3". An empty or all-zero array gives "".
         /// </summary>
         String KeysToString(int[] keys)
         {
@@ -866,7 +866,7 @@ namespace PellaRen
             {
                 if(keys[index] > 0)
                 {
-                    if(index > 0)
+                    if(keysText.Length > 0)
                     {  
                         keysText += " + ";
                     }
