@@ -111,9 +111,6 @@ namespace PellaRen
 						this.Shutdown();
 					}
 				} // if(!noUI)
-
-                // Ends a process whose main window has gone (see CheckNhLauncherState).
-                LaunchNhLauncherCheck();
 			} // try
 			catch (System.Exception exc)
 			{

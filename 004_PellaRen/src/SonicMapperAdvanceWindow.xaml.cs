@@ -105,20 +105,20 @@ namespace PellaRen
 			//PositionOverlay
             SetSMThumbPosition(_parameters.Position);
 
-			//Shortcuts
-            _hideKey = _parameters.HideKey;
+			//Shortcuts (copies, so recording changes Parameters only on save)
+            _hideKey = (int[])_parameters.HideKey.Clone();
             HideShowKey.Text = KeysToString(_hideKey);
-            _opacityPlusKey = _parameters.OpacityPlusKey;
+            _opacityPlusKey = (int[])_parameters.OpacityPlusKey.Clone();
             RecordOpacityPlusKey.Text = KeysToString(_opacityPlusKey);
-            _opacityMinusKey = _parameters.OpacityMinusKey;
+            _opacityMinusKey = (int[])_parameters.OpacityMinusKey.Clone();
             RecordOpacityMinusKey.Text = KeysToString(_opacityMinusKey);
-            _switchOverlayPosKey = _parameters.SwitchOverlayPosKey;
+            _switchOverlayPosKey = (int[])_parameters.SwitchOverlayPosKey.Clone();
             SwitchOverlayPosKey.Text = KeysToString(_switchOverlayPosKey);
-            _adjustOverlaySizeKey = _parameters.AdjustOverlaySizeKey;
+            _adjustOverlaySizeKey = (int[])_parameters.AdjustOverlaySizeKey.Clone();
             AdjustOverlaySizeKey.Text = KeysToString(_adjustOverlaySizeKey);
-            _switchEnhancerKey = _parameters.SwitchEnhancerKey;
+            _switchEnhancerKey = (int[])_parameters.SwitchEnhancerKey.Clone();
             SwitchEnhancerKey.Text = KeysToString(_switchEnhancerKey);
-            _activateAudiodFilteringKey = _parameters.ActivateAudiodFilteringKey;
+            _activateAudiodFilteringKey = (int[])_parameters.ActivateAudiodFilteringKey.Clone();
             ActivateAudiodFilteringKey.Text = KeysToString(_activateAudiodFilteringKey);
             ResetHotkeysButton.Visibility = Visibility.Visible;
 
