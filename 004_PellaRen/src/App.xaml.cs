@@ -148,10 +148,6 @@ namespace PellaRen
                 NhBaseConfig.NhLauncher.SetSwitchEnhancerKey(p.SwitchEnhancerKey);
                 NhBaseConfig.NhLauncher.SetActivateAudiodFilteringKey(p.ActivateAudiodFilteringKey);
 
-                // The loaded BarModel is replaced, so the Diamond model is always sent whatever
-                // the file holds.
-                p.BarModel = EModel.kModel_Diamond;
-
                 NhBaseConfig.NhLauncher.SetBarModel((uint)p.BarModel);
                 if (p.BarModel != EModel.kModel_None)
                 {
@@ -188,7 +184,7 @@ namespace PellaRen
                 } // if (p.BarModel != EModel.kModel_None)
 
                 // Looks up the preset again when the bar branch was skipped. It is null only for
-                // the None model, which cannot occur after the assignment above.
+                // the None model.
                 if ((ap == null) && (p != null) && (p.PresetManager != null))
                 {
                     ap = p.PresetManager.GetPresetFromID(p.ActivePresetID);

@@ -37,8 +37,7 @@ namespace PellaRen
         public GamesManager GamesManager;
         public PresetManager PresetManager;
         /// <summary>
-        /// Starts as the diamond model, as the Advanced window handles only the shown models;
-        /// /loadparameters overwrites it.
+        /// Starts as the diamond model, as the Advanced window handles only the shown models.
         /// </summary>
         public EModel BarModel = EModel.kModel_Diamond;
 

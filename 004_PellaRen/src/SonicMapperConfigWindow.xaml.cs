@@ -365,9 +365,6 @@ namespace PellaRen
                             NhLauncher.SetSwitchEnhancerKey(nhConfigWindow.appParameters.SwitchEnhancerKey);
                             NhLauncher.SetActivateAudiodFilteringKey(nhConfigWindow.appParameters.ActivateAudiodFilteringKey);
 
-                            // Forces the diamond bar model before sending it, so the None branch
-                            // below is not taken on this path.
-                            nhConfigWindow.appParameters.BarModel = EModel.kModel_Diamond;
                             NhLauncher.SetBarModel((uint)nhConfigWindow.appParameters.BarModel);
                             if (nhConfigWindow.appParameters.BarModel != EModel.kModel_None)
                             {
