@@ -9,6 +9,11 @@ using Xunit;
 
 namespace Tests
 {
+    /// <summary>
+    /// One test swaps the shared settings store for a fake; tests of other parts that use the
+    /// store should join this collection.
+    /// </summary>
+    [Collection("NahimicSettingsStore")]
     public class PellaRenTests
     {
         static INSSetting Setting(ENahimicSetting id)
