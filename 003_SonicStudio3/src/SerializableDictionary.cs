@@ -52,6 +52,8 @@ public class SerializableDictionary<TKey, TValue>
          reader.MoveToContent();
       }
       reader.ReadEndElement();
+      // the wrapper element's own end tag
+      reader.ReadEndElement();
    }
 
    public void WriteXml(XmlWriter writer) {

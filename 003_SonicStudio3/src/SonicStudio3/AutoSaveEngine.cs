@@ -242,15 +242,24 @@ namespace SonicStudio3
             // thread until that work is done.
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
-                RogA roga = RogASaver.Save();
-                roga.Name = name;
-                roga.Date = date;
-                RogA.Serialize(roga, _uploadStream);
-                _uploadStream.Position = 0;
-                if (_uploadStream.Length > 0)
+                try
                 {
-                    _storage.Upload(_uploadStream, roga, UploadDelegate);
+                    RogA roga = RogASaver.Save();
+                    roga.Name = name;
+                    roga.Date = date;
+                    RogA.Serialize(roga, _uploadStream);
+                    _uploadStream.Position = 0;
+                    if (_uploadStream.Length > 0)
+                    {
+                        _storage.Upload(_uploadStream, roga, UploadDelegate);
+                        return;
+                    }
                 }
+                catch (Exception)
+                {
+                }
+                // Nothing was handed to the storage: a later save may run.
+                _uploadStream = null;
             }));
         }
 

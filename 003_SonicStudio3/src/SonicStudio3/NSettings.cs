@@ -62,12 +62,12 @@ namespace SonicStudio3
                 case TypeCode.UInt32:
                 case TypeCode.Int64:
                 case TypeCode.UInt64:
-                    nsSetting.SetLongSetting((int)audioSettingValue);
+                    nsSetting.SetLongSetting(Convert.ToInt32(audioSettingValue));
                     break;
                 case TypeCode.Single:
                 case TypeCode.Double:
                 case TypeCode.Decimal:
-                    nsSetting.SetFloatSetting((float)audioSettingValue);
+                    nsSetting.SetFloatSetting(Convert.ToSingle(audioSettingValue));
                     break;
                 case TypeCode.String:
                     nsSetting.SetStringSetting((string)audioSettingValue);

@@ -367,8 +367,8 @@ namespace SonicStudio3
                 DeviceRoutingProfile profile = new DeviceRoutingProfile(path);
                 // This is a substring match, so a short application name can match several
                 // profiles; the first one accepted wins.
-                bool isRequestedApplication = profile.FullPath.ToLower().Contains(applicationName.ToLower()) ||
-                                                profile.PackagePath.ToLower().Contains(applicationName.ToLower());
+                bool isRequestedApplication = profile.FullPath?.ToLower().Contains(applicationName.ToLower()) == true ||
+                                                profile.PackagePath?.ToLower().Contains(applicationName.ToLower()) == true;
                 bool blackListed = false;
 
                 //

@@ -57,13 +57,13 @@ namespace SonicStudio3
                 case System.TypeCode.UInt32:
                 case System.TypeCode.Int64:
                 case System.TypeCode.UInt64:
-                    nsSetting.SetLongSetting((int)audioSettingValue);
+                    nsSetting.SetLongSetting(Convert.ToInt32(audioSettingValue));
                     break;
 
                 case System.TypeCode.Double:
                 case System.TypeCode.Single:
                 case System.TypeCode.Decimal:
-                    nsSetting.SetFloatSetting((float)audioSettingValue);
+                    nsSetting.SetFloatSetting(Convert.ToSingle(audioSettingValue));
                     break;
 
                 case System.TypeCode.String:

@@ -68,11 +68,14 @@ namespace SonicStudio3.Storage
 
                 AppSettings.SonicStudioMode = (AppSettings.AppMode)rogA.AppCurrentMode;
                 AppSettings.DeviceRoutingState = rogA.DeviceRoutingEnabled;
+                // The mode and routing reach the settings engine and the data system as the tabs set them.
+                NahimicSettingsControl.s_NahimicSettings.SetUseGlobalProfile(AppSettings.SonicStudioMode == AppSettings.AppMode.Basic);
+                DeviceRoutingDataSystem.GlobalState = AppSettings.SonicStudioMode == AppSettings.AppMode.Advanced && rogA.DeviceRoutingEnabled;
 
                 //Realtek AEC - Need to set status before SetDeviceRoutingSettings() call to make it go thru properly.
                 IAECFx iAEC = AECFactory.getAECFXImpl();
                 AppSettings.AECState = rogA.RealtekAECEnabled;
-                iAEC.SetAECState(rogA.RealtekAECEnabled);
+                iAEC?.SetAECState(rogA.RealtekAECEnabled);
 
                 ((App)System.Windows.Application.Current).CloudStorage.AutoSaveEngine.State = rogA.AutoSaveEnabled;
                 ((App)System.Windows.Application.Current).CloudStorage.AutoSaveEngine.Interval = rogA.AutoSaveInterval;
