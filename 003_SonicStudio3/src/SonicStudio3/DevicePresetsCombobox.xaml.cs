@@ -480,19 +480,19 @@ namespace SonicStudio3
             FormFactor formFactor;
             if (audioDeviceType == AudioDeviceManager.EAudioDeviceType.Headphones)
             {
-                formFactor = FormFactor.Headphones;
+                formFactor = FormFactor.HEADPHONE;
             }
             else if (audioDeviceType == AudioDeviceManager.EAudioDeviceType.Speakers)
             {
-                formFactor = FormFactor.Speakers;
+                formFactor = FormFactor.SPEAKER;
             }
             else if (audioDeviceType == AudioDeviceManager.EAudioDeviceType.InternalSpeakers)
             {
-                formFactor = FormFactor.InternalSpeakers;
+                formFactor = FormFactor.INTERNAL_SPEAKER;
             }
             else
             {
-                formFactor = FormFactor.Speakers; // default value
+                formFactor = FormFactor.SPEAKER; // default value
             }
             return formFactor;
         }
