@@ -251,7 +251,7 @@ namespace SonicStudio3
 
             CheckDevicesCOMLib.CheckDevicesCOMClass checkDevices = new CheckDevicesCOMLib.CheckDevicesCOMClass();
             bool isCompatibleInBlackList = false;
-            checkDevices.IsDeviceValid(hwid, ref isCompatibleInBlackList);
+            checkDevices.IsDeviceValid(hwid, out isCompatibleInBlackList);
             bool isCompatibleType = type != EAudioDeviceType.SPDIF;
 
             return (isCompatibleInBlackList && isCompatibleType);

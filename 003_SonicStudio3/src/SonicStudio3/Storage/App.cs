@@ -578,8 +578,8 @@ namespace SonicStudio3.Storage
                 {
                     NSControlExpert.GetDevice(i, ref expertDevice);
                     expertDevice.OpenStore(out nsStore);
-                    expertDevice.GetName(ref name);
-                    expertDevice.GetId(ref deviceId);
+                    expertDevice.GetName(out name);
+                    expertDevice.GetId(out deviceId);
                 }
                 catch (Exception)
                 {
