@@ -8,7 +8,7 @@ namespace SonicRadar3
     /// <summary>
     /// Interaction logic for RenameSkinPopUp.xaml
     /// </summary>
-    public partial class RenameSkinPopUp : AutoCloseDialog, INotifyPropertyChanged
+    public partial class RenameSkinPopUp : SonicStudio3.AutoCloseDialog, INotifyPropertyChanged
     {
         public RenameSkinPopUp()
         {
@@ -87,7 +87,7 @@ namespace SonicRadar3
 
         public static readonly DependencyProperty SkinListProperty = DependencyProperty.Register(
             "SkinList",
-            typeof(Common.CObservableSortedSet<SkinInfo>),
+            typeof(IEnumerable<SkinInfo>),
             typeof(RenameSkinPopUp));
 
         private void OkButton_Click(object sender, RoutedEventArgs e)
