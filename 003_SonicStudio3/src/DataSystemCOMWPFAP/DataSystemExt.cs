@@ -45,7 +45,7 @@ namespace DataSystemCOMWPFAP
 				{
 					throw new InvalidOperationException("invalid parameter ! ");
 				}
-				_dataSystemEnum.OpenDataSystem(dsName, out _dataSystemStore);				
+				_dataSystemEnum.OpenDataSystem(dsName, ref _dataSystemStore);				
 				if((_dataSystemStore == null) )
 				{
 					throw new InvalidOperationException("invalid parameter ! ");				
