@@ -105,20 +105,20 @@ namespace PellaRen
 			//PositionOverlay
             SetSMThumbPosition(_parameters.Position);
 
-			//Shortcuts
-            _hideKey = _parameters.HideKey;
+			//Shortcuts (copies, so recording changes Parameters only on save)
+            _hideKey = (int[])_parameters.HideKey.Clone();
             HideShowKey.Text = KeysToString(_hideKey);
-            _opacityPlusKey = _parameters.OpacityPlusKey;
+            _opacityPlusKey = (int[])_parameters.OpacityPlusKey.Clone();
             RecordOpacityPlusKey.Text = KeysToString(_opacityPlusKey);
-            _opacityMinusKey = _parameters.OpacityMinusKey;
+            _opacityMinusKey = (int[])_parameters.OpacityMinusKey.Clone();
             RecordOpacityMinusKey.Text = KeysToString(_opacityMinusKey);
-            _switchOverlayPosKey = _parameters.SwitchOverlayPosKey;
+            _switchOverlayPosKey = (int[])_parameters.SwitchOverlayPosKey.Clone();
             SwitchOverlayPosKey.Text = KeysToString(_switchOverlayPosKey);
-            _adjustOverlaySizeKey = _parameters.AdjustOverlaySizeKey;
+            _adjustOverlaySizeKey = (int[])_parameters.AdjustOverlaySizeKey.Clone();
             AdjustOverlaySizeKey.Text = KeysToString(_adjustOverlaySizeKey);
-            _switchEnhancerKey = _parameters.SwitchEnhancerKey;
+            _switchEnhancerKey = (int[])_parameters.SwitchEnhancerKey.Clone();
             SwitchEnhancerKey.Text = KeysToString(_switchEnhancerKey);
-            _activateAudiodFilteringKey = _parameters.ActivateAudiodFilteringKey;
+            _activateAudiodFilteringKey = (int[])_parameters.ActivateAudiodFilteringKey.Clone();
             ActivateAudiodFilteringKey.Text = KeysToString(_activateAudiodFilteringKey);
             ResetHotkeysButton.Visibility = Visibility.Visible;
 
@@ -297,6 +297,7 @@ namespace PellaRen
             // outside. Otherwise the value would be written back to _opacity and sent to the
             // launcher again.
             _isOpacityBlind = true;
+            _opacity = opacity;
             OpacitySlider.Value = opacity * kPercent;
             _isOpacityBlind = false;
         }
@@ -556,6 +557,10 @@ namespace PellaRen
             {
                 NhLauncher.SetBarColor(preset.Enhancer4BarRGBColor);
             }
+            if (!_oldValueOfUseEnhancerColor)
+            {
+                NhLauncher.SetBarColor(_parameters.BarRGBColor);
+            }
         }
 
         /// <summary>
@@ -793,6 +798,9 @@ namespace PellaRen
 
         void MonochromaticColor_Checked(object sender, RoutedEventArgs e)
         {
+            _useEnhancerColor = false;
+            _parameters.UseEnhancerColor = _useEnhancerColor;
+            NhLauncher.SetBarColor(_barRGBColor);
         }
 
         void ColorPanel_Checked(object sender, RoutedEventArgs e)
@@ -840,12 +848,16 @@ namespace PellaRen
             {
                 MonochromaticColorRadioButton.IsChecked = true;
             }
+            else
+            {
+                NhLauncher.SetBarColor(_barRGBColor);
+            }
         }
 
         /// <summary>
         /// Builds display text from virtual-key codes and skips entries that are 0 or negative. The
-        /// separator is added for any slot after the first. For example, nonzero codes in slots 0
-        /// and 1 with zeros after them give "K0 + K1". An empty or all-zero array gives "".
+        /// separator goes between shown keys. For example, nonzero codes in slots 0 and 3 with zeros
+        /// between give "K0 + K3". An empty or all-zero array gives "".
         /// </summary>
         String KeysToString(int[] keys)
         {
@@ -854,7 +866,7 @@ namespace PellaRen
             {
                 if(keys[index] > 0)
                 {
-                    if(index > 0)
+                    if(keysText.Length > 0)
                     {  
                         keysText += " + ";
                     }
