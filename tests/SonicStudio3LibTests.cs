@@ -51,6 +51,18 @@ namespace Tests
         }
 
         [Fact]
+        public void SelectionSavedElsewhereIsRaised()
+        {
+            var specific = Path.Combine(_folder, "devices");
+            var watched = new DevicePresetSelectionXmlSource(Path.Combine(_folder, "generic.xml"), specific, "dev");
+            var raised = new System.Threading.ManualResetEventSlim();
+            watched.SelectionChanged += raised.Set;
+            new DevicePresetSelectionXmlSource(Path.Combine(_folder, "generic.xml"), specific, "dev").Save(new DevicePresetSelection());
+            Assert.True(raised.Wait(5000));
+            watched.SelectionChanged -= raised.Set;
+        }
+
+        [Fact]
         public void PresetIsSavedAndReadBack()
         {
             foreach (var file in Directory.GetFiles(ShippedPresets))

@@ -48,6 +48,8 @@ namespace DevicePresetsController
                 _selectionChanged += value;
                 if (_watchers == null)
                 {
+                    // The device's own file may come later: its folder is made to be watched.
+                    Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(_specificSelectionFilePath)));
                     _watchers = new[] { _genericSelectionFilePath, _specificSelectionFilePath }
                         .Where(path => Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(path))))
                         .Select(path => Watch(path))
