@@ -6,11 +6,14 @@ using System.Linq;
 using System.Xml;
 using SS3::AudioDeviceManager;
 using DevicePresetsController;
+using DataSystem;
+using LanguageManagerCOMLib;
 using NahimicSettingsControlExpertLib;
 using SS3::SonicStudio3;
 using SS3::SonicStudio3.Tools.NahimicSettings;
 using Xunit;
 using NS = NahimicSettingsControlLib;
+using Common;
 
 namespace Tests
 {
@@ -154,6 +157,112 @@ namespace Tests
         {
             var crypto = new Crypto("0123456789abcdefghijklmn", "01234567");
             Assert.Equal("secret", crypto.DecryptBase64(crypto.EncryptBase64("secret")));
+        }
+    
+        // SS-3: the profile enumeration stops at the first profile the callback accepts; a
+        // restore wipes the routing entries (SS-20).
+        [Fact]
+        public void ProfileEnumerationStopsAtTheFirstAcceptedProfile()
+        {
+            IStore profiles = DeviceRoutingDataSystem.GetProfilesStore();
+            IItem item = null;
+            profiles.CreateItem("Profile", ref item);
+            profiles.CreateItem("Profile", ref item);
+            var seen = new List<string>();
+            IItemEnumTargetCom target = DeviceRoutingProfileEnumerator.CreateEnumerator(path => { seen.Add(path); return path.Contains(".Profile["); });
+            Guid root = Guid.Empty;
+            profiles.EnumItems(ref target, EItemEnumDepth.ItemEnumDepth_All, ref root);
+
+            Assert.Equal(new[] { "DeviceRoutingDataSystem.Profiles.bGlobalState", "DeviceRoutingDataSystem.Profiles.Profile[0]" }, seen);
+            DeviceRoutingLoadSave.DeleteProfilesDataSystemStore();
+            profiles.GetStoreItem("Profile[0]", out item);
+            Assert.Null(item);
+        }
+
+        // SS-23: the driver's devices are listed with the equalizer devices first, then by name.
+        [Fact]
+        public void DriverDevicesListEqualizerDevicesFirst()
+        {
+            var control = new NSControlExpert();
+            int count;
+            control.GetDeviceCount(out count);
+            var devices = new CObservableSortedSet<NSDevice>();
+            for (int i = 0; i < count; i++)
+            {
+                INSDevice device = null;
+                control.GetDevice(i, ref device);
+                string name;
+                device.GetName(out name);
+                INSStore store;
+                device.OpenStore(out store);
+                INSSetting setting;
+                store.OpenSetting(ENahimicSetting.ESET_BOOL_EQPresetEnabled, out setting);
+                setting.SetBoolSetting(name == "SPEAKER");
+                devices.Add(new NSDevice(device));
+            }
+            Assert.Equal("SPEAKER", devices.First().Name);
+            var rest = devices.Skip(1).Select(d => d.Name).ToList();
+            Assert.Equal(rest.OrderBy(n => n, StringComparer.CurrentCulture), rest);
+        }
+
+        public class DictionaryHolder
+        {
+            public SS3::SerializableDictionary<string, int> Values;
+            public int After;
+        }
+
+        // Snapshot format: members after a dictionary are still read.
+        [Fact]
+        public void MembersAfterADictionaryAreRead()
+        {
+            var serializer = new System.Xml.Serialization.XmlSerializer(typeof(DictionaryHolder));
+            var holder = new DictionaryHolder { Values = new SS3::SerializableDictionary<string, int> { { "a", 1 } }, After = 7 };
+            var stream = new MemoryStream();
+            serializer.Serialize(stream, holder);
+            stream.Position = 0;
+            var back = (DictionaryHolder)serializer.Deserialize(stream);
+            Assert.Equal(1, back.Values["a"]);
+            Assert.Equal(7, back.After);
+        }
+
+        // SS-20: a restore takes any boxed number a snapshot holds.
+        [Fact]
+        public void BoxedNumbersOfOtherTypesAreRestored()
+        {
+            NS.INSStore store = null;
+            new NS.NSProfileClass("c", Guid.NewGuid(), true).OpenStore(ref store);
+            NSettings.Set(store, new List<AudioSetting>
+            {
+                new AudioSetting { Id = 1, Value = (short)5 },
+                new AudioSetting { Id = 2, Value = 1.5 }
+            });
+            NS.INSSetting setting;
+            int number;
+            store.OpenSetting((NS.ENahimicSetting)1, out setting);
+            setting.GetLongSetting(out number);
+            float value;
+            store.OpenSetting((NS.ENahimicSetting)2, out setting);
+            setting.GetFloatSetting(out value);
+            Assert.Equal(5, number);
+            Assert.Equal(1.5f, value);
+        }
+
+        // SS-17: every supported language names a culture, so its dictionary file can be found.
+        [Fact]
+        public void SupportedLanguagesHaveCultureCodes()
+        {
+            var manager = new LanguageManagerCOMClass();
+            int count;
+            manager.GetSupportedLanguagesCount(out count);
+            for (int i = 0; i < count; i++)
+            {
+                ILanguageInfo info = null;
+                manager.GetSupportedlanguage(i, ref info);
+                ENhLanguage language = ENhLanguage.EN;
+                info.GetType(ref language);
+                string code = new SS3::LanguageManager.Language(language).CodeName;
+                Assert.Equal(code, System.Globalization.CultureInfo.GetCultureInfo(code).Name, StringComparer.OrdinalIgnoreCase);
+            }
         }
     }
 }

@@ -135,7 +135,7 @@ namespace LanguageManager
                     FriendlyName = "العربية";
                     break;
                 case ENhLanguage.kNhLanguage_Czech:
-                    CodeName = "cs-CS";
+                    CodeName = "cs-CZ";
                     FriendlyName = "čeština";
                     break;
                 case ENhLanguage.kNhLanguage_Indonesian_Indonesia:
@@ -147,7 +147,7 @@ namespace LanguageManager
                     FriendlyName = "Thailand";
                     break;
                 case ENhLanguage.kNhLanguage_Vietnamese:
-                    CodeName = "vi-VI";
+                    CodeName = "vi-VN";
                     FriendlyName = "Việt nam";
                     break;
             }

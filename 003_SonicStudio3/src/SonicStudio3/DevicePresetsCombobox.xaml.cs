@@ -292,6 +292,8 @@ namespace SonicStudio3
                     }
                 }
                 var formFactor = AudioDeviceTypeToFormFactor(type);
+                // The selection and the driver device follow the type the list is made for.
+                _listedAudioDeviceType = type;
                 var presets = _presetEnumerator.GetDevicePresets(formFactor);
                 // Any failure leaves the previous preset list in place.
                 DevicePresets = GetSortedDevicePresets(presets);
@@ -327,7 +329,7 @@ namespace SonicStudio3
                 {
                     _nsDevice = NSDeviceSelector.SelectNSDevice(
                         NahimicSettingsWPFControls.NahimicSettingsControlExpert.s_NahimicSettings,
-                        AudioDeviceType,
+                        _listedAudioDeviceType,
                         AudioDevice.Hwid);
                 }
                 catch (System.Runtime.InteropServices.COMException)
@@ -382,7 +384,7 @@ namespace SonicStudio3
             try
             {
                 var selection = _selectionSource.Read();
-                var formFactor = AudioDeviceTypeToFormFactor(AudioDeviceType);
+                var formFactor = AudioDeviceTypeToFormFactor(_listedAudioDeviceType);
                 // If the read or lookup fails, selectedId stays Guid.Empty, which points at the
                 // empty-ID preset when one exists.
                 selectedId = selection[formFactor];
@@ -443,7 +445,7 @@ namespace SonicStudio3
                     selection = new DevicePresetSelection();
                 }
 
-                var formFactor = AudioDeviceTypeToFormFactor(AudioDeviceType);
+                var formFactor = AudioDeviceTypeToFormFactor(_listedAudioDeviceType);
                 selection[formFactor] = selectedDevicePresetId;
                 // The choice is saved before it is applied, so the selection persists even if
                 // applying it fails.
@@ -501,6 +503,7 @@ namespace SonicStudio3
         #region private fields
 
         private readonly IDevicePresetEnumerator _presetEnumerator;
+        private AudioDeviceManager.EAudioDeviceType _listedAudioDeviceType;
         private IDevicePresetSelectionSource _selectionSource;
         private List<DevicePreset> _presets;
         private Guid _currentPresetId;
