@@ -67,9 +67,13 @@ namespace SonicStudio3
             });
         }
 
+        /// <summary>
+        /// Drops the answer of a pending sign-in and ends the connection.
+        /// </summary>
         public void CancelLogin()
         {
             _loginCount++;
+            Logout();
         }
 
         public void Logout()
