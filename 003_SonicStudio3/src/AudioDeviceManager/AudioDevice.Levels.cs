@@ -13,6 +13,11 @@ namespace AudioDeviceManager
         public static readonly string ID_CONEXANT = "ven_14f1";
         public static readonly string ID_CONEXANToem = "ven_14f1";
 
+        int IControlChangeNotify.OnNotify(uint processId, IntPtr eventContext)
+        {
+            return OnNotify(processId);
+        }
+
         private static IAudioVolumeLevel GetVolumeLevel(IPart part)
         {
             if (part == null)

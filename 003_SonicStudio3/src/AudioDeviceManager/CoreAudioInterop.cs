@@ -93,6 +93,14 @@ namespace AudioDeviceManager
         [FieldOffset(8)] public uint uintVal;
         [FieldOffset(8)] public IntPtr pwszVal;
         [FieldOffset(8)] long hVal;
+        // The largest union member (a blob: count and pointer) sets the native size.
+        [FieldOffset(8)] Blob blobVal;
+
+        private struct Blob
+        {
+            public int cbSize;
+            public IntPtr pBlobData;
+        }
 
         public void Init(object value)
         {
@@ -235,7 +243,7 @@ namespace AudioDeviceManager
     [ComImport, Guid("a09513ed-c709-4d21-bd7b-5f34c47f3947"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IControlChangeNotify
     {
-        [PreserveSig] int OnNotify(uint processId, Guid eventContext);
+        [PreserveSig] int OnNotify(uint processId, IntPtr eventContext);
     }
 
     /// <summary>
