@@ -64,8 +64,9 @@ namespace AudioDeviceManager
     }
 
     /// <summary>
-    /// Endpoint property keys that NAudio does not name. The Nahimic keys live in the FX store of
-    /// the endpoint; the driver reads them under these ids.
+    /// Endpoint property keys that NAudio does not name. The APO-installed key is the one
+    /// AudioDevicesService reads; the ids of the driver's form factor override and device profile
+    /// keys (FX store) are not in the source and are given here in the same property set.
     /// </summary>
     public static class CustomPropertyKeys
     {
