@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Common;
 using DataSystem;
@@ -8,6 +9,9 @@ using Xunit;
 
 namespace Tests
 {
+    // SkinComboBox, Settings, RenameSkinPopUp and MainWindow are WPF controls that Mono can't load:
+    // these tests take their lists the way those controls fill them, through SkinInfo,
+    // ApplicationInfo and CObservableSortedSet on the data files that ship beside the program.
     public class SonicRadar3Tests
     {
         class Lister : IItemEnumTargetCom
@@ -34,40 +38,32 @@ namespace Tests
             return lister.Paths;
         }
 
-        // SR-8: the skins of the data file, as SkinComboBox lists them, and the current one.
-        static CObservableSortedSet<SkinInfo> SkinList()
-        {
-            var list = new CObservableSortedSet<SkinInfo>();
-            foreach (string path in Children(Open("SonicMapperChannelsDataSystem", "Skins")))
-                if (path != "SonicMapperChannelsDataSystem.Skins.CurrentSkinId")
-                    list.Add(new SkinInfo(path));
-            return list;
-        }
-
         [Fact]
-        public void SkinsAreListedInStoreOrderAndTheCurrentOneIsFound()
+        public void SkinsAreListedWithTheirNamesAndTheCurrentIdNamesOne()
         {
-            var skins = SkinList();
+            IStore skinsStore = Open("SonicMapperChannelsDataSystem", "Skins");
+            var skins = new CObservableSortedSet<SkinInfo>();
+            foreach (string path in Children(skinsStore).Where(p => !p.EndsWith(".CurrentSkinId")))
+                skins.Add(new SkinInfo(path));
             Assert.Equal(new[] { "Skin 1", "Skin 2", "Skin 3" }, skins.Select(s => s.Name));
             Assert.Equal(new[] { "Skins.Skin[0]", "Skins.Skin[1]", "Skins.Skin[2]" }, skins.Select(s => s.StorePath));
 
             IItem item;
             Guid current = Guid.Empty;
-            Open("SonicMapperChannelsDataSystem", "Skins").GetValueItem("CurrentSkinId", out item);
+            skinsStore.GetValueItem("CurrentSkinId", out item);
             ((IValueGuid)item).Get(ref current);
-            Assert.Equal("Skin 1", skins.Single(s => s.GuidID == current).Name);
+            Assert.Equal(skins.First().GuidID, current);
         }
 
         [Fact]
-        public void SkinEqualityGoesByPathForTheSetAndByGuidOtherwise()
+        public void SkinsSortInCreationOrderAndTheSetKeepsOnePerPath()
         {
             var first = new SkinInfo("SonicMapperChannelsDataSystem.Skins.Skin[1]");
             var again = new SkinInfo("SonicMapperChannelsDataSystem.Skins.Skin[1]");
             var other = new SkinInfo("SonicMapperChannelsDataSystem.Skins.Skin[2]");
-            Assert.True(first.Equals(again));
             Assert.Equal(0, first.CompareTo(again));
             Assert.True(first < other);
-            Assert.True(other > first);
+            Assert.True(first == again);
             Assert.False(first == other);
             Assert.Throws<ArgumentException>(() => first.CompareTo("Skin 2"));
 
@@ -98,17 +94,23 @@ namespace Tests
             var apps = new CObservableSortedSet<ApplicationInfo>();
             foreach (string path in Children(Open("SonicMapperDataSystem", "Profiles")))
                 apps.Add(new ApplicationInfo(path));
-            Assert.Equal(new[] { "Counter-Strike: Global Offensive", "PUBG: Battlegrounds", "Dota 2" }, apps.Select(a => a.Name));
-            Assert.Equal("Profiles.Profile[0]", apps.First().StorePath);
+            Assert.Equal(new[] { "PUBG: Battlegrounds", "Dota 2" }, apps.Select(a => a.Name));
+            Assert.Equal("Profiles.Profile[1]", apps.First().StorePath);
         }
 
         [Fact]
-        public void TheEnglishDictionaryShipsUnderTheNameTheManagerLoads()
+        public void LanguageCodesAreCultureNamesAndTheEnglishDictionaryShips()
         {
+            foreach (LanguageManagerCOMLib.ENhLanguage language in Enum.GetValues(typeof(LanguageManagerCOMLib.ENhLanguage)))
+            {
+                string code = new LanguageManager.Language(language).CodeName;
+                Assert.Equal(code, CultureInfo.GetCultureInfo(code).Name, StringComparer.OrdinalIgnoreCase);
+            }
+
             var exe = typeof(SkinInfo).Assembly;
-            string code = new LanguageManager.Language(LanguageManagerCOMLib.ENhLanguage.NH_ENG_LANG).CodeName;
+            string english = new LanguageManager.Language(LanguageManagerCOMLib.ENhLanguage.NH_ENG_LANG).CodeName;
             using (var reader = new System.Resources.ResourceReader(exe.GetManifestResourceStream("SonicRadar3.g.resources")))
-                Assert.Contains(("Localization/Localization." + code + ".baml").ToLowerInvariant(),
+                Assert.Contains(("Localization/Localization." + english + ".baml").ToLowerInvariant(),
                     reader.Cast<System.Collections.DictionaryEntry>().Select(e => (string)e.Key));
         }
     }

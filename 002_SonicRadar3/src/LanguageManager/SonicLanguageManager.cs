@@ -67,10 +67,10 @@ namespace LanguageManager
                 case LanguageManagerCOMLib.ENhLanguage.NH_TUR_LANG: CodeName = "tr-TR"; FriendlyName = "Türkçe"; break;
                 case LanguageManagerCOMLib.ENhLanguage.NH_UKR_LANG: CodeName = "uk-UA"; FriendlyName = "Українська"; break;
                 case LanguageManagerCOMLib.ENhLanguage.NH_ARA_LANG: CodeName = "ar-AE"; FriendlyName = "العربية"; break;
-                case LanguageManagerCOMLib.ENhLanguage.NH_CSY_LANG: CodeName = "cs-CS"; FriendlyName = "čeština"; break;
+                case LanguageManagerCOMLib.ENhLanguage.NH_CSY_LANG: CodeName = "cs-CZ"; FriendlyName = "čeština"; break;
                 case LanguageManagerCOMLib.ENhLanguage.NH_IND_LANG: CodeName = "id-ID"; FriendlyName = "Indonesia"; break;
                 case LanguageManagerCOMLib.ENhLanguage.NH_THA_LANG: CodeName = "th-TH"; FriendlyName = "Thailand"; break;
-                case LanguageManagerCOMLib.ENhLanguage.NH_VIE_LANG: CodeName = "vi-VI"; FriendlyName = "Việt nam"; break;
+                case LanguageManagerCOMLib.ENhLanguage.NH_VIE_LANG: CodeName = "vi-VN"; FriendlyName = "Việt nam"; break;
                 default: break;
             }
         }

@@ -33,8 +33,7 @@ namespace SonicRadar3
             if(runningInstances.Count() > 1)
             {
                 // Shutdown returns to this handler, so the remaining startup steps and the main
-                // window of StartupUri are skipped here.
-                StartupUri = null;
+                // window, shown at the end of this handler, are skipped here.
                 App.Current.Shutdown();
                 return;
             }
@@ -52,6 +51,8 @@ namespace SonicRadar3
 
             if (TextWarning ==  null)
                 WaitForLauncherExit();
+
+            new MainWindow().Show();
         }
 
         private void WaitForLauncherExit()
