@@ -9,9 +9,11 @@ using System.Windows;
 
 namespace NhBaseConfig
 {
+    /// <summary>
+    /// The code names no language: the launcher's value is handed on as it is.
+    /// </summary>
     public enum ELanguage
     {
-        English
     }
 
     /// <summary>
@@ -68,11 +70,6 @@ namespace NhBaseConfig
 
         public static ELanguage Language { get; private set; }
 
-        public static IList<string> LoadedResources
-        {
-            get { return s_loadedResources.AsReadOnly(); }
-        }
-
         public static void LoadResources(string resourceNamespace, string xamlFile)
         {
             string key = resourceNamespace + "/" + xamlFile;
@@ -90,7 +87,7 @@ namespace NhBaseConfig
 
     public static class NhLauncher
     {
-        public static ELanguage CurrentLanguage = ELanguage.English;
+        public static ELanguage CurrentLanguage;
         public static bool Loaded;
         public static double Opacity;
         public static Point Position;

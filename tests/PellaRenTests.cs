@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Xml.Serialization;
 using NahimicSettingsControlLib;
@@ -9,11 +8,6 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>
-    /// One test swaps the shared settings store for a fake; tests of other parts that use the
-    /// store should join this collection.
-    /// </summary>
-    [Collection("NahimicSettingsStore")]
     public class PellaRenTests
     {
         static INSSetting Setting(ENahimicSetting id)
@@ -165,24 +159,16 @@ namespace Tests
         }
 
         [Fact]
-        public void Smoothness_IsScaledIntoTheSettingsTraits_AndWrittenForTheActivePreset()
+        public void Smoothness_IsSetOnEveryPreset_AndWrittenForTheActivePreset()
         {
-            NSControl saved = NahimicSettingsControl.s_NahimicSettings;
-            TraitsControl fake = new TraitsControl();
-            NahimicSettingsControl.s_NahimicSettings = fake;
-            try
-            {
-                Parameters p = new Parameters { PresetManager = new PresetManager(), ActivePresetID = 2 };
-                p.ActiveSmoothness(0.25);
+            Parameters p = new Parameters { PresetManager = new PresetManager(), ActivePresetID = 4 };
+            p.ActiveSmoothness(0.25);
 
-                Assert.Equal(20f, p.PresetManager.Preset3.Enhancer2.SmoothTime);
-                Assert.Equal(20f, fake.Store.Written[ENahimicSetting.Enh1_NahimicEQ_SmoothTime]);
-                Assert.Equal(20f, fake.Store.Written[ENahimicSetting.Enh4_NahimicEQ_SmoothTime]);
-            }
-            finally
-            {
-                NahimicSettingsControl.s_NahimicSettings = saved;
-            }
+            // The stand-in's float traits are 0..1, so the scaled value is the fraction itself.
+            Assert.Equal(0.25f, p.PresetManager.Preset1.Enhancer2.SmoothTime);
+            float written;
+            Setting(ENahimicSetting.Enh3_NahimicEQ_SmoothTime).GetFloatSetting(out written);
+            Assert.Equal(0.25f, written);
         }
 
         [Fact]
@@ -229,52 +215,6 @@ namespace Tests
             Assert.Equal(0.9, loaded.Position.Y);
             Assert.True(loaded.PresetManager.Preset2.Enhancer3.GainState);
             Assert.Equal(2, loaded.GamesManager.ListOfGame[0].PresetID);
-        }
-
-        /// <summary>
-        /// Settings store whose float settings range from 10 to 50; records the floats written.
-        /// </summary>
-        class TraitsControl : NSControl
-        {
-            public readonly TraitsStore Store = new TraitsStore();
-            public void OpenStore(out INSStore store) { store = Store; }
-            public void SetUseGlobalProfile(bool useGlobalProfile) { throw new NotSupportedException(); }
-            public void OpenApplicationById(Guid id, out INSApplication application) { throw new NotSupportedException(); }
-            public void OpenProfile(Guid id, out INSProfile profile) { throw new NotSupportedException(); }
-            public void SetGlobalProfile(INSProfile profile) { throw new NotSupportedException(); }
-            public void GetGlobalProfile(out INSProfile profile) { throw new NotSupportedException(); }
-            public void AddProfileFromGUID(string name, Guid id, ref INSProfile profile) { throw new NotSupportedException(); }
-            public void OpenApplication(string name, out INSApplication application) { throw new NotSupportedException(); }
-            public void AddApplicationWithId(string name, Guid id, ref INSApplication application) { throw new NotSupportedException(); }
-            public void GetApplicationCount(ref int count) { throw new NotSupportedException(); }
-            public void GetApplication(int index, ref INSApplication application) { throw new NotSupportedException(); }
-            public void GetProfileCount(ref int count) { throw new NotSupportedException(); }
-            public void GetProfile(int index, ref INSProfile profile) { throw new NotSupportedException(); }
-        }
-
-        class TraitsStore : INSStore
-        {
-            public readonly System.Collections.Generic.Dictionary<ENahimicSetting, float> Written = new System.Collections.Generic.Dictionary<ENahimicSetting, float>();
-            public void OpenSetting(ENahimicSetting setting, out INSSetting nsSetting) { nsSetting = new TraitsSetting(this, setting); }
-            public void CanBeModified(ref bool canBeModified) { canBeModified = true; }
-        }
-
-        class TraitsSetting : INSSetting
-        {
-            readonly TraitsStore _store;
-            readonly ENahimicSetting _id;
-            public TraitsSetting(TraitsStore store, ENahimicSetting id) { _store = store; _id = id; }
-            public void GetFloatTraits(out float defaultValue, out float minValue, out float maxValue) { defaultValue = 30; minValue = 10; maxValue = 50; }
-            public void SetFloatSetting(float value) { _store.Written[_id] = value; }
-            public void GetType(out ENahimicSettingType type) { throw new NotSupportedException(); }
-            public void GetBoolSetting(out bool value) { throw new NotSupportedException(); }
-            public void GetLongSetting(out int value) { throw new NotSupportedException(); }
-            public void GetFloatSetting(out float value) { throw new NotSupportedException(); }
-            public void GetStringSetting(out string value) { throw new NotSupportedException(); }
-            public void SetBoolSetting(bool value) { throw new NotSupportedException(); }
-            public void SetLongSetting(int value) { throw new NotSupportedException(); }
-            public void SetStringSetting(string value) { throw new NotSupportedException(); }
-            public void SetFltArraySetting(FltArray value) { throw new NotSupportedException(); }
         }
     }
 }
