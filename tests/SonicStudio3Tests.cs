@@ -141,14 +141,19 @@ namespace Tests
             Assert.Equal(-3f, gain.Value);
         }
 
-        // SS-1, SS-2: the routing switch is kept in the driver's data system.
+        // SS-1, SS-2: the routing switch reaches the driver's data system.
         [Fact]
-        public void RoutingSwitchIsKeptInTheDataSystem()
+        public void RoutingSwitchReachesTheDataSystem()
         {
             DeviceRoutingDataSystem.GlobalState = true;
-            Assert.True(DeviceRoutingDataSystem.GlobalState);
+            IStore dataSystem = null;
+            new DataSystemEnumeratorClass().OpenDataSystem("DeviceRoutingDataSystem", ref dataSystem);
+            IItem item;
+            dataSystem.GetValueItem("Profiles.bGlobalState", out item);
+            bool state;
+            ((IValueBool)item).Get(out state);
             DeviceRoutingDataSystem.GlobalState = false;
-            Assert.False(DeviceRoutingDataSystem.GlobalState);
+            Assert.True(state);
         }
 
         // SS-18: the saved password survives its encryption with a key of the required length.
@@ -183,22 +188,17 @@ namespace Tests
         [Fact]
         public void DriverDevicesListEqualizerDevicesFirst()
         {
-            var control = new NSControlExpert();
-            int count;
-            control.GetDeviceCount(out count);
+            INSDevice speaker = NSDeviceSelector.SelectNSDevice(new NSControlExpert(), EAudioDeviceType.Speakers, null);
+            INSStore store;
+            speaker.OpenStore(out store);
+            INSSetting setting;
+            store.OpenSetting(ENahimicSetting.ESET_BOOL_EQPresetEnabled, out setting);
+            setting.SetBoolSetting(true);
+            NSDeviceList.Instance.GetDeviceList();
             var devices = new CObservableSortedSet<NSDevice>();
-            for (int i = 0; i < count; i++)
+            for (int i = 0; i < NSDeviceList.Instance.Count; i++)
             {
-                INSDevice device = null;
-                control.GetDevice(i, ref device);
-                string name;
-                device.GetName(out name);
-                INSStore store;
-                device.OpenStore(out store);
-                INSSetting setting;
-                store.OpenSetting(ENahimicSetting.ESET_BOOL_EQPresetEnabled, out setting);
-                setting.SetBoolSetting(name == "SPEAKER");
-                devices.Add(new NSDevice(device));
+                devices.Add(NSDeviceList.Instance[i]);
             }
             Assert.Equal("SPEAKER", devices.First().Name);
             var rest = devices.Skip(1).Select(d => d.Name).ToList();

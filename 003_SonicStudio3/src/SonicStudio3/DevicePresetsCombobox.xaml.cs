@@ -292,7 +292,7 @@ namespace SonicStudio3
                     }
                 }
                 var formFactor = AudioDeviceTypeToFormFactor(type);
-                // The selection and the driver device follow the type the list is made for.
+                // The selection follows the type the list is made for.
                 _listedAudioDeviceType = type;
                 var presets = _presetEnumerator.GetDevicePresets(formFactor);
                 // Any failure leaves the previous preset list in place.
@@ -329,7 +329,7 @@ namespace SonicStudio3
                 {
                     _nsDevice = NSDeviceSelector.SelectNSDevice(
                         NahimicSettingsWPFControls.NahimicSettingsControlExpert.s_NahimicSettings,
-                        _listedAudioDeviceType,
+                        AudioDeviceType,
                         AudioDevice.Hwid);
                 }
                 catch (System.Runtime.InteropServices.COMException)

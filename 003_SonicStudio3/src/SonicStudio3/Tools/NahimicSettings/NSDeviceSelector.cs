@@ -23,18 +23,15 @@ namespace SonicStudio3.Tools.NahimicSettings
             {
                 INSDevice device = null;
                 controlExpert.GetDevice(index, ref device);
-                string deviceHwid;
-                device.GetHWID(out deviceHwid);
-                ENahimicFormFactorOverride deviceFormFactor;
-                device.GetFormFactor(out deviceFormFactor);
-                if (!string.IsNullOrEmpty(deviceHwid))
+                NSDevice nsDevice = new NSDevice(device);
+                if (!string.IsNullOrEmpty(nsDevice.HWID))
                 {
-                    if (hwid != null && hwid.ToUpper().Contains(deviceHwid.ToUpper()))
+                    if (hwid != null && hwid.ToUpper().Contains(nsDevice.HWID.ToUpper()))
                     {
                         return device;
                     }
                 }
-                else if (generic == null && deviceFormFactor == formFactor)
+                else if (generic == null && nsDevice.ENSFormFactor == formFactor)
                 {
                     generic = device;
                 }
