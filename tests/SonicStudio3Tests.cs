@@ -121,6 +121,13 @@ namespace Tests
             Assert.Equal(6f, value);
         }
 
+        // SS-9: an endpoint whose hardware id cannot be read gets its own form factor's presets (B7).
+        [Fact]
+        public void UnreadableHardwareIdIsNotEqCompatible()
+        {
+            Assert.False(AudioDevicesService.IsAudioDeviceCompatibleWithEq(null));
+        }
+
         // SS-10: a custom EQ change of the device is saved into the preset's file.
         [Fact]
         public void CustomEqChangeIsSavedIntoThePreset()
