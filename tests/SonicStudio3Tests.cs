@@ -99,6 +99,15 @@ namespace Tests
             Assert.True(state);
         }
 
+        static INSSetting DeviceSetting(INSDevice device, ENahimicSetting id)
+        {
+            INSStore store;
+            device.OpenStore(out store);
+            INSSetting setting;
+            store.OpenSetting(id, out setting);
+            return setting;
+        }
+
         // SS-9: a chosen preset reaches the driver device of the endpoint's form factor.
         [Fact]
         public void ChosenPresetReachesTheDeviceOfTheEndpoint()
@@ -112,12 +121,8 @@ namespace Tests
             preset.EQGains.Add(new DevicePresetGain { Setting = 11, Value = 6f });
             new NSDevicePresetMediator().ApplySettingsToNSDevice(device, preset);
 
-            INSStore store;
-            device.OpenStore(out store);
-            INSSetting setting;
-            store.OpenSetting((ENahimicSetting)11, out setting);
             float value;
-            setting.GetFloatSetting(out value);
+            DeviceSetting(device, (ENahimicSetting)11).GetFloatSetting(out value);
             Assert.Equal(6f, value);
         }
 
@@ -133,11 +138,7 @@ namespace Tests
         public void CustomEqChangeIsSavedIntoThePreset()
         {
             INSDevice device = NSDeviceSelector.SelectNSDevice(new NSControlExpert(), EAudioDeviceType.Speakers, null);
-            INSStore store;
-            device.OpenStore(out store);
-            INSSetting setting;
-            store.OpenSetting((ENahimicSetting)12, out setting);
-            setting.SetFloatSetting(-3f);
+            DeviceSetting(device, (ENahimicSetting)12).SetFloatSetting(-3f);
             var source = new DevicePresetFileSource(Path.Combine(_folder, "custom.xml"));
             source.Save(new DevicePreset { Name = "Custom", IsEditable = true });
 
@@ -196,11 +197,7 @@ namespace Tests
         public void DriverDevicesListEqualizerDevicesFirst()
         {
             INSDevice speaker = NSDeviceSelector.SelectNSDevice(new NSControlExpert(), EAudioDeviceType.Speakers, null);
-            INSStore store;
-            speaker.OpenStore(out store);
-            INSSetting setting;
-            store.OpenSetting(ENahimicSetting.ESET_BOOL_EQPresetEnabled, out setting);
-            setting.SetBoolSetting(true);
+            DeviceSetting(speaker, ENahimicSetting.ESET_BOOL_EQPresetEnabled).SetBoolSetting(true);
             NSDeviceList.Instance.GetDeviceList();
             var devices = new CObservableSortedSet<NSDevice>();
             for (int i = 0; i < NSDeviceList.Instance.Count; i++)
