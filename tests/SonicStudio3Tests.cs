@@ -99,6 +99,15 @@ namespace Tests
             Assert.True(state);
         }
 
+        static INSSetting DeviceSetting(INSDevice device, ENahimicSetting id)
+        {
+            INSStore store;
+            device.OpenStore(out store);
+            INSSetting setting;
+            store.OpenSetting(id, out setting);
+            return setting;
+        }
+
         // SS-9: a chosen preset reaches the driver device of the endpoint's form factor.
         [Fact]
         public void ChosenPresetReachesTheDeviceOfTheEndpoint()
@@ -112,13 +121,16 @@ namespace Tests
             preset.EQGains.Add(new DevicePresetGain { Setting = 11, Value = 6f });
             new NSDevicePresetMediator().ApplySettingsToNSDevice(device, preset);
 
-            INSStore store;
-            device.OpenStore(out store);
-            INSSetting setting;
-            store.OpenSetting((ENahimicSetting)11, out setting);
             float value;
-            setting.GetFloatSetting(out value);
+            DeviceSetting(device, (ENahimicSetting)11).GetFloatSetting(out value);
             Assert.Equal(6f, value);
+        }
+
+        // SS-9: an endpoint whose hardware id cannot be read gets its own form factor's presets (B7).
+        [Fact]
+        public void UnreadableHardwareIdIsNotEqCompatible()
+        {
+            Assert.False(AudioDevicesService.IsAudioDeviceCompatibleWithEq(null));
         }
 
         // SS-10: a custom EQ change of the device is saved into the preset's file.
@@ -126,11 +138,7 @@ namespace Tests
         public void CustomEqChangeIsSavedIntoThePreset()
         {
             INSDevice device = NSDeviceSelector.SelectNSDevice(new NSControlExpert(), EAudioDeviceType.Speakers, null);
-            INSStore store;
-            device.OpenStore(out store);
-            INSSetting setting;
-            store.OpenSetting((ENahimicSetting)12, out setting);
-            setting.SetFloatSetting(-3f);
+            DeviceSetting(device, (ENahimicSetting)12).SetFloatSetting(-3f);
             var source = new DevicePresetFileSource(Path.Combine(_folder, "custom.xml"));
             source.Save(new DevicePreset { Name = "Custom", IsEditable = true });
 
@@ -141,14 +149,19 @@ namespace Tests
             Assert.Equal(-3f, gain.Value);
         }
 
-        // SS-1, SS-2: the routing switch is kept in the driver's data system.
+        // SS-1, SS-2: the routing switch reaches the driver's data system.
         [Fact]
-        public void RoutingSwitchIsKeptInTheDataSystem()
+        public void RoutingSwitchReachesTheDataSystem()
         {
             DeviceRoutingDataSystem.GlobalState = true;
-            Assert.True(DeviceRoutingDataSystem.GlobalState);
+            IStore dataSystem = null;
+            new DataSystemEnumeratorClass().OpenDataSystem("DeviceRoutingDataSystem", ref dataSystem);
+            IItem item;
+            dataSystem.GetValueItem("Profiles.bGlobalState", out item);
+            bool state;
+            ((IValueBool)item).Get(out state);
             DeviceRoutingDataSystem.GlobalState = false;
-            Assert.False(DeviceRoutingDataSystem.GlobalState);
+            Assert.True(state);
         }
 
         // SS-18: the saved password survives its encryption with a key of the required length.
@@ -183,22 +196,13 @@ namespace Tests
         [Fact]
         public void DriverDevicesListEqualizerDevicesFirst()
         {
-            var control = new NSControlExpert();
-            int count;
-            control.GetDeviceCount(out count);
+            INSDevice speaker = NSDeviceSelector.SelectNSDevice(new NSControlExpert(), EAudioDeviceType.Speakers, null);
+            DeviceSetting(speaker, ENahimicSetting.ESET_BOOL_EQPresetEnabled).SetBoolSetting(true);
+            NSDeviceList.Instance.GetDeviceList();
             var devices = new CObservableSortedSet<NSDevice>();
-            for (int i = 0; i < count; i++)
+            for (int i = 0; i < NSDeviceList.Instance.Count; i++)
             {
-                INSDevice device = null;
-                control.GetDevice(i, ref device);
-                string name;
-                device.GetName(out name);
-                INSStore store;
-                device.OpenStore(out store);
-                INSSetting setting;
-                store.OpenSetting(ENahimicSetting.ESET_BOOL_EQPresetEnabled, out setting);
-                setting.SetBoolSetting(name == "SPEAKER");
-                devices.Add(new NSDevice(device));
+                devices.Add(NSDeviceList.Instance[i]);
             }
             Assert.Equal("SPEAKER", devices.First().Name);
             var rest = devices.Skip(1).Select(d => d.Name).ToList();
