@@ -167,10 +167,12 @@ namespace NahimicSettingsControlExpertLib
             }
         }
 
-        private class Setting : INSSetting
+        /// <summary>
+        /// A setting kept as the settings store stand-in keeps one, seen through this library's
+        /// interface, with its id as name.
+        /// </summary>
+        private class Setting : NahimicSettingsControlLib.NSSettingClass, INSSetting
         {
-            private object _value;
-
             public ENahimicSetting Id { get; private set; }
 
             public Setting(ENahimicSetting id)
@@ -180,36 +182,12 @@ namespace NahimicSettingsControlExpertLib
 
             public void GetType(out ENahimicSettingType type)
             {
-                if (_value is bool) type = ENahimicSettingType.EST_BOOL;
-                else if (_value is int) type = ENahimicSettingType.EST_LONG;
-                else if (_value is float) type = ENahimicSettingType.EST_FLOAT;
-                else if (_value is string) type = ENahimicSettingType.EST_STRING;
-                else throw new COMException("Setting " + Id + " has no value");
+                NahimicSettingsControlLib.ENahimicSettingType storeType;
+                base.GetType(out storeType);
+                type = (ENahimicSettingType)(int)storeType;
             }
 
             public void GetName(out string name) { name = Id.ToString(); }
-            public void GetBoolSetting(out bool value) { value = Get<bool>(); }
-            public void GetLongSetting(out int value) { value = Get<int>(); }
-            public void GetFloatSetting(out float value) { value = Get<float>(); }
-            public void GetStringSetting(out string value) { value = Get<string>(); }
-            public void SetBoolSetting(bool value) { Set(value); }
-            public void SetLongSetting(int value) { Set(value); }
-            public void SetFloatSetting(float value) { Set(value); }
-            public void SetStringSetting(string value) { Set(value); }
-
-            private T Get<T>()
-            {
-                return _value == null ? default(T) : (T)_value;
-            }
-
-            private void Set(object value)
-            {
-                if (_value != null && _value.GetType() != value.GetType())
-                {
-                    throw new COMException("Setting " + Id + " is of type " + _value.GetType().Name);
-                }
-                _value = value;
-            }
         }
     }
 }

@@ -11,7 +11,8 @@ namespace AudioDeviceManager
     {
         public static readonly string ID_REALTEK = "ven_10ec";
         public static readonly string ID_CONEXANT = "ven_14f1";
-        public static readonly string ID_CONEXANToem = "ven_14f1";
+        // PLACEHOLDER: the OEM id is not in the source; it repeats the vendor id, so it adds no match.
+        public static readonly string ID_CONEXANToem = ID_CONEXANT;
 
         int IControlChangeNotify.OnNotify(uint processId, IntPtr eventContext)
         {

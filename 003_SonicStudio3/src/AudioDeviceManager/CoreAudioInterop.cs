@@ -65,8 +65,9 @@ namespace AudioDeviceManager
 
     /// <summary>
     /// Endpoint property keys that NAudio does not name. The APO-installed key is the one
-    /// AudioDevicesService reads; the ids of the driver's form factor override and device profile
-    /// keys (FX store) are not in the source and are given here in the same property set.
+    /// AudioDevicesService reads. PLACEHOLDERS: the driver's form factor override and device
+    /// profile keys (FX store) are not in the source; Guid.Empty stands for their set, so they
+    /// are never found and read as unset.
     /// </summary>
     public static class CustomPropertyKeys
     {
@@ -75,10 +76,10 @@ namespace AudioDeviceManager
         public static readonly PropertyKey PKEY_DeviceHardwareId = new PropertyKey(new Guid("b3f8fa53-0004-438e-9003-51a46e139bfc"), 2);
         public static readonly PropertyKey PKEY_AudioEngine_FilterName = new PropertyKey(new Guid("83da6326-97a6-4088-9453-a1923f573b29"), 3);
         public static readonly PropertyKey PKEY_IsAPOInstalled = new PropertyKey(new Guid("d04e05a6-594b-4fb6-a80d-01af5eed7d1d"), 1);
-        public static readonly PropertyKey PKEY_NahimicFormFactor = new PropertyKey(new Guid("d04e05a6-594b-4fb6-a80d-01af5eed7d1d"), 2);
-        public static readonly PropertyKey PKEY_NahimicDeviceProfileHpId = new PropertyKey(new Guid("d04e05a6-594b-4fb6-a80d-01af5eed7d1d"), 3);
-        public static readonly PropertyKey PKEY_NahimicDeviceProfileSpkId = new PropertyKey(new Guid("d04e05a6-594b-4fb6-a80d-01af5eed7d1d"), 4);
-        public static readonly PropertyKey PKEY_NahimicDeviceProfileInternalSpkId = new PropertyKey(new Guid("d04e05a6-594b-4fb6-a80d-01af5eed7d1d"), 5);
+        public static readonly PropertyKey PKEY_NahimicFormFactor = new PropertyKey(Guid.Empty, 1);
+        public static readonly PropertyKey PKEY_NahimicDeviceProfileHpId = new PropertyKey(Guid.Empty, 2);
+        public static readonly PropertyKey PKEY_NahimicDeviceProfileSpkId = new PropertyKey(Guid.Empty, 3);
+        public static readonly PropertyKey PKEY_NahimicDeviceProfileInternalSpkId = new PropertyKey(Guid.Empty, 4);
     }
 
     /// <summary>
@@ -256,8 +257,9 @@ namespace AudioDeviceManager
     }
 
     /// <summary>
-    /// Topology calls in the form the callers use. NAudio 1.10 wraps the connector and keeps its
-    /// COM interface internal, so the raw connector is taken from the wrapper.
+    /// Topology calls in the form the callers use. NAudio 1.10's public Connector gives no way to
+    /// the part behind it (IPart, jack description), so the raw connector is read from the wrapper's
+    /// private field (NAudio is pinned to 1.10.0).
     /// </summary>
     public static class DeviceTopologyExtensions
     {

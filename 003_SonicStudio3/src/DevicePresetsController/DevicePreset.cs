@@ -41,9 +41,5 @@ namespace DevicePresetsController
 
         [XmlAttribute]
         public float Value;
-
-        public DevicePresetGain()
-        {
-        }
     }
 }

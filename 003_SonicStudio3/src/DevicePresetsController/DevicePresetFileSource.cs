@@ -10,18 +10,18 @@ namespace DevicePresetsController
     {
         private static readonly XmlSerializer s_serializer = new XmlSerializer(typeof(DevicePreset));
 
-        public string FilePath { get; private set; }
+        private readonly string _filePath;
 
         public DevicePresetFileSource(string filePath)
         {
-            FilePath = filePath;
+            _filePath = filePath;
         }
 
         public DevicePreset Read()
         {
             try
             {
-                using (var stream = File.OpenRead(FilePath))
+                using (var stream = File.OpenRead(_filePath))
                 {
                     return (DevicePreset)s_serializer.Deserialize(stream);
                 }
@@ -34,7 +34,7 @@ namespace DevicePresetsController
 
         public void Save(DevicePreset devicePreset)
         {
-            using (var stream = File.Create(FilePath))
+            using (var stream = File.Create(_filePath))
             {
                 s_serializer.Serialize(stream, devicePreset);
             }

@@ -11,10 +11,6 @@ namespace DevicePresetsController
     {
         private readonly Dictionary<FormFactor, Guid> _presetIds = new Dictionary<FormFactor, Guid>();
 
-        public DevicePresetSelection()
-        {
-        }
-
         public Guid this[FormFactor formFactor]
         {
             get

@@ -1,15 +1,13 @@
 using System;
-using NahimicSettingsControlLib;
 
 namespace NahimicSettingsWPFControls
 {
     /// <summary>
-    /// Told by NahimicSettingsControl.s_NahimicSettingsObserverHandler of changes in the settings store.
+    /// Told by NahimicSettingsControl.s_NahimicSettingsObserverHandler of applications the settings
+    /// store gains.
     /// </summary>
     public interface INahimicSettingsObserver
     {
-        void SettingChanged(ENahimicSetting eSetting, Guid? appId, Guid? profileId);
-        void StreamListChanged();
         void ApplicationAdded(Guid appId);
     }
 }

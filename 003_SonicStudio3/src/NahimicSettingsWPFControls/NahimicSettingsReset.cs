@@ -15,7 +15,6 @@ namespace NahimicSettingsWPFControls
         {
             NSettingList = new List<NahimicSettingEntry>();
             Background = Brushes.Transparent;
-            Cursor = Cursors.Hand;
             MouseUp += NahimicSettingsReset_MouseUp;
         }
 

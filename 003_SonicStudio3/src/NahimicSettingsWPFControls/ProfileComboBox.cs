@@ -75,23 +75,17 @@ namespace NahimicSettingsWPFControls
                 profiles.Add(new NSProfile(profile));
             }
 
+            // ApplicationItem shows only applications the store opened (DeviceRoutingProfile).
             INSProfile current = null;
-            try
+            if (string.IsNullOrEmpty(ApplicationName))
             {
-                if (string.IsNullOrEmpty(ApplicationName))
-                {
-                    Control.GetGlobalProfile(out current);
-                }
-                else
-                {
-                    INSApplication application;
-                    Control.OpenApplication(ApplicationName, out application);
-                    application.GetProfile(ref current);
-                }
+                Control.GetGlobalProfile(out current);
             }
-            catch (System.Runtime.InteropServices.COMException)
+            else
             {
-                // An application the store does not know has no profile to show.
+                INSApplication application;
+                Control.OpenApplication(ApplicationName, out application);
+                application.GetProfile(ref current);
             }
             Guid currentId = Guid.Empty;
             if (current != null)
