@@ -25,7 +25,7 @@ namespace AsusWebStorage
 
         public static readonly RequestError None = new RequestError(Type.None);
 
-        public Type Kind { get; private set; }
+        private Type Kind { get; set; }
 
         public RequestError(Type kind)
         {
@@ -73,16 +73,6 @@ namespace AsusWebStorage
         public Client(string folderPath)
         {
             _folderPath = folderPath;
-        }
-
-        public bool IsLoggedIn
-        {
-            get { return _userID != null; }
-        }
-
-        public string UserID
-        {
-            get { return _userID; }
         }
 
         public RequestStatus Login(string userID, string password, Action<RequestError, string> loginReturned)
