@@ -125,8 +125,7 @@ namespace NahimicSettingsControlExpertLib
         }
 
         /// <summary>
-        /// Settings by id, in the order they were first opened; a setting takes the type of the
-        /// first value written to it.
+        /// Settings by id, in the order they were first opened.
         /// </summary>
         private class Store : INSStore
         {
