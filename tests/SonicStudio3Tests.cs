@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Xml;
 using SS3::AudioDeviceManager;
 using DevicePresetsController;
@@ -10,6 +11,7 @@ using DataSystem;
 using LanguageManagerCOMLib;
 using NahimicSettingsControlExpertLib;
 using SS3::SonicStudio3;
+using SS3::SonicStudio3.Storage;
 using SS3::SonicStudio3.Tools.NahimicSettings;
 using Xunit;
 using NS = NahimicSettingsControlLib;
@@ -70,33 +72,55 @@ namespace Tests
             Assert.Equal("a.exe", back.ProfileSwitcherData["Game"].GetAttribute("Exe"));
         }
 
-        // SS-20: the settings a snapshot takes from a profile are written back into a profile.
-        [Fact]
-        public void ProfileSettingsComeBackFromASnapshot()
+        static void Step(Type type, string name, params object[] args)
         {
-            NS.INSStore source = null, target = null;
-            new NS.NSProfileClass("a", Guid.NewGuid(), true).OpenStore(ref source);
-            new NS.NSProfileClass("b", Guid.NewGuid(), true).OpenStore(ref target);
+            type.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
+        }
+
+        // SS-19, SS-20: what the saver takes from the stores comes back into them through the
+        // snapshot file. RogASaver.Save and RogALoader.Load also read SonicStudio (a UserControl)
+        // and App (an Application), which Mono can't load: their store steps are called in turn.
+        [Fact]
+        public void LoaderPutsBackWhatTheSaverTook()
+        {
+            var control = new NS.NSControlClass();
+            NS.INSProfile profile = null;
+            control.AddProfileFromGUID("Mine", Guid.NewGuid(), ref profile);
+            NS.INSStore store = null;
+            profile.OpenStore(ref store);
             NS.INSSetting setting;
-            source.OpenSetting(NS.ENahimicSetting.NSMASTERVOLUMEOFFSETFROMEQ_SOFT, out setting);
+            store.OpenSetting(NS.ENahimicSetting.NSMASTERVOLUMEOFFSETFROMEQ_SOFT, out setting);
             setting.SetFloatSetting(-4.5f);
-            source.OpenSetting((NS.ENahimicSetting)303, out setting);
-            setting.SetBoolSetting(true);
+            NS.INSApplication app = null;
+            control.AddApplicationWithId(Guid.NewGuid() + ".exe", Guid.NewGuid(), ref app);
+            app.SetProfile(profile);
+            INSDevice device = null;
+            new NSControlExpert().GetDevice(0, ref device);
+            INSStore deviceStore;
+            device.OpenStore(out deviceStore);
+            INSSetting deviceSetting;
+            deviceStore.OpenSetting((ENahimicSetting)21, out deviceSetting);
+            deviceSetting.SetFloatSetting(2f);
 
             var roga = new RogA();
-            var profile = new AudioProfile { AudioSettings = new List<AudioSetting>() };
-            NSettings.Get(source, profile.AudioSettings, DataModel.ProfileSettings);
-            roga.AudioProfiles.Add(profile);
-            NSettings.Set(target, RoundTrip(roga, "r").AudioProfiles[0].AudioSettings);
+            Step(typeof(RogASaver), "GetProfilesSettings", DataModel.ProfileSettings, roga);
+            Step(typeof(RogASaver), "GetApplications", roga);
+            Step(typeof(RogASaver), "GetDevicesSettings", roga);
+            setting.SetFloatSetting(0f);
+            app.SetProfile(null);
+            deviceSetting.SetFloatSetting(0f);
+            RogA back = RoundTrip(roga, "r");
+            Step(typeof(RogALoader), "SetProfilesSettings", back);
+            Step(typeof(RogALoader), "SetApplications", back);
+            Step(typeof(RogALoader), "SetDevicesSettings", back);
 
-            float value;
-            target.OpenSetting(NS.ENahimicSetting.NSMASTERVOLUMEOFFSETFROMEQ_SOFT, out setting);
+            float value, deviceValue;
             setting.GetFloatSetting(out value);
-            Assert.Equal(-4.5f, value);
-            bool state;
-            target.OpenSetting((NS.ENahimicSetting)303, out setting);
-            setting.GetBoolSetting(out state);
-            Assert.True(state);
+            deviceSetting.GetFloatSetting(out deviceValue);
+            NS.INSProfile appProfile = null;
+            app.GetProfile(ref appProfile);
+            Assert.Equal(new[] { -4.5f, 2f }, new[] { value, deviceValue });
+            Assert.Same(profile, appProfile);
         }
 
         // SS-9: a chosen preset reaches the driver device of the endpoint's form factor.
@@ -216,13 +240,18 @@ namespace Tests
         public void MembersAfterADictionaryAreRead()
         {
             var serializer = new System.Xml.Serialization.XmlSerializer(typeof(DictionaryHolder));
-            var holder = new DictionaryHolder { Values = new SS3::SerializableDictionary<string, int> { { "a", 1 } }, After = 7 };
-            var stream = new MemoryStream();
-            serializer.Serialize(stream, holder);
-            stream.Position = 0;
-            var back = (DictionaryHolder)serializer.Deserialize(stream);
-            Assert.Equal(1, back.Values["a"]);
-            Assert.Equal(7, back.After);
+            foreach (int count in new[] { 1, 0 })
+            {
+                var holder = new DictionaryHolder { Values = new SS3::SerializableDictionary<string, int>(), After = 7 };
+                for (int i = 0; i < count; i++)
+                    holder.Values.Add("a", 1);
+                var stream = new MemoryStream();
+                serializer.Serialize(stream, holder);
+                stream.Position = 0;
+                var back = (DictionaryHolder)serializer.Deserialize(stream);
+                Assert.Equal(count, back.Values.Count);
+                Assert.Equal(7, back.After);
+            }
         }
 
         // SS-20: a restore takes any boxed number a snapshot holds.

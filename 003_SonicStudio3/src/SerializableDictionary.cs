@@ -28,6 +28,7 @@ public class SerializableDictionary<TKey, TValue>
 
       if (wasEmpty)
          return;
+      bool wasEmptySettings = reader.IsEmptyElement;
       reader.ReadStartElement("DeviceSettings");
 
       while (reader.NodeType != System.Xml.XmlNodeType.EndElement)
@@ -52,8 +53,9 @@ public class SerializableDictionary<TKey, TValue>
          reader.MoveToContent();
       }
       reader.ReadEndElement();
-      // the wrapper element's own end tag
-      reader.ReadEndElement();
+      // the wrapper element's own end tag, when the one above closed DeviceSettings
+      if (!wasEmptySettings)
+         reader.ReadEndElement();
    }
 
    public void WriteXml(XmlWriter writer) {
