@@ -24,18 +24,18 @@ namespace SonicStudio3
         /// <summary>
         /// Does nothing when no local save exists.
         /// </summary>
-        public bool Restore()
+        public void Restore()
         {
             if (!File.Exists(_filePath))
             {
-                return false;
+                return;
             }
             RogA roga;
             using (FileStream stream = File.OpenRead(_filePath))
             {
                 roga = RogA.Unserialize(stream, Path.GetFileName(_filePath));
             }
-            return RogALoader.Load(roga);
+            RogALoader.Load(roga);
         }
     }
 }
