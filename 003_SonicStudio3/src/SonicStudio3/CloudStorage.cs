@@ -46,7 +46,7 @@ namespace SonicStudio3
 
         /// <summary>
         /// loginReturned is called when the service answers, unless the sign-in was cancelled or
-        /// refused at once (then the returned status has failed).
+        /// followed by another one, or refused at once (then the returned status has failed).
         /// </summary>
         public Client.RequestStatus Login(string userID, string password, Action<RequestError, string> loginReturned)
         {
@@ -55,8 +55,7 @@ namespace SonicStudio3
             {
                 if (login != _loginCount)
                 {
-                    // cancelled meanwhile
-                    _client.Logout();
+                    // cancelled, or a later sign-in is under way and its answer counts
                     return;
                 }
                 if (error.Succeeded())
