@@ -6,7 +6,7 @@ using NahimicSettingsControlLib;
 namespace NahimicSettingsWPFControls
 {
     /// <summary>
-    /// A control bound to one setting of the global profile's store. While loaded, Notify is called
+    /// A control bound to one setting of the global store. While loaded, Notify is called
     /// when that setting is written through a SettingsHandler.
     /// </summary>
     public class SettingsUserControl : UserControl
@@ -49,14 +49,12 @@ namespace NahimicSettingsWPFControls
         }
 
         /// <summary>
-        /// Opens a setting in the store of the global profile.
+        /// Opens a setting in the global store, whose settings a snapshot keeps (DataModel.GlobalSettings).
         /// </summary>
         internal INSSetting OpenSetting(ENahimicSetting eSetting)
         {
-            INSProfile profile;
-            ((INSControl)NahimicSettingsControl.s_NahimicSettings).GetGlobalProfile(out profile);
-            INSStore store = null;
-            profile.OpenStore(ref store);
+            INSStore store;
+            NahimicSettingsControl.s_NahimicSettings.OpenStore(out store);
             INSSetting setting;
             store.OpenSetting(eSetting, out setting);
             return setting;
