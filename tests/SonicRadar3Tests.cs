@@ -98,6 +98,13 @@ namespace Tests
             Assert.Equal("Profiles.Profile[1]", apps.First().StorePath);
         }
 
+        // SR-17: the General tab shows the suite's file version.
+        [Fact]
+        public void FileVersionIsTheSuites()
+        {
+            Assert.Equal("3.6.20.45572", System.Diagnostics.FileVersionInfo.GetVersionInfo(typeof(SkinInfo).Assembly.Location).FileVersion);
+        }
+
         [Fact]
         public void LanguageCodesAreCultureNamesAndTheEnglishDictionaryShips()
         {

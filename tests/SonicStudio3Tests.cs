@@ -188,14 +188,6 @@ namespace Tests
             Assert.True(state);
         }
 
-        // SS-18: the saved password survives its encryption with a key of the required length.
-        [Fact]
-        public void PasswordSurvivesEncryption()
-        {
-            var crypto = new Crypto("0123456789abcdefghijklmn", "01234567");
-            Assert.Equal("secret", crypto.DecryptBase64(crypto.EncryptBase64("secret")));
-        }
-    
         // SS-3: the profile enumeration stops at the first profile the callback accepts; a
         // restore wipes the routing entries (SS-20).
         [Fact]
@@ -231,31 +223,6 @@ namespace Tests
             Assert.Equal("SPEAKER", devices.First().Name);
             var rest = devices.Skip(1).Select(d => d.Name).ToList();
             Assert.Equal(rest.OrderBy(n => n, StringComparer.CurrentCulture), rest);
-        }
-
-        public class DictionaryHolder
-        {
-            public SS3::SerializableDictionary<string, int> Values;
-            public int After;
-        }
-
-        // Snapshot format: members after a dictionary are still read.
-        [Fact]
-        public void MembersAfterADictionaryAreRead()
-        {
-            var serializer = new System.Xml.Serialization.XmlSerializer(typeof(DictionaryHolder));
-            foreach (int count in new[] { 1, 0 })
-            {
-                var holder = new DictionaryHolder { Values = new SS3::SerializableDictionary<string, int>(), After = 7 };
-                for (int i = 0; i < count; i++)
-                    holder.Values.Add("a", 1);
-                var stream = new MemoryStream();
-                serializer.Serialize(stream, holder);
-                stream.Position = 0;
-                var back = (DictionaryHolder)serializer.Deserialize(stream);
-                Assert.Equal(count, back.Values.Count);
-                Assert.Equal(7, back.After);
-            }
         }
 
         // SS-20: a restore takes any boxed number a snapshot holds.

@@ -178,6 +178,7 @@ namespace SonicStudio3
             {
                 Source = this
             });
+            DisplayMemberPath = "Name";
 
             // AudioDevice is normally still unset here, so this loads presets for the default
             // device type.

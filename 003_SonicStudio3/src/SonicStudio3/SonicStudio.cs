@@ -323,7 +323,7 @@ namespace SonicStudio3
 
         private void RemoveDeviceRoutingProfile(string szPath) {
             DeviceRoutingProfile profile = _deviceRoutingProfiles.FirstOrDefault(deviceRoutingProfile => {
-                return deviceRoutingProfile.FullPath == szPath;
+                return "DeviceRoutingDataSystem." + deviceRoutingProfile.StorePath == szPath;
             });
 
             if (profile != null) {

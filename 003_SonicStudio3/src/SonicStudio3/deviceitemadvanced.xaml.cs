@@ -58,6 +58,7 @@ namespace SonicStudio3 {
 			if( d != null && d is DeviceItemAdvanced ) {
 				(d as DeviceItemAdvanced).NotifyPropertyChanged("IsApoInjectionAvailableOnDevice");
 				(d as DeviceItemAdvanced).NotifyPropertyChanged("IsCorrectionAvailable");
+				(d as DeviceItemAdvanced).NotifyPropertyChanged("IsComboboxDisplayed");
 			}
 		}
 
