@@ -31,7 +31,8 @@ namespace NahimicSettingsControlLib
 
     /// <summary>
     /// Setting ids. The driver's own numbers are not known here except 303; 0 is left unnamed
-    /// (callers pass it as a literal).
+    /// (callers pass it as a literal). The capture and render equalizer members are named after
+    /// the setting controls that use them.
     /// </summary>
     public enum ENahimicSetting
     {
@@ -87,6 +88,30 @@ namespace NahimicSettingsControlLib
         Enh4_NahimicEQ_SmoothTime,
         Enh4_NahimicEQ_discrLvl,
         Enh4_NahimicEQ_BiquadCoef,
+        CaptureOnOff,
+        CaptureNoiseReductionOnOff,
+        CaptureCompressorOnOff,
+        CaptureEQState,
+        CaptureEQ32,
+        CaptureEQ64,
+        CaptureEQ125,
+        CaptureEQ250,
+        CaptureEQ500,
+        CaptureEQ1k,
+        CaptureEQ2k,
+        CaptureEQ4k,
+        CaptureEQ8k,
+        CaptureEQ16k,
+        RenderEQ32,
+        RenderEQ64,
+        RenderEQ125,
+        RenderEQ250,
+        RenderEQ500,
+        RenderEQ1k,
+        RenderEQ2k,
+        RenderEQ4k,
+        RenderEQ8k,
+        RenderEQ16k,
         kNhSet_RenderAmbientNRState = 303
     }
 

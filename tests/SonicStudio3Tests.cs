@@ -157,20 +157,29 @@ namespace Tests
             Assert.False(AudioDevicesService.IsAudioDeviceCompatibleWithEq(null));
         }
 
-        // SS-10: a custom EQ change of the device is saved into the preset's file.
+        // SS-10: a custom EQ change of the device is saved into the preset's file; a shipped
+        // preset sets every band of the device back.
         [Fact]
         public void CustomEqChangeIsSavedIntoThePreset()
         {
+            var band = (ENahimicSetting)(int)NS.ENahimicSetting.RenderEQ1k;
             INSDevice device = NSDeviceSelector.SelectNSDevice(new NSControlExpert(), EAudioDeviceType.Speakers, null);
-            DeviceSetting(device, (ENahimicSetting)12).SetFloatSetting(-3f);
+            DeviceSetting(device, band).SetFloatSetting(-3f);
             var source = new DevicePresetFileSource(Path.Combine(_folder, "custom.xml"));
             source.Save(new DevicePreset { Name = "Custom", IsEditable = true });
 
-            new NSDevicePresetMediator().SaveToDevicePresetSetting(source, device, (NS.ENahimicSetting)12);
+            new NSDevicePresetMediator().SaveToDevicePresetSetting(source, device, NS.ENahimicSetting.RenderEQ1k);
 
             DevicePresetGain gain = source.Read().EQGains.Single();
-            Assert.Equal(12, gain.Setting);
+            Assert.Equal((int)band, gain.Setting);
             Assert.Equal(-3f, gain.Value);
+
+            DevicePreset speakers = new DevicePresetFileSource(Path.Combine("DevicePresets", "Speakers.xml")).Read();
+            new NSDevicePresetMediator().ApplySettingsToNSDevice(device, speakers);
+            float value;
+            DeviceSetting(device, band).GetFloatSetting(out value);
+            Assert.Equal(0f, value);
+            Assert.Equal(Enumerable.Range((int)NS.ENahimicSetting.RenderEQ32, 10), speakers.EQGains.Select(g => g.Setting));
         }
 
         // SS-1, SS-2: the routing switch reaches the driver's data system.

@@ -9,12 +9,13 @@ namespace NahimicSettingsWPFControls
     /// </summary>
     public class NahimicSettingsReset : SettingsUserControl
     {
-        public List<NahimicSettingEntry> NSettingList { get; private set; }
+        public List<NahimicSettingEntry> NSettingList { get; }
 
         public NahimicSettingsReset()
         {
             NSettingList = new List<NahimicSettingEntry>();
             Background = Brushes.Transparent;
+            Content = "Reset";
             MouseUp += NahimicSettingsReset_MouseUp;
         }
 

@@ -6,8 +6,9 @@ using NahimicSettingsControlLib;
 namespace NahimicSettingsWPFControls
 {
     /// <summary>
-    /// A control bound to one setting of the global store. While loaded, Notify is called
-    /// when that setting is written through a SettingsHandler.
+    /// A control bound to one setting of the global store, or of the driver device that
+    /// NSDeviceId names. While loaded, Notify is called when that setting is written through a
+    /// SettingsHandler.
     /// </summary>
     public class SettingsUserControl : UserControl
     {
@@ -32,6 +33,18 @@ namespace NahimicSettingsWPFControls
             set { SetValue(NSettingProperty, value); }
         }
 
+        public static readonly DependencyProperty NSDeviceIdProperty = DependencyProperty.Register(
+            "NSDeviceId", typeof(Guid), typeof(SettingsUserControl));
+
+        /// <summary>
+        /// The driver device whose store holds the setting; Guid.Empty for the global store.
+        /// </summary>
+        public Guid NSDeviceId
+        {
+            get { return (Guid)GetValue(NSDeviceIdProperty); }
+            set { SetValue(NSDeviceIdProperty, value); }
+        }
+
         public NahimicSettingsHandler SettingsHandler { get; private set; }
 
         public SettingsUserControl()
@@ -49,10 +62,22 @@ namespace NahimicSettingsWPFControls
         }
 
         /// <summary>
-        /// Opens a setting in the global store, whose settings a snapshot keeps (DataModel.GlobalSettings).
+        /// Opens a setting in the store of the NSDeviceId device, else in the global store, whose
+        /// settings a snapshot keeps (DataModel.GlobalSettings).
         /// </summary>
         internal INSSetting OpenSetting(ENahimicSetting eSetting)
         {
+            if (NSDeviceId != Guid.Empty)
+            {
+                NahimicSettingsControlExpertLib.INSDevice device = null;
+                s_NahimicSettings.OpenDevice(NSDeviceId, ref device);
+                NahimicSettingsControlExpertLib.INSStore deviceStore;
+                device.OpenStore(out deviceStore);
+                NahimicSettingsControlExpertLib.INSSetting deviceSetting;
+                deviceStore.OpenSetting((NahimicSettingsControlExpertLib.ENahimicSetting)(int)eSetting, out deviceSetting);
+                // The device's setting is taken as a settings-store setting, whose float traits range the slider.
+                return (INSSetting)deviceSetting;
+            }
             INSStore store;
             NahimicSettingsControl.s_NahimicSettings.OpenStore(out store);
             INSSetting setting;

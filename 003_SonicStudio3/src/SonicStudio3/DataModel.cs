@@ -26,7 +26,21 @@ namespace SonicStudio3
             ENahimicSetting.NSMASTERVOLUMEOFFSETFROMEQ_BALANCED,
             ENahimicSetting.NSMASTERVOLUMEOFFSETFROMEQ_BALANCEDUPPER,
             ENahimicSetting.NSMASTERVOLUMEOFFSETFROMEQ_SOFT,
-            ENahimicSetting.NSMASTERVOLUMEOFFSETFROMEQ_SOFTUPPER
+            ENahimicSetting.NSMASTERVOLUMEOFFSETFROMEQ_SOFTUPPER,
+            ENahimicSetting.CaptureOnOff,
+            ENahimicSetting.CaptureNoiseReductionOnOff,
+            ENahimicSetting.CaptureCompressorOnOff,
+            ENahimicSetting.CaptureEQState,
+            ENahimicSetting.CaptureEQ32,
+            ENahimicSetting.CaptureEQ64,
+            ENahimicSetting.CaptureEQ125,
+            ENahimicSetting.CaptureEQ250,
+            ENahimicSetting.CaptureEQ500,
+            ENahimicSetting.CaptureEQ1k,
+            ENahimicSetting.CaptureEQ2k,
+            ENahimicSetting.CaptureEQ4k,
+            ENahimicSetting.CaptureEQ8k,
+            ENahimicSetting.CaptureEQ16k
         };
     }
 }
