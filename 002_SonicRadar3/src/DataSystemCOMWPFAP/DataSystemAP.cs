@@ -167,8 +167,8 @@ namespace DataSystemCOMWPFAP
         #region //AttachedControl
         /// <summary>
         /// A key whose value is null means the control is attached but not bound: its parameters
-        /// are missing, init failed or it was unloaded. These lists are static, so entries stay
-        /// until Detach or dispatcher shutdown.
+        /// are missing or init failed. These lists are static; an entry stays until the control
+        /// is unloaded, Detach or dispatcher shutdown.
         /// </summary>
         static private Dictionary<FrameworkElement, IAttachedControl> DSAttachedControls = new Dictionary<FrameworkElement, IAttachedControl>();
         static private List<FrameworkElement> DSLoadedControls = new List<FrameworkElement>();
@@ -178,6 +178,10 @@ namespace DataSystemCOMWPFAP
             // Dictionary.Add throws on a duplicate key, which is why the only caller reaches this
             // point just when IsAttached is false.
             DSAttachedControls.Add(obj, null);
+            // Removed first, so a control attached again after Unloaded gets each handler once.
+            obj.Loaded -= new RoutedEventHandler(fE_Loaded);
+            obj.Unloaded -= new RoutedEventHandler(fE_Unloaded);
+            obj.Dispatcher.ShutdownStarted -= new EventHandler(fE_Dispatcher_ShutdownStarted);
             obj.Loaded += new RoutedEventHandler(fE_Loaded);
             obj.Unloaded += new RoutedEventHandler(fE_Unloaded);
             obj.Dispatcher.ShutdownStarted += new EventHandler(fE_Dispatcher_ShutdownStarted);
@@ -347,6 +351,9 @@ namespace DataSystemCOMWPFAP
             DSLoadedControls.Add(frameworkElement);
             if (frameworkElement != null)
             {
+                // Unloaded dropped the entry; it is made again, so the control binds again.
+                if (!IsAttached(frameworkElement))
+                    DSAttachedControls.Add(frameworkElement, null);
                 if (!IsInit(frameworkElement))
                 {
                     Init(frameworkElement);
@@ -364,6 +371,9 @@ namespace DataSystemCOMWPFAP
                 {
                     Uninit(frameworkElement);
                 }
+                // The static list no longer holds a control that left the tree; its Loaded
+                // handler stays and attaches it again.
+                DSAttachedControls.Remove(frameworkElement);
             }
         }
 
@@ -646,7 +656,7 @@ namespace DataSystemCOMWPFAP
 
                     float current;
                     _itemFloat.Get(out current);
-                    isChecked = current == _floatSelectedValue;
+                    isChecked = Math.Abs(current - (float)_floatSelectedValue) < 0.0001;
                 }
                 else if (_itemU32 != null)
                 {
@@ -714,6 +724,7 @@ namespace DataSystemCOMWPFAP
 
             public void Detached()
             {
+                _bObj.Click -= new RoutedEventHandler(Reset);
             }    
         }
 
@@ -722,6 +733,7 @@ namespace DataSystemCOMWPFAP
         {
             DependencyObject _Obj;
             CommonDataSystemAP _commonAP;
+            Delegate _valueChangedHandler;
 
             /// <summary>
             /// Always uses item index 0. If that item is not an IValueU32, the "as" cast yields
@@ -781,6 +793,7 @@ namespace DataSystemCOMWPFAP
                         this.Value = e.NewValue;
                     };
                 ei.AddEventHandler(_Obj, hd);
+                _valueChangedHandler = hd;
                 //監視の登録
                 commonAP.Register(this);
             }
@@ -809,6 +822,7 @@ namespace DataSystemCOMWPFAP
             public void Detached()
             {
                 _commonAP.Unregister();
+                _Obj.GetType().GetEvent("ValueChanged").RemoveEventHandler(_Obj, _valueChangedHandler);
             }
         }
 

@@ -21,9 +21,8 @@ namespace InputDevice
             new UIPropertyMetadata((uint)0, new PropertyChangedCallback(OnValueChanged)));
 
         /// <summary>
-        /// The per-instance ValueChanged event is raised first, then the static hook. IsCapturing
-        /// is cleared only when a static hook is set, so with none the box stays in the capturing
-        /// state after a new value arrives.
+        /// The per-instance ValueChanged event is raised first, then the static hook, while
+        /// IsCapturing still holds; CaptureCompleted clears it after setting the value.
         /// </summary>
         private static void OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -150,6 +149,7 @@ namespace InputDevice
                 // Value, WPF raises no change callback, so no ValueChanged event fires.
                 Value = newValue;
                 Error = Errors.OK;
+                IsCapturing = false;
             }));
         }
 

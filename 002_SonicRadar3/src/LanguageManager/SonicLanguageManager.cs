@@ -283,6 +283,7 @@ namespace LanguageManager
         private ResourceDictionary resources;
         private LanguageManagerCOMLib.ILanguageManager languageManagerCOM;
         private bool isInitialized = false;
+        private ResourceDictionary languageResources;
 
         private LocalizationResourceType locType = LocalizationResourceType.LocalizationFileGenerated;
 
@@ -357,9 +358,11 @@ namespace LanguageManager
         /// </summary>
         public void LanguageChanged(LanguageManagerCOMLib.ENhLanguage eLanguage)
         {
-            // Each change merges one more dictionary on top of the earlier ones, and the newest
-            // takes precedence.
-            LoadResources(resources, eLanguage);
+            // The previous language's dictionary is dropped and the new one merged on top of
+            // English, so keys missing from the new translation fall back to English.
+            resources.MergedDictionaries.Remove(languageResources);
+            if (eLanguage != LanguageManagerCOMLib.ENhLanguage.NH_ENG_LANG)
+                LoadResources(resources, eLanguage);
             // Raised after loading, so handlers see the new texts.
             if (LanguageChangedEvent != null)
                 LanguageChangedEvent(this, new EventArgs());
@@ -402,6 +405,8 @@ namespace LanguageManager
                 // and the texts already in place stay in effect.
                 dico.Source = uri;
                 destResources.MergedDictionaries.Add(dico);
+                if (eLang != LanguageManagerCOMLib.ENhLanguage.NH_ENG_LANG)
+                    languageResources = dico;
             }
             catch (Exception)
             {

@@ -487,10 +487,12 @@ namespace SonicRadar3
 
         #region Uninit
         /// <summary>
-        /// Unregisters the same monitors Init registered, including the Cursor3D one for Pointer3D.
+        /// Unregisters the same monitors Init registered, including the Cursor3D one for Pointer3D,
+        /// and stops the idle hover handling; Init starts both again.
         /// </summary>
         public void Uninit()
         {
+            ComponentDispatcher.ThreadIdle -= new EventHandler(OnIdle);
             IStoreMonitorCom monitor = this;
             _CommonGraphicsStoreItem.UnregisterMonitor(ref monitor);
             monitor = this;

@@ -32,7 +32,7 @@ namespace SonicRadar3
             { 
                 SetValue(ValueProperty, value);
                 // The label binds to DisplayedValue. A binding or style that sets the dependency
-                // property bypasses this setter and raises no notification here.
+                // property bypasses this setter; OnValueChanged raises the notification then.
                 OnPropertyChanged("DisplayedValue");
             }
         }
@@ -124,8 +124,8 @@ namespace SonicRadar3
                 {
                     ctrl.ValueChanged(d,
                         new RoutedPropertyChangedEventArgs<double>(previousValue, value));
-                    ctrl.OnPropertyChanged("DisplayedValue");
                 }
+                ctrl.OnPropertyChanged("DisplayedValue");
             }
             
         }

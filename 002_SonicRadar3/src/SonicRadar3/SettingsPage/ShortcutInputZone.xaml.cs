@@ -80,9 +80,15 @@ namespace SonicRadar3.SettingsPage
         public void Initialize()
         {
             this.PART_ShortcutInput.ValidateValue += new InputDevice.ShortcutInput.ValidateValueDelegate(ValidateShortcutValue);
-            // Static event: every zone hears value changes from every ShortcutInput, not just its
-            // own.
+            // Static event: every loaded zone hears value changes from every ShortcutInput, not
+            // just its own. Unloaded leaves it and Loaded joins it again.
             InputDevice.ShortcutInput.GlobalValueChanged += new InputDevice.ShortcutInput.ValueChangedDelegate(GlobalShortcutValueChanged);
+            Unloaded += delegate { InputDevice.ShortcutInput.GlobalValueChanged -= GlobalShortcutValueChanged; };
+            Loaded += delegate
+            {
+                InputDevice.ShortcutInput.GlobalValueChanged -= GlobalShortcutValueChanged;
+                InputDevice.ShortcutInput.GlobalValueChanged += GlobalShortcutValueChanged;
+            };
 
             ShortcutErrorToMessageConverter converter = new ShortcutErrorToMessageConverter();
             Binding errorMessageBinding = new Binding("Error");
