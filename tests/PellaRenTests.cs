@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Xml.Serialization;
 using NahimicSettingsControlLib;
 using NahimicSettingsWPFControls;
@@ -110,8 +111,22 @@ namespace Tests
             p.UpdateAll(true);
 
             Assert.True(Bool(ENahimicSetting.NahimicEQ_GainState));
-            Assert.Equal(72, Floats(ENahimicSetting.NahimicEQ_GainBiquadCoef).Length);
+            float[] gain = Floats(ENahimicSetting.NahimicEQ_GainBiquadCoef);
+            Assert.Equal(72, gain.Length);
+            // Rows 0 to 2 carry the same three filters (18 floats a row), so their gain rows match.
+            Assert.Equal(gain.Take(18), gain.Skip(36).Take(18));
             Assert.Equal(new[] { false, false, true, false }, Blocks());
+        }
+
+        [Fact]
+        public void BlackOpsGunshot_PlainFilterHasTheShapeOfItsGainVersion()
+        {
+            new PresetManager().Preset3.UpdateAll(true);
+
+            // Rows 0 and 1 (12 floats a row): the middle numerator is -2 times the outer ones.
+            float[] coef = Floats(ENahimicSetting.Enh3_NahimicEQ_BiquadCoef);
+            Assert.Equal(-2 * coef[3], coef[4], 5);
+            Assert.Equal(-2 * coef[15], coef[16], 5);
         }
 
         [Fact]

@@ -482,9 +482,10 @@ namespace PellaRen
                     try
                     {
                         System.Xml.Serialization.XmlSerializer Ser = new System.Xml.Serialization.XmlSerializer(typeof(Parameters));
-                        System.IO.TextReader tr = new System.IO.StreamReader(serializeXMLFileName);
-                        p = (Parameters)Ser.Deserialize(tr);
-                        tr.Close();
+                        using (System.IO.TextReader tr = new System.IO.StreamReader(serializeXMLFileName))
+                        {
+                            p = (Parameters)Ser.Deserialize(tr);
+                        }
                         // All four presets must exist, since later code reads any of them without
                         // a null check. Partial data counts as failure and is retried.
                         if ((p == null) || (p.PresetManager == null) || (p.PresetManager.Preset1 == null) || (p.PresetManager.Preset2 == null) || (p.PresetManager.Preset3 == null) || (p.PresetManager.Preset4 == null))

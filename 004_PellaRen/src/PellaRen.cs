@@ -628,6 +628,12 @@ namespace PellaRen
             setting0.SetBoolSetting(true);
 
             INSSetting setting1;
+            store1.OpenSetting(this.settingColdFreq, out setting1);
+            setting1.SetLongSetting(this.ColdFreq);
+
+            store1.OpenSetting(this.settingHotFreq, out setting1);
+            setting1.SetLongSetting(this.HotFreq);
+
             store1.OpenSetting(this.settingMindB, out setting1);
             setting1.SetFloatSetting(this.MindB);
 

@@ -91,8 +91,9 @@ namespace PellaRen
 
             foreach(Game game in gameManager.ListOfGame)
             {
-                // Matching is by name, so all games with this name are unlinked.
-                if(gameContext.GameName == game.Name)
+                // Matching is by name, so all games with this name linked to this preset are
+                // unlinked. A link to another preset is kept.
+                if(gameContext.GameName == game.Name && game.PresetID == preset.ID)
                 {
                     game.PresetID = -1;
                 }

@@ -452,11 +452,10 @@ namespace PellaRen
             Preset3.Enhancer3.SmoothTime = 10;
             Preset3.Enhancer3.GainState = false;
             Preset3.Enhancer3.State = false;
-            // Position 4 of rows 0 and 1 is -1.9404567, where the Battle War3 gunfire rows have
-            // -1.9017482.
-            Preset3.Enhancer3.Biquad1[0] = new float[] {1.000000f, -1.8993335f, 0.90416306f, 0.9508741f, -1.9404567f, 0.9508741f}; 
+            // Rows 0 and 1 are the same as the Battle War3 gunfire rows.
+            Preset3.Enhancer3.Biquad1[0] = new float[] {1.000000f, -1.8993335f, 0.90416306f, 0.9508741f, -1.9017482f, 0.9508741f}; 
 	        Preset3.Enhancer3.Biquad2[0] = new float[] {1.000000f, -0.50871754f, 0.21769764f, 0.17724502f, 0.35449004f, 0.17724502f}; 
-	        Preset3.Enhancer3.Biquad1[1] = new float[] {1.000000f, -1.8993335f, 0.90416306f, 0.9508741f, -1.9404567f, 0.9508741f}; 
+	        Preset3.Enhancer3.Biquad1[1] = new float[] {1.000000f, -1.8993335f, 0.90416306f, 0.9508741f, -1.9017482f, 0.9508741f}; 
 	        Preset3.Enhancer3.Biquad2[1] = new float[] {1.000000f, -0.50871754f, 0.21769764f, 0.17724502f, 0.35449004f, 0.17724502f}; 
 	        Preset3.Enhancer3.Biquad1[2] = new float[] {1.000000f, 0.8471392f, 0.30141607f, 0.5371388f, 1.0742776f, 0.5371388f}; 
 	        Preset3.Enhancer3.Biquad2[2] = new float[] {1.000000f, 0.8471392f, 0.30141607f, 0.5371388f, 1.0742776f, 0.5371388f}; 
@@ -586,17 +585,16 @@ namespace PellaRen
 	        Preset4.Enhancer3.Biquad3[3] = new float[] {1.000000f, 0.8471392f, 0.30141607f, 0.5371388f, 1.0742776f, 0.5371388f}; 
 			Preset4.Enhancer3.BiquadNumber = 3;      
 	         
-	        // Gain rows 0 and 1 scale the last three values by about 1.414: 0.6209457 / 0.4390749.
-	        // Gain row 2 repeats the plain values unscaled.
+	        // Gain rows 0 to 2 scale the last three values by about 1.414: 0.6209457 / 0.4390749.
 	        Preset4.Enhancer3.GainBiquad1[0] = new float[] {1.000000f, -1.6513164f, 0.9861396f, 0.6209457f, -0.92970526f, 0.4972679f}; 
 	        Preset4.Enhancer3.GainBiquad2[0] = new float[] {1.000000f, -0.75626194f, 0.9770577f, 0.6589082f, -0.42578194f, 0.45419222f}; 
 	        Preset4.Enhancer3.GainBiquad3[0] = new float[] {1.000000f, 0.75626194f, 0.9770577f, 0.6589082f, 0.42578194f, 0.45419222f}; 
 	        Preset4.Enhancer3.GainBiquad1[1] = new float[] {1.000000f, -1.6513164f, 0.9861396f, 0.6209457f, -0.92970526f, 0.4972679f}; 
 	        Preset4.Enhancer3.GainBiquad2[1] = new float[] {1.000000f, -0.75626194f, 0.9770577f, 0.6589082f, -0.42578194f, 0.45419222f}; 
 	        Preset4.Enhancer3.GainBiquad3[1] = new float[] {1.000000f, 0.75626194f, 0.9770577f, 0.6589082f, 0.42578194f, 0.45419222f}; 
-	        Preset4.Enhancer3.GainBiquad1[2] = new float[] {1.000000f, -1.6513164f, 0.9861396f, 0.4390749f, -0.6574009f, 0.3516215f}; 
-	        Preset4.Enhancer3.GainBiquad2[2] = new float[] {1.000000f, -0.75626194f, 0.9770577f, 0.46591845f, -0.30107328f, 0.3211624f}; 
-	        Preset4.Enhancer3.GainBiquad3[2] = new float[] {1.000000f, 0.75626194f, 0.9770577f, 0.46591845f, 0.30107328f, 0.3211624f}; 
+	        Preset4.Enhancer3.GainBiquad1[2] = new float[] {1.000000f, -1.6513164f, 0.9861396f, 0.6209457f, -0.92970526f, 0.4972679f}; 
+	        Preset4.Enhancer3.GainBiquad2[2] = new float[] {1.000000f, -0.75626194f, 0.9770577f, 0.6589082f, -0.42578194f, 0.45419222f}; 
+	        Preset4.Enhancer3.GainBiquad3[2] = new float[] {1.000000f, 0.75626194f, 0.9770577f, 0.6589082f, 0.42578194f, 0.45419222f}; 
 	        Preset4.Enhancer3.GainBiquad1[3] = new float[] {1.000000f, 0.8471392f, 0.30141607f, 0.5371388f, 1.0742776f, 0.5371388f}; 
 	        Preset4.Enhancer3.GainBiquad2[3] = new float[] {1.000000f, 0.8471392f, 0.30141607f, 0.5371388f, 1.0742776f, 0.5371388f}; 
 	        Preset4.Enhancer3.GainBiquad3[3] = new float[] {1.000000f, 0.8471392f, 0.30141607f, 0.5371388f, 1.0742776f, 0.5371388f}; 

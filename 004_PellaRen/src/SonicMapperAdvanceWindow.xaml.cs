@@ -660,11 +660,12 @@ namespace PellaRen
             bool sameShortcut = keysTextBox.Text.Equals(keysText);
             if (sameShortcut)
             {
-                keysTextBox.Text = "";
-                // Zeroes the array in place so that every holder of this reference sees the
-                // cleared shortcut. KeysToString renders an all-zero array as an empty string.
+                // Zeroes the array in place, before the text change sends it to the launcher, so
+                // that every holder of this reference sees the cleared shortcut. KeysToString
+                // renders an all-zero array as an empty string.
                 int[] DefaultvalueKeys = { 0, 0, 0, 0 };
                 DefaultvalueKeys.CopyTo(OldKeys, 0);   
+                keysTextBox.Text = "";
             }
         }
 
@@ -723,6 +724,8 @@ namespace PellaRen
 
         void RadarTexture_Checked(object sender, RoutedEventArgs e)
         {
+            _barModel = EModel.kModel_Radar;
+            NhLauncher.SetBarModel((uint)_barModel);
         }
 
         void GeometricTexture_Checked(object sender, RoutedEventArgs e)

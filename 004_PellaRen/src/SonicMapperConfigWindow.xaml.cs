@@ -555,7 +555,10 @@ namespace PellaRen
                                 Preset activePreset = nhConfigWindow.appParameters.PresetManager.GetPresetFromID(nhConfigWindow.appParameters.ActivePresetID);
                                 // Any preset change made here then reaches the radios through
                                 // UpdatePresetDisplay.
-                                activePreset.ActiveNextEnhancer(nhConfigWindow.appParameters.UseEnhancerColor);
+                                if (activePreset != null)
+                                {
+                                    activePreset.ActiveNextEnhancer(nhConfigWindow.appParameters.UseEnhancerColor);
+                                }
                                 nhConfigWindow.UpdatePresetDisplay();
                                 nhConfigWindow.postponClose();
                             }
@@ -570,8 +573,11 @@ namespace PellaRen
                                 Preset activePreset = nhConfigWindow.appParameters.PresetManager.GetPresetFromID(nhConfigWindow.appParameters.ActivePresetID);
                                 // The global filtering flag is flipped before the preset toggles
                                 // its own enhancer state.
-                                nhConfigWindow.appParameters.EnableAudioFiltering = !nhConfigWindow.appParameters.EnableAudioFiltering;
-                                activePreset.ToggleAudioEnhancerState();
+                                if (activePreset != null)
+                                {
+                                    nhConfigWindow.appParameters.EnableAudioFiltering = !nhConfigWindow.appParameters.EnableAudioFiltering;
+                                    activePreset.ToggleAudioEnhancerState();
+                                }
                                 nhConfigWindow.UpdatePresetDisplay();
                                 nhConfigWindow.postponClose();
                             }
