@@ -1285,11 +1285,16 @@ namespace AudioDeviceManager
 
         /// <summary>
         /// May be called on a system thread, so the update is posted to the UI dispatcher. Only
-        /// changes to the Multimedia role for this data flow affect IsDefault.
+        /// changes to the Multimedia role for this data flow affect IsDefault. Nothing is posted
+        /// when there is no WPF application.
         /// </summary>
         public void OnDefaultDeviceChanged(DataFlow flow, Role role, string defaultDeviceId)
         {
-            System.Windows.Application.Current.Dispatcher.BeginInvoke(
+            Application app = Application.Current;
+            if (app == null)
+                return;
+
+            app.Dispatcher.BeginInvoke(
             DispatcherPriority.DataBind, new Action(
            delegate()
             {

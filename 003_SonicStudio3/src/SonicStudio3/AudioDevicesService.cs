@@ -82,12 +82,21 @@ namespace SonicStudio3
         private bool disposedValue = false;
 
         /// <summary>
-        /// Calling this a second time does nothing. Each call only releases the device list.
+        /// Calling this a second time does nothing. Dispose also unregisters the notification
+        /// callback and releases the default device and the enumerator; the finalizer only
+        /// releases the device list.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
             if (!disposedValue)
             {
+                if (disposing)
+                {
+                    _mmEnumerator.UnregisterEndpointNotificationCallback(this);
+                    _applyDeviceStateTimer.Stop();
+                    _defaultDevice?.Dispose();
+                    _mmEnumerator.Dispose();
+                }
                 DisposeAllDevices();
                 disposedValue = true;
             }
@@ -390,7 +399,14 @@ namespace SonicStudio3
         {
             (sender as DispatcherTimer).Stop();
 
-            foreach (string deviceId in _deviceIdList)
+            // The notification callbacks add to the set on their own thread, so it is read under
+            // the same lock.
+            string[] deviceIds;
+            lock (_deviceIdList)
+            {
+                deviceIds = _deviceIdList.ToArray();
+            }
+            foreach (string deviceId in deviceIds)
             {
                 Thread a = new Thread(() =>
                 {
@@ -493,9 +509,18 @@ namespace SonicStudio3
                     }
 
                     AudioDevice newDefaultDevice;
+                    // A device that cannot be opened, such as one already unplugged, leaves no
+                    // default device.
                     if (defaultDeviceId != null)
                     {
-                        newDefaultDevice = new AudioDevice(defaultDeviceId, true);
+                        try
+                        {
+                            newDefaultDevice = new AudioDevice(defaultDeviceId, true);
+                        }
+                        catch
+                        {
+                            newDefaultDevice = null;
+                        }
                     }
                     else
                     {
@@ -527,19 +552,28 @@ namespace SonicStudio3
         /// </summary>
         void IMMNotificationClient.OnDeviceAdded(string pwstrDeviceId)
         {
-            _deviceIdList.Add(pwstrDeviceId);
+            lock (_deviceIdList)
+            {
+                _deviceIdList.Add(pwstrDeviceId);
+            }
             _applyDeviceStateTimer.Start();
         }
 
         void IMMNotificationClient.OnDeviceRemoved(string pwstrDeviceId)
         {
-            _deviceIdList.Add(pwstrDeviceId);
+            lock (_deviceIdList)
+            {
+                _deviceIdList.Add(pwstrDeviceId);
+            }
             _applyDeviceStateTimer.Start();
         }
 
         void IMMNotificationClient.OnDeviceStateChanged(string pwstrDeviceId, DeviceState newState)
         {
-            _deviceIdList.Add(pwstrDeviceId);
+            lock (_deviceIdList)
+            {
+                _deviceIdList.Add(pwstrDeviceId);
+            }
             _applyDeviceStateTimer.Start();
         }
 
