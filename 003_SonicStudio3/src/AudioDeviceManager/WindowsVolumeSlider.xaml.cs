@@ -383,6 +383,13 @@ namespace AudioDeviceManager
 
             m_deviceEnum.UnregisterEndpointNotificationCallback(m_deviceNotification);
             m_deviceNotification = null;
+            // Loaded makes a new enumerator and device wrapper, so these are released here.
+            m_deviceEnum.Dispose();
+            if (m_ADevice != null)
+            {
+                m_ADevice.Dispose();
+                m_ADevice = null;
+            }
             this.MouseWheel -= new MouseWheelEventHandler(WindowsVolumeSlider_MouseWheel);
 
             _loaded = false;
@@ -457,6 +464,7 @@ namespace AudioDeviceManager
                             m_MMDeviceVolume.OnVolumeNotification -= new AudioEndpointVolumeNotificationDelegate(UpdateMasterVolume);
                         }
                         m_MMDeviceVolume.Dispose();
+                        m_MMDeviceVolume = null;
                     }
 
                     // Gives the setup up to two attempts. A second pass runs only if the first

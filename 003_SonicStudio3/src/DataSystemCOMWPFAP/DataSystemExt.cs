@@ -332,13 +332,15 @@ namespace DataSystemCOMWPFAP
 			public void Detached()
 			{
 				_commonAP.Unregister();
+				_tbObj.Checked -= new RoutedEventHandler(StateChanged);
+				_tbObj.Unchecked -= new RoutedEventHandler(StateChanged);
 			}
 			#endregion
 		}
 
 		/// <summary>
 		/// Button that resets every bound value item to its default on click; it registers no
-		/// monitor, so there is nothing to release.
+		/// monitor, so only its click handler is released.
 		/// </summary>
 		private class ResetButtonDataSystemAP :
 			IAttachedControl
@@ -380,6 +382,7 @@ namespace DataSystemCOMWPFAP
 			#region IAttachedControl
 			public void Detached()
 			{
+				_bObj.Click -= new RoutedEventHandler(Reset);
 			}
 			#endregion
 
@@ -526,6 +529,8 @@ namespace DataSystemCOMWPFAP
 
 			private CommonDataSystemAP _commonAP;
 
+			private Delegate _valueChangedHandler;
+
 			#endregion
 
 			#region Public
@@ -581,6 +586,7 @@ namespace DataSystemCOMWPFAP
 				// Throws if "ValueChanged" is missing or its handler type is not
 				// RoutedPropertyChangedEventHandler<uint>.
 				valChanged.AddEventHandler(_Obj, callback);
+				_valueChangedHandler = callback;
 
 				commonAP.Register(this);
 			}
@@ -613,6 +619,7 @@ namespace DataSystemCOMWPFAP
 			public void Detached()
 			{
 				_commonAP.Unregister();
+				_Obj.GetType().GetEvent("ValueChanged").RemoveEventHandler(_Obj, _valueChangedHandler);
 			}
 			#endregion
 
@@ -891,7 +898,17 @@ namespace DataSystemCOMWPFAP
 			if (fe != null)
 			{
 				Uninit(fe);
+				// Bound again when the element comes back, e.g. on a tab switch.
+				fe.Loaded += new RoutedEventHandler(fE_Loaded);
 			}
+		}
+
+		static void fE_Loaded(object sender, RoutedEventArgs e)
+		{
+			FrameworkElement fe = sender as FrameworkElement;
+
+			fe.Loaded -= new RoutedEventHandler(fE_Loaded);
+			Init(fe);
 		}
 
 		static void fE_Dispatcher_ShutdownStarted(object sender, EventArgs e)

@@ -209,8 +209,7 @@ namespace SonicStudio3
             {
                 this.UpdateEffectsCompatibility();
 
-                // This handler is not removed on Unload, and _loaded is reset there, so each
-                // reload adds another subscription to the same profile.
+                // Removed on Unload, where _loaded is reset, so a reload subscribes it once again.
                 this.DeviceRoutingProfile.PropertyChanged += new PropertyChangedEventHandler(DeviceRoutingProfile_PropertyChanged);
 
                 SonicStudio.AudioDevicesService.OnDefaultDeviceChanged += new DefaultDeviceChangedHandler(AudioDevicesService_OnDefaultDeviceChanged);
@@ -241,6 +240,11 @@ namespace SonicStudio3
                 // Removing a new delegate works because delegates with the same target and method
                 // compare equal.
                 SonicStudio.AudioDevicesService.OnDefaultDeviceChanged -= new DefaultDeviceChangedHandler(AudioDevicesService_OnDefaultDeviceChanged);
+
+                if (this.DeviceRoutingProfile != null)
+                {
+                    this.DeviceRoutingProfile.PropertyChanged -= new PropertyChangedEventHandler(DeviceRoutingProfile_PropertyChanged);
+                }
 
                 _loaded = false;
             }

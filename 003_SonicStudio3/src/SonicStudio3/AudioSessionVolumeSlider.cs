@@ -158,6 +158,11 @@ namespace SonicStudio3
         /// </summary>
         SortedSet<AudioSessionControlContext> _audioSessionVolumeSliderContextList = new SortedSet<AudioSessionControlContext>();
         /// <summary>
+        /// Every context with a session registration, active or not; each is unregistered before
+        /// the list is cleared.
+        /// </summary>
+        List<AudioSessionControlContext> _registeredContextList = new List<AudioSessionControlContext>();
+        /// <summary>
         /// Render devices whose session managers hold a session-created registration; each is
         /// unregistered before the list is cleared.
         /// </summary>
@@ -213,7 +218,7 @@ namespace SonicStudio3
 
         /// <summary>
         /// Sessions that are registered but inactive are not in the sorted set, so their
-        /// notifications are not unregistered here.
+        /// notifications are unregistered through the list of registered contexts.
         /// </summary>
         public void Uninit()
         {
@@ -225,10 +230,11 @@ namespace SonicStudio3
             _updateAllTimer.Dispose();
             _updateAllTimer = null;
 
-            foreach(AudioSessionControlContext audioSessionContext in _audioSessionVolumeSliderContextList)
+            foreach(AudioSessionControlContext audioSessionContext in _registeredContextList)
             {
                 audioSessionContext.UnregisterAudioSessionNotification();
             }
+            _registeredContextList.Clear();
             _audioSessionVolumeSliderContextList.Clear();
 
             foreach(MMDevice device in _audioDeviceList)
@@ -447,6 +453,7 @@ namespace SonicStudio3
                     _audioSessionVolumeSliderContextList.Add(audioSessionControlContext);
                 }
                 audioSessionControlContext.RegisterAudioSessionNotification();
+                _registeredContextList.Add(audioSessionControlContext);
 
                 this.IsActiveAudioSession = _audioSessionVolumeSliderContextList.Count > 0;
                 // Sets the slider to the new session's volume, even when the session is inactive
@@ -502,11 +509,18 @@ namespace SonicStudio3
         {
             Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, (Action)delegate()
             {
-                foreach(AudioSessionControlContext audioSessionContext in _audioSessionVolumeSliderContextList)
+                // A rebuild posted before Uninit registers nothing once the control is released.
+                if (_isInit == false)
+                {
+                    return;
+                }
+
+                foreach(AudioSessionControlContext audioSessionContext in _registeredContextList)
                 {
                     audioSessionContext.UnregisterAudioSessionNotification();
                     audioSessionContext.AudioSessionVolumeSlider.IsActiveAudioSession = false;
                 }
+                _registeredContextList.Clear();
                 _audioSessionVolumeSliderContextList.Clear();
                 
                 foreach(MMDevice device in _audioDeviceList)
@@ -547,6 +561,7 @@ namespace SonicStudio3
                                 _audioSessionVolumeSliderContextList.Add(audioSessionControlContext);
                             }
                             audioSessionControlContext.RegisterAudioSessionNotification();
+                            _registeredContextList.Add(audioSessionControlContext);
                         }
                     }
                 }

@@ -24,10 +24,9 @@ namespace SonicStudio3
             _elementOwner = Application.Current.MainWindow;
             Owner = Application.Current.MainWindow;
 
-            // A class handler applies to every instance of the owner's type, and the final true
-            // makes it see presses that were already handled. A press on any such element closes
-            // the dialog.
-            EventManager.RegisterClassHandler(_elementOwner.GetType(), Mouse.PreviewMouseDownEvent, new MouseButtonEventHandler(OnElementOwnerMouseDown), true);
+            // The handler sits on the owner until the dialog closes, and the final true makes it
+            // see presses that were already handled. A press on the owner closes the dialog.
+            _elementOwner.AddHandler(Mouse.PreviewMouseDownEvent, new MouseButtonEventHandler(OnElementOwnerMouseDown), true);
 
             this.Owner.LocationChanged += Owner_LocationChanged;
             ContentRendered += AutoCloseDialog_ContentRendered;
@@ -49,7 +48,7 @@ namespace SonicStudio3
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
             WindowStyle = WindowStyle.None;
 
-            EventManager.RegisterClassHandler(elementOwner.GetType(), Mouse.PreviewMouseDownEvent,
+            elementOwner.AddHandler(Mouse.PreviewMouseDownEvent,
                 new MouseButtonEventHandler(OnElementOwnerMouseDown), true);
 
             this.Owner.LocationChanged += Owner_LocationChanged;
@@ -61,6 +60,8 @@ namespace SonicStudio3
 
         void AutoCloseDialog_Closed(object sender, EventArgs e)
         {
+            _elementOwner.RemoveHandler(Mouse.PreviewMouseDownEvent, new MouseButtonEventHandler(OnElementOwnerMouseDown));
+            this.Owner.LocationChanged -= Owner_LocationChanged;
             _elementOwner.SetValue(IsDisplayedProperty, false);
         }
 

@@ -42,10 +42,15 @@ namespace SonicStudio3
             this.InitializeComponent();
             this.DescriptionTextBlock.Text = this.DescriptionTextBlock.Text.Replace("DEVICENAME", audioDevice.Name);
 
-            // These handlers are attached here and never detached in this class, so the service
-            // and the device keep a reference to the window after it closes.
+            // These handlers are detached when the window closes, so the service and the device
+            // keep no reference to a closed window.
             SonicStudio.AudioDevicesService.OnDefaultDeviceChanged += AudioDevicesService_OnDefaultDeviceChanged;
             audioDevice.PropertyChanged += AudioDevice_PropertyChanged;
+            Closed += (sender, e) =>
+            {
+                SonicStudio.AudioDevicesService.OnDefaultDeviceChanged -= AudioDevicesService_OnDefaultDeviceChanged;
+                audioDevice.PropertyChanged -= AudioDevice_PropertyChanged;
+            };
 
             _changedSettings = new HashSet<ENahimicSetting>();
             _timer = new Timer(SaveChangedSettings_TimerCallback);

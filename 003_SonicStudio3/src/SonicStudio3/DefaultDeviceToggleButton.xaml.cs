@@ -56,6 +56,8 @@ namespace SonicStudio3
                 // checking the button sets both Multimedia and Communications.
                 this.PART_RadioButton.IsChecked = DeviceId != null && defaultAudioEndpoint.ID != null && defaultAudioEndpoint.ID.ToLower().Equals(this.DeviceId.ToLower());
                 _silent = false;
+                defaultAudioEndpoint.Dispose();
+                deviceEnum.Dispose();
                 // Subscribed after the initial IsChecked assignment, so setting the initial state
                 // raises no Checked event to this handler.
                 this.PART_RadioButton.Checked += PART_RadioButton_Checked;
@@ -123,9 +125,8 @@ namespace SonicStudio3
         private void AudioDevicesService_OnDefaultDeviceChanged(string defaultDeviceId, string defaultDeviceHWID, bool isCompatible)
         {
             this._silent = true;
-            // Unlike Init, this comparison is case-sensitive, so the same id in different casing
-            // leaves the button unchecked.
-            this.PART_RadioButton.IsChecked = this.DeviceId != null && defaultDeviceId != null && defaultDeviceId.Equals(this.DeviceId);
+            // As in Init, the comparison ignores case.
+            this.PART_RadioButton.IsChecked = this.DeviceId != null && defaultDeviceId != null && defaultDeviceId.ToLower().Equals(this.DeviceId.ToLower());
             this._silent = false;
         }
     }

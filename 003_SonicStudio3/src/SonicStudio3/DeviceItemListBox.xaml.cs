@@ -58,12 +58,17 @@ namespace SonicStudio3
         private void DeviceItemListBoxInstance_Loaded(object sender, RoutedEventArgs e)
         {
             Init();
+            // Removed first, so a handler added by the constructor is not doubled.
+            this.Dispatcher.ShutdownStarted -= Dispatcher_ShutdownStarted;
+            this.Dispatcher.ShutdownStarted += Dispatcher_ShutdownStarted;
         }
 
         // Code where TabContent leaves view
         private void DeviceItemListBoxInstance_Unloaded(object sender, RoutedEventArgs e)
         {
             Uninit();
+            // The long-lived dispatcher keeps no reference to a control that has left the view.
+            this.Dispatcher.ShutdownStarted -= Dispatcher_ShutdownStarted;
         }
 
         /// <summary>

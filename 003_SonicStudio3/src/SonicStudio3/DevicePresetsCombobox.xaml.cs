@@ -240,6 +240,16 @@ namespace SonicStudio3
         {
             if (AudioDevice != null)
             {
+                // A device that replaces another first releases the previous source's handler,
+                // the timers and the selection handler.
+                if (_selectionSource != null)
+                {
+                    _selectionSource.SelectionChanged -= DevicePresetSelectionSourceChanged;
+                    _selectionSourceChangedTimer.Dispose();
+                    this.SelectionChanged -= this.DeviceProfilesCombobox_SelectionChanged;
+                    _selectionChangedTimer.Dispose();
+                }
+
                 // Each device ID gets its own selection source, built from the generic file and
                 // the device-specific folder.
                 _selectionSource = new DevicePresetSelectionXmlSource(
@@ -251,8 +261,7 @@ namespace SonicStudio3
                 // here does not start the save timer.
                 UpdateSelectedItem();
 
-                // Each call with a device attaches the handlers again and replaces the timers, so
-                // repeated calls add duplicate subscriptions.
+                // Each call with a device attaches the handlers and makes the timers anew.
                 _selectionSource.SelectionChanged += new DevicePresetsController.SelectionChangedEventHandler(DevicePresetSelectionSourceChanged);
                 _selectionSourceChangedTimer = new Timer(SelectionSourceChanged_TimerCallback);
 
