@@ -15,6 +15,7 @@ namespace Tests
             public Item(int key) { Key = key; }
             public int CompareTo(object obj) { return Key.CompareTo(((Item)obj).Key); }
             public event PropertyChangedEventHandler PropertyChanged;
+            public bool Watched { get { return PropertyChanged != null; } }
         }
 
         [Fact]
@@ -30,6 +31,16 @@ namespace Tests
             Assert.True(set.Remove(items[1]));
             Assert.Equal(new[] { 2, 3 }, set.Select(i => i.Key));
             Assert.Equal(4, changes);
+        }
+
+        [Fact]
+        public void ClearedItemsAreNoLongerWatched()
+        {
+            var set = new CObservableSortedSet<Item>();
+            var item = new Item(1);
+            set.Add(item);
+            set.Clear();
+            Assert.False(item.Watched);
         }
 
         [Fact]

@@ -256,6 +256,13 @@ namespace Tests
             Assert.Equal(1.5f, value);
         }
 
+        // SS-17: a language list item is not equal to an object of another type.
+        [Fact]
+        public void LanguageIsNotEqualToAnotherType()
+        {
+            Assert.False(new SS3::LanguageManager.Language(ENhLanguage.kNhLanguage_English).Equals("English"));
+        }
+
         // SS-17: every supported language names a culture, so its dictionary file can be found.
         [Fact]
         public void SupportedLanguagesHaveCultureCodes()

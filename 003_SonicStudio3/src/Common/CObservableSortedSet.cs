@@ -113,6 +113,8 @@ namespace Common
 
         public void Clear()
         {
+            foreach (T item in _innerCollection)
+                item.PropertyChanged -= item_PropertyChanged;
             _innerCollection.Clear();
             if (CollectionChanged != null)
             {

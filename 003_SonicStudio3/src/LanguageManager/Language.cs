@@ -161,9 +161,9 @@ namespace LanguageManager
 
         public override bool Equals(object obj)
         {
-            if (obj != null)
+            // An object of another type, as a selector may pass, is not equal.
+            if (obj is Language)
             {
-                // The cast throws InvalidCastException when obj is not a Language.
                 Language l = (Language)obj;
                 return ELang == l.ELang;
             }

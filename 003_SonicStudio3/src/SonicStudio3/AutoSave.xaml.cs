@@ -29,8 +29,10 @@ namespace SonicStudio3
             // The handler is removed before it is added so this control is never subscribed to the
             // shared engine's PropertyChanged twice.
             if(null!=AutoSaveEngine)
+            {
                 AutoSaveEngine.PropertyChanged -= AutoSave_PropertyChanged;
-            AutoSaveEngine.PropertyChanged += AutoSave_PropertyChanged;
+                AutoSaveEngine.PropertyChanged += AutoSave_PropertyChanged;
+            }
         }
         
         // Event Handling

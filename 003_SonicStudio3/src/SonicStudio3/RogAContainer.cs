@@ -316,10 +316,11 @@ namespace SonicStudio3
             {
                 if (!_storage.IsConnected)
                 {
-                    // A disconnect during the browse resets both flags before BrowseOver records
-                    // the outcome.
+                    // A disconnect during the browse resets both flags and drops the outcome, so
+                    // the next connection browses again.
                     IsBrowseDone = false;
                     IsBrowsing = false;
+                    return;
                 }
 
                 BrowseOver(success);

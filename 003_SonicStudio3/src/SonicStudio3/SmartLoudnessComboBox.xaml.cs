@@ -73,7 +73,9 @@ namespace SonicStudio3
 			}
 			else
 			{
+				_SmartLoudnessComboBox.SelectionChanged -= SmartLoudnessComboBox_SelectionChanged;
 				_SmartLoudnessComboBox.SelectedIndex = (int)MODE.EXTREME;
+				_SmartLoudnessComboBox.SelectionChanged += SmartLoudnessComboBox_SelectionChanged;
 			}
 		}
 

@@ -108,9 +108,10 @@ namespace SonicStudio3
 
             lock (mutex)
             {
+                XmlTextReader reader = null;
                 try
                 {
-                    var reader = new XmlTextReader(settingsFilePath);
+                    reader = new XmlTextReader(settingsFilePath);
                     reader.XmlResolver = null;
 
                     while (reader.Read())
@@ -125,14 +126,14 @@ namespace SonicStudio3
                             break;
                         }
                     }
-
-                    // Close is skipped if reading throws, so the file handle stays open until the
-                    // reader is collected.
-                    reader.Close();
                 }
                 catch (Exception e)
                 {
 
+                }
+                finally
+                {
+                    reader?.Close();
                 }
             }
 
@@ -165,11 +166,11 @@ namespace SonicStudio3
                 // depth.
                 XmlNode existingData = documentElement.SelectSingleNode(name);
                 if (existingData != null)
-                    existingData.Attributes["Value"].Value = value.ToString();
+                    existingData.Attributes["Value"].Value = Convert.ToString(value);
                 else
                 {
                     XmlElement control = xmldoc.CreateElement(name);
-                    control.SetAttribute("Value", value.ToString());
+                    control.SetAttribute("Value", Convert.ToString(value));
                     documentElement.AppendChild(control);
                 }
 

@@ -121,19 +121,19 @@ namespace SonicStudio3.Storage
                 DevicePresetFilesEnumerator devicePresetsSrcEnum = new DevicePresetFilesEnumerator(App.DevicePresetsFolderPath);
                 IEnumerable<IDevicePresetSource> devicePresetsSource = devicePresetsSrcEnum.GetDevicePresetSources();
                 // The custom preset overwrites the existing preset source with the same ID. If no
-                // source matches, First throws and Load returns false; every source is read during
-                // the search.
+                // source matches (e.g. the fallback of a form factor without an editable preset),
+                // it is skipped; every source is read during the search.
                 if (rogA.headphoneCustomDevicePreset != null)
                 {
-                    devicePresetsSource.First((DevicePresetsController.IDevicePresetSource src) => src.Read().ID == rogA.headphoneCustomDevicePreset.ID).Save(rogA.headphoneCustomDevicePreset.GetDevicePreset());
+                    devicePresetsSource.FirstOrDefault((DevicePresetsController.IDevicePresetSource src) => src.Read()?.ID == rogA.headphoneCustomDevicePreset.ID)?.Save(rogA.headphoneCustomDevicePreset.GetDevicePreset());
                 }
                 if (rogA.speakerCustomDevicePreset != null)
                 {
-                    devicePresetsSource.First((DevicePresetsController.IDevicePresetSource src) => src.Read().ID == rogA.speakerCustomDevicePreset.ID).Save(rogA.speakerCustomDevicePreset.GetDevicePreset());
+                    devicePresetsSource.FirstOrDefault((DevicePresetsController.IDevicePresetSource src) => src.Read()?.ID == rogA.speakerCustomDevicePreset.ID)?.Save(rogA.speakerCustomDevicePreset.GetDevicePreset());
                 }
                 if (rogA.internalCustomDevicePreset != null)
                 {
-                    devicePresetsSource.First((DevicePresetsController.IDevicePresetSource src) => src.Read().ID == rogA.internalCustomDevicePreset.ID).Save(rogA.internalCustomDevicePreset.GetDevicePreset());
+                    devicePresetsSource.FirstOrDefault((DevicePresetsController.IDevicePresetSource src) => src.Read()?.ID == rogA.internalCustomDevicePreset.ID)?.Save(rogA.internalCustomDevicePreset.GetDevicePreset());
                 }
 
                 return true;
