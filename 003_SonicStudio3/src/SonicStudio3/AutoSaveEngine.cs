@@ -236,8 +236,9 @@ namespace SonicStudio3
         private void UploadRoga(string name, DateTime date)
         {
             // The stream is set before marshalling to the UI thread, so a Save arriving meanwhile
-            // sees IsUploading and returns.
-            _uploadStream = new MemoryStream();
+            // sees IsUploading and returns; of two Saves arriving together only the first sets it.
+            if (Interlocked.CompareExchange(ref _uploadStream, new MemoryStream(), null) != null)
+                return;
             // Building and serializing the RogA runs on the UI thread. Invoke blocks the calling
             // thread until that work is done.
             Application.Current.Dispatcher.Invoke(new Action(() =>

@@ -34,8 +34,7 @@ namespace SonicStudio3
 
             if(!bFoundDevice)
             {
-                var devEnumerator = new NAudio.CoreAudioApi.MMDeviceEnumerator();
-                
+                using (var devEnumerator = new NAudio.CoreAudioApi.MMDeviceEnumerator())
                 // Every endpoint is searched, in any flow and state. The first one matching hwid,
                 // type and geolocation wins. Endpoints whose properties throw are skipped.
                 foreach (var MMenDev in devEnumerator.EnumerateAudioEndPoints(NAudio.CoreAudioApi.DataFlow.All, NAudio.CoreAudioApi.DeviceState.All))

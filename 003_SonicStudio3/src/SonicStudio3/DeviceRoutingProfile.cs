@@ -207,6 +207,9 @@ namespace SonicStudio3
 		[DllImport("dwmapi.dll", EntryPoint = "#127")]
 		internal static extern void DwmGetColorizationParameters(ref DWMCOLORIZATIONPARAMS colorParams);
 
+		[DllImport("gdi32.dll")]
+		private static extern bool DeleteObject(IntPtr hObject);
+
 		private static Color GetWindowColorizationColor(bool opaque)
 		{
 			DWMCOLORIZATIONPARAMS colorParams = default(DWMCOLORIZATIONPARAMS);
@@ -225,8 +228,19 @@ namespace SonicStudio3
 			string[] files = Directory.GetFiles(packagePath, filePath);
 			if (files.Length != 0)
 			{
-				Image image = Image.FromFile(files[0], true);
-				return Imaging.CreateBitmapSourceFromHBitmap(AddWindowsThemeColorBackground(image).GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+				using (Image image = Image.FromFile(files[0], true))
+				using (Bitmap bitmap = AddWindowsThemeColorBackground(image))
+				{
+					IntPtr hBitmap = bitmap.GetHbitmap();
+					try
+					{
+						return Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+					}
+					finally
+					{
+						DeleteObject(hBitmap);
+					}
+				}
 			}
 			return null;
 		}
@@ -250,6 +264,7 @@ namespace SonicStudio3
 				graphics2.DrawImage(bitmap, new Rectangle(new Point(0, 0), bitmap.Size), new Rectangle(new Point(0, 0), bitmap.Size), GraphicsUnit.Pixel);
 				graphics2.DrawImage(packageIcon, new Rectangle(new Point(0, 0), packageIcon.Size), new Rectangle(new Point(0, 0), packageIcon.Size), GraphicsUnit.Pixel);
 			}
+			bitmap.Dispose();
 			return bitmap2;
 		}
 
@@ -274,13 +289,19 @@ namespace SonicStudio3
 
 		~DeviceRoutingProfile()
 		{
-			// Runs on the finalizer thread, where only the endpoint callback is released.
+			// Runs on the finalizer thread, where the endpoint callback and the language
+			// registration are released.
 			Dispose();
 		}
 
 		public void Dispose()
 		{
 			UninitMMDeviceEnumerator();
+			if (_languageManagerCOM != null)
+			{
+				_languageManagerCOM.UnregisterNotificationClient(this);
+				_languageManagerCOM = null;
+			}
 		}
 
 		private void InitMMDeviceEnumerator()

@@ -84,8 +84,7 @@ namespace SonicStudio3
 
         /// <summary>
         /// Sort order: a device named "None" comes first, then "Custom", then devices with EQ
-        /// enabled, then the rest by name. Two EQ devices compare as -1 in both directions, so
-        /// their relative order depends on which one is compared.
+        /// enabled, then the rest; devices on the same side of the EQ flag compare by name.
         /// </summary>
         public int CompareTo(object obj)
         {
@@ -109,9 +108,9 @@ namespace SonicStudio3
                 else
                     return 1;
             }
-            else if (this.isEQ == true)
+            else if (this.isEQ == true && otherDevice.isEQ == false)
                 return -1;
-            else if (otherDevice != null && otherDevice.isEQ == true)
+            else if (otherDevice != null && otherDevice.isEQ == true && this.isEQ == false)
                 return 1;
             else if (otherDevice == null)
                 return -1;
