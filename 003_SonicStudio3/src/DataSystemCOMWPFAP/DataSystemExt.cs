@@ -191,8 +191,7 @@ namespace DataSystemCOMWPFAP
 
 					float value = 0f;
 					_itemFloat.Get(out value);
-					// The float check at load uses a tolerance, while OnValueChanged compares
-					// exactly.
+					// The float check uses a tolerance, here at load as in OnValueChanged.
 					const double EPSILON = 0.0001; // Use an appropriate value of epsilon. 
 					_tbObj.IsChecked = (Math.Abs(value - _floatSelectedValue.Value) < EPSILON);
 				}
@@ -294,7 +293,7 @@ namespace DataSystemCOMWPFAP
 					}
 					float newValue;
 					_itemFloat.Get(out newValue);
-					isChecked = (newValue == _floatSelectedValue);
+					isChecked = (Math.Abs(newValue - _floatSelectedValue.Value) < 0.0001);
 				}
 				else if (_itemU32 != null)
 				{

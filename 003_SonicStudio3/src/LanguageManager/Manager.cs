@@ -32,6 +32,8 @@ namespace LanguageManager
 
         private LocalizationResourceType locType;
 
+        private ResourceDictionary languageResources = null;
+
         #endregion
 
         //*********************************************************************
@@ -129,9 +131,11 @@ namespace LanguageManager
         /// <param name="eLanguage"></param>
         public void LanguageChanged(LanguageManagerCOMLib.ENhLanguage eLanguage)
         {
-            // Each change adds one more merged dictionary and never removes the old ones; lookups
-            // use the newest one that defines a key.
-            LoadResources(resources, eLanguage);
+            // The previous language's dictionary is dropped and the new one merged on top of
+            // English, so keys missing from the new translation fall back to English.
+            resources.MergedDictionaries.Remove(languageResources);
+            if (eLanguage != LanguageManagerCOMLib.ENhLanguage.EN)
+                LoadResources(resources, eLanguage);
             if (LanguageChangedEvent != null)
             {
                 LanguageChangedEvent(this, new EventArgs());
@@ -220,6 +224,8 @@ namespace LanguageManager
                 rdTmp.Source = file_uri;
 
                 destResources.MergedDictionaries.Add(rdTmp);
+                if (eLang != LanguageManagerCOMLib.ENhLanguage.EN)
+                    languageResources = rdTmp;
             }
             catch (Exception)
             {
