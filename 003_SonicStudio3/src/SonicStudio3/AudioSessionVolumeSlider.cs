@@ -81,25 +81,29 @@ namespace SonicStudio3
                     return false;
                 }
 
-                // first, check for windows store packages
-                if (StoreAppsHelper.IsSupported() && this.PackagePath != null && this.PackagePath != "")
+                // The process is released whichever way the check ends.
+                using (process)
                 {
-                    String packagePath = StoreAppsHelper.GetPackagePath(process);
-                    if (packagePath == null)
+                    // first, check for windows store packages
+                    if (StoreAppsHelper.IsSupported() && this.PackagePath != null && this.PackagePath != "")
+                    {
+                        String packagePath = StoreAppsHelper.GetPackagePath(process);
+                        if (packagePath == null)
+                        {
+                            return false;
+                        }
+
+                        return this.PackagePath == packagePath;
+                    }
+
+                    String exePath = ExeDataHelper.GetExePath(process);
+                    if (exePath == null)
                     {
                         return false;
                     }
 
-                    return this.PackagePath == packagePath;
+                    return GetSimpleExeName(exePath) == this.ExeName;
                 }
-
-                String exePath = ExeDataHelper.GetExePath(process);
-                if (exePath == null)
-                {
-                    return false;
-                }
-
-                return GetSimpleExeName(exePath) == this.ExeName;
             }
         }
 

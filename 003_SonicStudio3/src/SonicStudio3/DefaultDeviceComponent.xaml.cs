@@ -16,7 +16,7 @@ namespace SonicStudio3
         {
             InitializeComponent();
 
-            // The handler is never removed, so the service keeps every created component alive.
+            // Unloaded takes the handler off, so the service doesn't keep removed components alive.
             SonicStudio.AudioDevicesService.OnDefaultDeviceChanged += AudioDevicesService_OnDefaultDeviceChanged;
 
             AudioDevice = SonicStudio.AudioDevicesService.DefaultDevice;
@@ -116,7 +116,10 @@ namespace SonicStudio3
 
         private void This_Loaded(object sender, RoutedEventArgs e)
         {
-            if (AudioDevice == null)
+            // The handler comes back on a reload, and the default device may have changed meanwhile.
+            SonicStudio.AudioDevicesService.OnDefaultDeviceChanged -= AudioDevicesService_OnDefaultDeviceChanged;
+            SonicStudio.AudioDevicesService.OnDefaultDeviceChanged += AudioDevicesService_OnDefaultDeviceChanged;
+            if (AudioDevice != SonicStudio.AudioDevicesService.DefaultDevice)
                 AudioDevice = SonicStudio.AudioDevicesService.DefaultDevice;
 
             InjectButton.PropertyChanged += InjectButton_PropertyChanged;
@@ -125,6 +128,7 @@ namespace SonicStudio3
         private void This_Unloaded(object sender, RoutedEventArgs e)
         {
             InjectButton.PropertyChanged -= InjectButton_PropertyChanged;
+            SonicStudio.AudioDevicesService.OnDefaultDeviceChanged -= AudioDevicesService_OnDefaultDeviceChanged;
         }
 
         private void InjectButton_PropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -330,10 +330,11 @@ namespace SonicStudio3
         {
             if (AudioDevice != null)
             {
-                // This null assignment is overwritten by the try block below, which always runs.
+                // A device with no hardware id or an unknown form factor is left with no device.
                 if (AudioDevice.Hwid == null || AudioDeviceType == EAudioDeviceType.UnknownFormFactor)
                 {
                     _nsDevice = null;
+                    return;
                 }
                 try
                 {

@@ -102,6 +102,30 @@ namespace SonicStudio3
             _dispatcherTimer.Interval = new TimeSpan(0, 0, 7);
         }
 
+        /// <summary>
+        /// Unloaded releases the enumerator, so a reload registers again and reads the state
+        /// that changed meanwhile.
+        /// </summary>
+        private void This_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (_mmEnumerator == null)
+            {
+                _mmEnumerator = new MMDeviceEnumerator();
+                _mmEnumerator.RegisterEndpointNotificationCallback(this);
+                UpdateAudio();
+            }
+        }
+
+        private void This_Unloaded(object sender, RoutedEventArgs e)
+        {
+            if (_mmEnumerator != null)
+            {
+                _mmEnumerator.UnregisterEndpointNotificationCallback(this);
+                _mmEnumerator.Dispose();
+                _mmEnumerator = null;
+            }
+        }
+
         void dispatcherTimer_Tick(object sender, EventArgs e)
         {
             (sender as DispatcherTimer).Stop();
