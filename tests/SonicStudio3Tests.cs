@@ -96,10 +96,7 @@ namespace Tests
             app.SetProfile(profile);
             INSDevice device = null;
             new NSControlExpert().GetDevice(0, ref device);
-            INSStore deviceStore;
-            device.OpenStore(out deviceStore);
-            INSSetting deviceSetting;
-            deviceStore.OpenSetting((ENahimicSetting)21, out deviceSetting);
+            INSSetting deviceSetting = DeviceSetting(device, (ENahimicSetting)21);
             deviceSetting.SetFloatSetting(2f);
 
             var roga = new RogA();
