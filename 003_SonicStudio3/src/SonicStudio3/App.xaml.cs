@@ -26,8 +26,7 @@ namespace SonicStudio3
 
         public static readonly string GenericSelectionFilePath = Path.Combine(AppDataFolderPath, "DevicePresetSelection.xml");
 
-        public static readonly string SpecificSelectionFolderPath = Directory.CreateDirectory(
-            Path.Combine(AppDataFolderPath, "DevicePresetSelections")).FullName;
+        public static readonly string SpecificSelectionFolderPath = Path.Combine(AppDataFolderPath, "DevicePresetSelections");
 
         /// <summary>
         /// Tab that MainPage opens on: ShowAudio picks Sonic Studio, ShowRec the record studio.

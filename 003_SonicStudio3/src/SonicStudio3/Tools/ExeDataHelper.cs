@@ -15,7 +15,7 @@ namespace SonicStudio3.Tools
     /// </summary>
     public static class ExeDataHelper
     {
-        private const uint PROCESS_QUERY_LIMITED_INFORMATION = 0x1000;
+        internal const uint PROCESS_QUERY_LIMITED_INFORMATION = 0x1000;
 
         [DllImport("kernel32.dll", SetLastError = true)]
         internal static extern IntPtr OpenProcess(uint access, bool inheritHandle, int processId);

@@ -12,8 +12,6 @@ namespace SonicStudio3.Tools
     /// </summary>
     public static class StoreAppsHelper
     {
-        private const uint PROCESS_QUERY_LIMITED_INFORMATION = 0x1000;
-
         [DllImport("kernel32.dll", CharSet = CharSet.Unicode)]
         private static extern int GetPackageFullName(IntPtr process, ref int length, StringBuilder fullName);
 
@@ -36,7 +34,7 @@ namespace SonicStudio3.Tools
         /// </summary>
         public static string GetPackagePath(Process process)
         {
-            IntPtr handle = ExeDataHelper.OpenProcess(PROCESS_QUERY_LIMITED_INFORMATION, false, process.Id);
+            IntPtr handle = ExeDataHelper.OpenProcess(ExeDataHelper.PROCESS_QUERY_LIMITED_INFORMATION, false, process.Id);
             if (handle == IntPtr.Zero)
             {
                 return null;
