@@ -64,16 +64,16 @@ namespace AudioDeviceManager
     }
 
     /// <summary>
-    /// Endpoint property keys under the names the project uses; the first two are NAudio's own
-    /// keys. The APO-installed key is the one AudioDevicesService reads. PLACEHOLDERS: the
-    /// driver's form factor override and device profile keys (FX store) are not in the source;
-    /// Guid.Empty stands for their set, so they are never found and read as unset.
+    /// Endpoint property keys under the names the project uses; the first three are NAudio's own
+    /// keys. The APO-installed key is the one AudioDevicesService reads. The driver's form factor
+    /// override and device profile keys (FX store) are not known here; Guid.Empty stands for their
+    /// set, so they are never found and read as unset.
     /// </summary>
     public static class CustomPropertyKeys
     {
         public static readonly PropertyKey PKEY_DeviceDescription = PropertyKeys.PKEY_Device_DeviceDesc;
         public static readonly PropertyKey PKEY_AudioDeviceFriendlyName = PropertyKeys.PKEY_Device_FriendlyName;
-        public static readonly PropertyKey PKEY_DeviceHardwareId = new PropertyKey(new Guid("b3f8fa53-0004-438e-9003-51a46e139bfc"), 2);
+        public static readonly PropertyKey PKEY_DeviceHardwareId = PropertyKeys.PKEY_Device_ControllerDeviceId;
         public static readonly PropertyKey PKEY_AudioEngine_FilterName = new PropertyKey(new Guid("83da6326-97a6-4088-9453-a1923f573b29"), 3);
         public static readonly PropertyKey PKEY_IsAPOInstalled = new PropertyKey(new Guid("d04e05a6-594b-4fb6-a80d-01af5eed7d1d"), 1);
         public static readonly PropertyKey PKEY_NahimicFormFactor = new PropertyKey(Guid.Empty, 1);
