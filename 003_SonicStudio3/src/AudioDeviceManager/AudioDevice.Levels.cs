@@ -11,7 +11,7 @@ namespace AudioDeviceManager
     {
         public static readonly string ID_REALTEK = "ven_10ec";
         public static readonly string ID_CONEXANT = "ven_14f1";
-        // PLACEHOLDER: the OEM id is not in the source; it repeats the vendor id, so it adds no match.
+        // The OEM id is not known here; it repeats the vendor id, so it adds no match.
         public static readonly string ID_CONEXANToem = ID_CONEXANT;
 
         int IControlChangeNotify.OnNotify(uint processId, IntPtr eventContext)
@@ -71,7 +71,7 @@ namespace AudioDeviceManager
         public void SetSubLevel(float value) { SetPartLevel(_SubwooferPart, value); }
         public float GetCenterLevel() { return GetPartLevel(_CenterPart); }
         public void SetCenterLevel(float value) { SetPartLevel(_CenterPart, value); }
-        public float GetSideLevell() { return GetPartLevel(_SidePart); }
+        public float GetSideLevel() { return GetPartLevel(_SidePart); }
         public void SetSideLevel(float value) { SetPartLevel(_SidePart, value); }
 
         public float GetMicBoostLevel()

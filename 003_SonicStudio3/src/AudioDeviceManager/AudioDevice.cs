@@ -465,9 +465,9 @@ namespace AudioDeviceManager
             {
                 String devicehwid = GetHardwareId(device);
                 EAudioDeviceType devicetype = GetAudioType(device);
-                GeoLocation _geoLocation = GetGeoLocation(device);
+                GeoLocation deviceGeoLocation = GetGeoLocation(device);
 
-                if (devicehwid != null && devicehwid.ToUpper().Contains(hwid.ToUpper()) && type == devicetype && _geoLocation == geoLocation)
+                if (devicehwid != null && devicehwid.ToUpper().Contains(hwid.ToUpper()) && type == devicetype && deviceGeoLocation == geoLocation)
                 {
                     _mmDevice = device;
                     Init();
@@ -709,8 +709,8 @@ namespace AudioDeviceManager
                 {
                     // The access comes first, so a device whose volume interface is gone throws
                     // here and the unsubscribe is skipped.
-                    var foo = _mmDevice.AudioEndpointVolume;
-                    _mmDevice.AudioEndpointVolume.OnVolumeNotification -= UpdateMute;
+                    var endpointVolume = _mmDevice.AudioEndpointVolume;
+                    endpointVolume.OnVolumeNotification -= UpdateMute;
                 }
                 catch
                 {
@@ -1098,7 +1098,7 @@ namespace AudioDeviceManager
         }
         public float SideLevel
         {
-            get { return GetSideLevell(); }
+            get { return GetSideLevel(); }
             set { SetSideLevel(value); }
         }
 
@@ -1259,7 +1259,7 @@ namespace AudioDeviceManager
             try
             {
                 AudioDevice other = (AudioDevice)obj;
-                return (ID == (obj as AudioDevice).ID);
+                return (ID == other.ID);
             }
             catch
             {
@@ -1480,7 +1480,7 @@ namespace AudioDeviceManager
         {
             var policyConfig = new SafePolicyConfig();
             PropVariant propVariant = new PropVariant();
-            propVariant.Init((object)guid.ToString());
+            propVariant.Init(guid.ToString());
             policyConfig.SetPropertyValue(ID, bFxStore, ref key, ref propVariant);
             propVariant.Clear();
         }
@@ -1517,7 +1517,7 @@ namespace AudioDeviceManager
         {
             var policyConfig = new SafePolicyConfig();
             PropVariant propVariant = new PropVariant();
-            propVariant.Init((object)propertyValue);
+            propVariant.Init(propertyValue);
             policyConfig.SetPropertyValue(ID, bFxStore, ref key, ref propVariant);
             propVariant.Clear();
         }

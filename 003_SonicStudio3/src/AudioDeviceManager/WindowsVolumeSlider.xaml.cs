@@ -168,7 +168,7 @@ namespace AudioDeviceManager
             // Device notifications are registered only after the guards are lowered, so a callback
             // that fires at once sees a ready control.
             m_deviceNotification = new MMDeviceNotification(this);
-            m_deviceEnum.RegisterEndpointNotificationCallback((IMMNotificationClient)m_deviceNotification);
+            m_deviceEnum.RegisterEndpointNotificationCallback(m_deviceNotification);
 
             _loaded = true;
         }
@@ -181,12 +181,12 @@ namespace AudioDeviceManager
         /// </summary>
         private void InitChannelVolume()
         {
-            int m_MMDeviceChannelVolume = m_ADevice.MixerFormat.Channels;
-            if (m_MMDeviceVolume.Channels.Count == m_MMDeviceChannelVolume)
+            int mixerChannels = m_ADevice.MixerFormat.Channels;
+            if (m_MMDeviceVolume.Channels.Count == mixerChannels)
             {
                 m_UseMMDeviceChannelVolume = true;
 
-                if (m_MMDeviceChannelVolume == 2)
+                if (mixerChannels == 2)
                     this.IsEnabled = false;
                 else
                     Value = Scale(m_MMDeviceVolume.Channels[Channel.Value - 1].VolumeLevelScalar, 0, 1, PART_WVSlider.Minimum, PART_WVSlider.Maximum);
@@ -200,7 +200,7 @@ namespace AudioDeviceManager
 
                 // Only channels that exist in the mixer's speaker layout are enabled. Any other
                 // channel, or an unlisted layout, disables the slider.
-                if (ChannelsListEnabled(m_MMDeviceChannelVolume).Contains(Channel.Value))
+                if (ChannelsListEnabled(mixerChannels).Contains(Channel.Value))
                 {
                     if (HasChannelVolume(Channel.Value))
                     {
@@ -654,7 +654,7 @@ namespace AudioDeviceManager
             // IsBlind is lowered only 300 ms after release, on the UI thread. This lets the
             // notifications caused by the user's own last moves pass without moving the slider
             // back.
-            Thread killSound = new Thread(() =>
+            Thread unblindThread = new Thread(() =>
             {
                 if (this != null)
                 {
@@ -665,7 +665,7 @@ namespace AudioDeviceManager
                     }));
                 }
             });
-            killSound.Start();
+            unblindThread.Start();
         }
 
         #endregion
