@@ -270,11 +270,11 @@ namespace DataSystemCOMWPFAP
 				}
 
 				bool isChecked = false;
-				string tmpPath = "";
+				string itemPath = "";
 				if (_itemBool != null)
 				{
-					_itemBool.GetPath(ref tmpPath);
-					if (tmpPath != path)
+					_itemBool.GetPath(ref itemPath);
+					if (itemPath != path)
 					{
 						//アイテムパスが異なったら無関係
 						return;
@@ -285,8 +285,8 @@ namespace DataSystemCOMWPFAP
 				}
 				else if (_itemFloat != null)
 				{
-					_itemFloat.GetPath(ref tmpPath);
-					if (tmpPath != path)
+					_itemFloat.GetPath(ref itemPath);
+					if (itemPath != path)
 					{
 						//アイテムパスが異なったら無関係
 						return;
@@ -297,8 +297,8 @@ namespace DataSystemCOMWPFAP
 				}
 				else if (_itemU32 != null)
 				{
-					_itemU32.GetPath(ref tmpPath);
-					if (tmpPath != path)
+					_itemU32.GetPath(ref itemPath);
+					if (itemPath != path)
 					{
 						//アイテムパスが異なったら無関係
 						return;
@@ -653,7 +653,7 @@ namespace DataSystemCOMWPFAP
 			{
 				set
 				{
-					((DataSystem.IValueFloat)_commonAP.ValueList[0]).Set((float)value);
+					((DataSystem.IValueFloat)_commonAP.ValueList[0]).Set(value);
 				}
 				get
 				{
