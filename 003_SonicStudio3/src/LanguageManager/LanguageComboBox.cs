@@ -132,14 +132,14 @@ namespace LanguageManager
                 int count;
                 _languageManagerCOM.GetSupportedLanguagesCount(out count);
 
-                ILanguageInfo _languageInfo = null;
-                ENhLanguage _language = default(ENhLanguage);
+                ILanguageInfo languageInfo = null;
+                ENhLanguage eLanguage = default(ENhLanguage);
                 for (int i = 0; i < count; ++i )
                 {
-                    _languageManagerCOM.GetSupportedlanguage(i, ref _languageInfo);
-                    _languageInfo.GetType(ref _language);
+                    _languageManagerCOM.GetSupportedlanguage(i, ref languageInfo);
+                    languageInfo.GetType(ref eLanguage);
 
-                    lst.Add(new Language(_language));
+                    lst.Add(new Language(eLanguage));
                 }
 
                 this.ItemsSource = lst;
@@ -148,13 +148,13 @@ namespace LanguageManager
 
         private void UpdateSelectedItem()
         {          
-            ENhLanguage _eLanguage = default(ENhLanguage);
+            ENhLanguage eLanguage = default(ENhLanguage);
             // Reads the current language through a new COM instance, not the registered one, so
             // this works even after Unloaded.
-            new LanguageManagerCOMClass().GetNhLanguage(ref _eLanguage);
+            new LanguageManagerCOMClass().GetNhLanguage(ref eLanguage);
             // A new Language instance is assigned; selection works because Language.Equals
             // compares ELang.
-            this.SelectedItem = new Language(_eLanguage);
+            this.SelectedItem = new Language(eLanguage);
         }
 
         void LanguageComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -165,10 +165,10 @@ namespace LanguageManager
             if (e.AddedItems.Count <= 0)
                 return;
 
-            ENhLanguage _eLanguage = ((Language)e.AddedItems[0]).ELang;
+            ENhLanguage eLanguage = ((Language)e.AddedItems[0]).ELang;
             // Selecting an item writes the language straight back to the manager, including
             // selections set by UpdateSelectedItem.
-            new LanguageManagerCOMClass().SetNhLanguage(_eLanguage);
+            new LanguageManagerCOMClass().SetNhLanguage(eLanguage);
         }
     }
 }
