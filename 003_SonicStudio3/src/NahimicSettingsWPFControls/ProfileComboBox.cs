@@ -55,7 +55,7 @@ namespace NahimicSettingsWPFControls
 
         private static INSControl Control
         {
-            get { return (INSControl)NahimicSettingsControl.s_NahimicSettings; }
+            get { return NahimicSettingsControl.s_NahimicSettings; }
         }
 
         private static void OnApplicationNameChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
