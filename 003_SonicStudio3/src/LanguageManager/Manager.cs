@@ -151,32 +151,32 @@ namespace LanguageManager
         public object FindResource(string codeLang, string key)
         {
             object result = null;
-            ResourceDictionary resources = new ResourceDictionary();
-            string language = null;
+            ResourceDictionary dictionary = new ResourceDictionary();
+            string languagePath = null;
 
             if (locType == LocalizationResourceType.LocalizationFileGenerated)
             {
                 // For code "FR" this gives "Localization\Localization.fr.xaml" inside this
                 // assembly.
-                language = "Localization" + "\\" + "Localization." + codeLang.ToLower() + ".xaml";
+                languagePath = "Localization" + "\\" + "Localization." + codeLang.ToLower() + ".xaml";
             }
             else if (locType == LocalizationResourceType.DefaultMVSLocalizationFiles)
             {
                 // For code "FR" this gives "Localization\fr\LocalizationDictionary.fr.xaml".
-                language = "Localization" + "\\" + codeLang.ToLower() + "\\" + "LocalizationDictionary." + codeLang.ToLower() + ".xaml";
+                languagePath = "Localization" + "\\" + codeLang.ToLower() + "\\" + "LocalizationDictionary." + codeLang.ToLower() + ".xaml";
             }
             
             // Pack URI into this assembly's own resources, so the files must be compiled into the
             // same assembly as Manager.
-            Uri file_uri = new Uri("pack://application:,,,/" + typeof(Manager).Assembly.GetName().Name + ";component/" + language);
+            Uri file_uri = new Uri("pack://application:,,,/" + typeof(Manager).Assembly.GetName().Name + ";component/" + languagePath);
 
             try
             {
                 // Setting Source loads the file and throws if it is missing; the empty catch turns
                 // that into a null result.
-                resources.Source = file_uri;
+                dictionary.Source = file_uri;
 
-                result = resources[key];
+                result = dictionary[key];
             }
             catch (Exception)
             { }
@@ -201,18 +201,18 @@ namespace LanguageManager
             // instead of a caller-supplied code.
             ResourceDictionary rdTmp = new ResourceDictionary();
             Language LangItem = new Language(eLang);
-            string language = null;
+            string languagePath = null;
             
             if (locType == LocalizationResourceType.LocalizationFileGenerated)
             {
-                language = "Localization" + "\\" + "Localization." + LangItem.CodeName + ".xaml";
+                languagePath = "Localization" + "\\" + "Localization." + LangItem.CodeName + ".xaml";
             }
             else if(locType == LocalizationResourceType.DefaultMVSLocalizationFiles)
             {
-                language = "Localization" + "\\" + LangItem.CodeName + "\\" + "LocalizationDictionary." + LangItem.CodeName + ".xaml";
+                languagePath = "Localization" + "\\" + LangItem.CodeName + "\\" + "LocalizationDictionary." + LangItem.CodeName + ".xaml";
             }
 
-            Uri file_uri = new Uri("pack://application:,,,/" + typeof(Manager).Assembly.GetName().Name + ";component/" + language);
+            Uri file_uri = new Uri("pack://application:,,,/" + typeof(Manager).Assembly.GetName().Name + ";component/" + languagePath);
 
             // A missing language file is skipped silently, leaving the previously merged
             // dictionaries in effect.
