@@ -10,7 +10,7 @@ namespace SonicStudio3
     {
         public static List<ENahimicSetting> ProfileSettings = new List<ENahimicSetting>()
         {
-            (ENahimicSetting)303, // kNhSet_RenderAmbientNRState
+            ENahimicSetting.kNhSet_RenderAmbientNRState,
             ENahimicSetting.NSMASTERVOLUMEOFFSETFROMEQ_EXTREME,
             ENahimicSetting.NSMASTERVOLUMEOFFSETFROMEQ_EXTREMEUPPER,
             ENahimicSetting.NSMASTERVOLUMEOFFSETFROMEQ_BALANCED,
