@@ -39,7 +39,6 @@ namespace SonicStudio3
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             CheckBoxAutoSave.IsChecked = AppSettings.AWS_AutoSave;
-            AutoSaveEngine autoSaveEngine = (Application.Current as App).CloudStorage.AutoSaveEngine;
             // getIntervalIndex returns 0 for a stored interval that is not in Intervals, so the
             // combo box always shows an item.
             ComboBoxSavingInterval.SelectedIndex = AutoSaveEngine.getIntervalIndex(AutoSaveEngine.Interval);

@@ -36,9 +36,9 @@ namespace SonicStudio3
             {
                 // True when the new value differs from the stored one. The timer is started or
                 // stopped, and State is raised, only when the value actually changes.
-                bool oldValue = value != AppSettings.AWS_AutoSave;
+                bool changed = value != AppSettings.AWS_AutoSave;
                 AppSettings.AWS_AutoSave = value;
-                if (oldValue)
+                if (changed)
                 {                    
                     if (AppSettings.AWS_AutoSave)
                     {
@@ -57,7 +57,7 @@ namespace SonicStudio3
         /// Values are in seconds. One week is 7*24*3600 = 604800, 3 weeks is 1814400, 4 weeks is
         /// 2419200 and 12 weeks is 7257600. The order must match the combo box items.
         /// </summary>
-        public static int[] Intervals = new int[] { 604800, ((7 * 3) + 000) * 24 * 3600, ((7 * 4) + 000) * 24 * 3600, ((7 * 12) + 000) * 24 * 3600 };
+        public static int[] Intervals = new int[] { 604800, 7 * 3 * 24 * 3600, 7 * 4 * 24 * 3600, 7 * 12 * 24 * 3600 };
         public int Interval
         {
             get
@@ -69,7 +69,7 @@ namespace SonicStudio3
                 int newValueToBeSet = value;
                 // An unlisted value falls back to one week. The timer is then always restarted,
                 // even when auto save is off, so the new poll period takes effect.
-                if(!Intervals.Contains((int)newValueToBeSet)) {
+                if(!Intervals.Contains(newValueToBeSet)) {
                     newValueToBeSet = Intervals[0];
                 }
                 AppSettings.AWS_AutoSaveInterval = newValueToBeSet;
