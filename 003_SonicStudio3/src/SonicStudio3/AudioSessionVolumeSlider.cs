@@ -127,7 +127,7 @@ namespace SonicStudio3
         }
         #endregion
 
-        #region PackageGUID
+        #region PackagePath
         public static readonly DependencyProperty PackagePathProperty =
             DependencyProperty.RegisterAttached("PackagePath", typeof(string), typeof(AudioSessionVolumeSlider)
                                                 , new FrameworkPropertyMetadata(""));
@@ -583,7 +583,7 @@ namespace SonicStudio3
     /// </summary>
     public class AudioSessionControlContext : IAudioSessionEvents, IComparable<AudioSessionControlContext>
     {
-        AudioSessionVolumeSlider _thiz = null;
+        AudioSessionVolumeSlider _slider = null;
         AudioSessionControl _session = null;
         /// <summary>
         /// Each flag is set only once, so a context can be registered once and unregistered once; a
@@ -594,7 +594,7 @@ namespace SonicStudio3
 
         public AudioSessionVolumeSlider AudioSessionVolumeSlider
         {
-            get { return _thiz; }
+            get { return _slider; }
         }
 
         public AudioSessionControl Session
@@ -602,9 +602,9 @@ namespace SonicStudio3
             get { return _session; }
         }
 
-        public AudioSessionControlContext(AudioSessionVolumeSlider thiz, AudioSessionControl session)
+        public AudioSessionControlContext(AudioSessionVolumeSlider slider, AudioSessionControl session)
         {
-            _thiz = thiz;
+            _slider = slider;
             _session = session;
         }
 
@@ -627,37 +627,37 @@ namespace SonicStudio3
         }
         public int OnChannelVolumeChanged(uint channelCount, IntPtr newChannelVolumeArray, uint changedChannel, ref Guid eventContext)
         {
-            return _thiz.OnChannelVolumeChanged(this, channelCount, newChannelVolumeArray, changedChannel, ref eventContext);
+            return _slider.OnChannelVolumeChanged(this, channelCount, newChannelVolumeArray, changedChannel, ref eventContext);
         }
 
         public int OnDisplayNameChanged(string newDisplayName, ref Guid eventContext)
         {
-            return _thiz.OnDisplayNameChanged(this, newDisplayName, ref eventContext);
+            return _slider.OnDisplayNameChanged(this, newDisplayName, ref eventContext);
         }
 
         public int OnGroupingParamChanged(ref Guid newGroupingParam, ref Guid eventContext)
         {
-            return _thiz.OnGroupingParamChanged(this, ref newGroupingParam, ref eventContext);
+            return _slider.OnGroupingParamChanged(this, ref newGroupingParam, ref eventContext);
         }
 
         public int OnIconPathChanged(string newIconPath, ref Guid eventContext)
         {
-            return _thiz.OnIconPathChanged(this, newIconPath, ref eventContext);
+            return _slider.OnIconPathChanged(this, newIconPath, ref eventContext);
         }
 
         public int OnSessionDisconnected(AudioSessionDisconnectReason disconnectReason)
         {
-            return _thiz.OnSessionDisconnected(this, disconnectReason);
+            return _slider.OnSessionDisconnected(this, disconnectReason);
         }
 
         public int OnSimpleVolumeChanged(float newVolume, bool newMute, ref Guid eventContext)
         {
-            return _thiz.OnSimpleVolumeChanged(this, newVolume, newMute, ref eventContext);
+            return _slider.OnSimpleVolumeChanged(this, newVolume, newMute, ref eventContext);
         }
 
         public int OnStateChanged(AudioSessionState newState)
         {
-            return _thiz.OnStateChanged(this, newState);
+            return _slider.OnStateChanged(this, newState);
         }
 
         /// <summary>
