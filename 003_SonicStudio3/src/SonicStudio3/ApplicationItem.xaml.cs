@@ -100,7 +100,7 @@ namespace SonicStudio3
         }
         #endregion
 
-        #region are effects compatible with current device prioperty
+        #region are effects compatible with current device property
         public static readonly DependencyProperty AreEffectsCompatibleWithCurrentDeviceProperty =
             DependencyProperty.Register("AreEffectsCompatibleWithCurrentDevice", typeof(bool), typeof(ApplicationItem));
 
@@ -118,8 +118,8 @@ namespace SonicStudio3
         /// </summary>
         static void OnIsRoutingActivatedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ApplicationItem thiz = (ApplicationItem)d;
-            thiz.UpdateEffectsCompatibility();
+            ApplicationItem applicationItem = (ApplicationItem)d;
+            applicationItem.UpdateEffectsCompatibility();
         }
 
         public bool IsRoutingActivated
@@ -131,13 +131,13 @@ namespace SonicStudio3
         #endregion
 
         #region isRenderEffectActivated
-        public static readonly DependencyProperty RenderEffectActivated =
+        public static readonly DependencyProperty IsRenderEffectActivatedProperty =
             DependencyProperty.Register("IsRenderEffectActivated", typeof(bool), typeof(ApplicationItem));
 
         public bool IsRenderEffectActivated
         {
-            get { return (bool)GetValue(RenderEffectActivated); }
-            set { SetValue(RenderEffectActivated, value); }
+            get { return (bool)GetValue(IsRenderEffectActivatedProperty); }
+            set { SetValue(IsRenderEffectActivatedProperty, value); }
         }
 
         #endregion
