@@ -102,12 +102,12 @@ namespace SonicStudio3
         /// <summary>
         /// These accessors read and write the IsDisplayed attached property.
         /// </summary>
-        public static void SetIsReadOnly(UIElement element, bool value)
+        public static void SetIsDisplayed(UIElement element, bool value)
         {
             element.SetValue(IsDisplayedProperty, value);
         }
 
-        public static bool GetIsReadOnly(UIElement element)
+        public static bool GetIsDisplayed(UIElement element)
         {
             return (bool)element.GetValue(IsDisplayedProperty);
         }
