@@ -14,7 +14,7 @@ namespace SonicStudio3
         /// Cached instances, so every caller gets the same object for each vendor.
         /// </summary>
         private static IAECFx realtek = null;
-        private static IAECFx connexant = null;
+        private static IAECFx conexant = null;
 
         public static IAECFx getAECFXImpl()
         {
@@ -45,9 +45,9 @@ namespace SonicStudio3
                         else if (hwid.ToLower().Contains(AudioDeviceManager.AudioDevice.ID_CONEXANT) ||
                                  hwid.ToLower().Contains(AudioDeviceManager.AudioDevice.ID_CONEXANToem))
                         {
-                            if (connexant == null)
-                                connexant = new ConexantFx();
-                            return connexant;
+                            if (conexant == null)
+                                conexant = new ConexantFx();
+                            return conexant;
                         }
                     }
                 }

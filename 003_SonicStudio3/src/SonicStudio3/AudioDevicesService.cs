@@ -408,7 +408,7 @@ namespace SonicStudio3
             }
             foreach (string deviceId in deviceIds)
             {
-                Thread a = new Thread(() =>
+                Thread thread = new Thread(() =>
                 {
                     // Changes to the device set are posted to the UI dispatcher, because bindings
                     // observe that collection.
@@ -437,7 +437,7 @@ namespace SonicStudio3
                         }
                     }));
                 });
-                a.Start();
+                thread.Start();
             }
         }
 
@@ -499,7 +499,7 @@ namespace SonicStudio3
                 return;
             }
 
-            Thread a = new Thread(() =>
+            Thread thread = new Thread(() =>
             {
                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                 {
@@ -543,7 +543,7 @@ namespace SonicStudio3
                     OnPropertyChanged("IsDefaultDeviceCompatibleWithEffects");
                 }));
             });
-            a.Start();
+            thread.Start();
         }
 
         /// <summary>
@@ -579,7 +579,7 @@ namespace SonicStudio3
 
         void IMMNotificationClient.OnPropertyValueChanged(string pwstrDeviceId, PropertyKey key)
         {
-            Thread a = new Thread(() =>
+            Thread thread = new Thread(() =>
             {
                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                 {
@@ -592,7 +592,7 @@ namespace SonicStudio3
                     }
                 }));
             });
-            a.Start();
+            thread.Start();
         }
 
         // ({d04e05a6-594b-4fb6-a80d-01AF5eed7d1d},1)

@@ -19,9 +19,9 @@ namespace SonicStudio3
 
         void launchCommand(string args)
         {
-            var WorkerCommand = new BackgroundWorker();
-            WorkerCommand.DoWork += Worker_DoWork;
-            WorkerCommand.RunWorkerAsync(args);
+            var workerCommand = new BackgroundWorker();
+            workerCommand.DoWork += Worker_DoWork;
+            workerCommand.RunWorkerAsync(args);
         }
 
         /// <summary>

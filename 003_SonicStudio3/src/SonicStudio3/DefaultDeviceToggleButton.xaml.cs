@@ -96,9 +96,9 @@ namespace SonicStudio3
 
             if (this.DeviceId != null && !this._silent)
             {
-                SafePolicyConfig ppv = new SafePolicyConfig();
-                ppv.SetDefaultEndpoint(this.DeviceId, (int)Role.Multimedia);
-                ppv.SetDefaultEndpoint(this.DeviceId, (int)Role.Communications);
+                SafePolicyConfig policyConfig = new SafePolicyConfig();
+                policyConfig.SetDefaultEndpoint(this.DeviceId, (int)Role.Multimedia);
+                policyConfig.SetDefaultEndpoint(this.DeviceId, (int)Role.Communications);
             }
         }
 
