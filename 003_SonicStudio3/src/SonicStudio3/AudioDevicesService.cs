@@ -599,7 +599,7 @@ namespace SonicStudio3
         public static bool IsAboutApoInjection (PropertyKey key)
         {
             // A match requires both the GUID and the property id 1 to be equal.
-            PropertyKey apoInjectionPropStore = new PropertyKey(new Guid("D04E05A6-594B-4FB6-A80D-01aF5EED7D1D"), 1);
+            PropertyKey apoInjectionPropStore = CustomPropertyKeys.PKEY_IsAPOInstalled;
 
             if (apoInjectionPropStore.Equals(key))
             {

@@ -475,17 +475,17 @@ namespace SonicStudio3
         /// </summary>
         public void OnDeviceStateChanged(string deviceId, DeviceState newState)
         {
-            _updateAllTimer.Change(200, -1);
+            _updateAllTimer.Change(200, Timeout.Infinite);
         }
 
         public void OnDeviceAdded(string pwstrDeviceId)
         {
-            _updateAllTimer.Change(200, -1);
+            _updateAllTimer.Change(200, Timeout.Infinite);
         }
 
         public void OnDeviceRemoved(string deviceId)
         {
-            _updateAllTimer.Change(200, -1);
+            _updateAllTimer.Change(200, Timeout.Infinite);
         }
 
         public void OnDefaultDeviceChanged(DataFlow flow, Role role, string defaultDeviceId)
@@ -499,7 +499,7 @@ namespace SonicStudio3
         #endregion IMMNotificationClient
 
         
-        private void UpdateAllTimer_Tick(Object obj)
+        private void UpdateAllTimer_Tick(Object state)
         {
             this.UpdateAll();
         }
