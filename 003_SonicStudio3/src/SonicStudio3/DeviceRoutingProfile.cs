@@ -92,30 +92,29 @@ namespace SonicStudio3
 			_deviceRoutingOptionsList.CollectionChanged += DeviceRoutingOptionsList_CollectionChanged;
 			_languageManagerCOM = new LanguageManagerCOMClass();
 			_languageManagerCOM.RegisterNotificationClient(this);
-			string arg = "DeviceRoutingDataSystem.";
+			string prefix = "DeviceRoutingDataSystem.";
 			// The incoming path carries a "DeviceRoutingDataSystem." prefix that the main store
 			// does not use, so it is cut off before lookup; a shorter path throws here.
-			_storePath = path.Substring(arg.Length);
+			_storePath = path.Substring(prefix.Length);
 			DeviceRoutingDataSystem.GetMainStore().GetStoreItem(_storePath, out IItem item);
 			_profileStore = (IStore)item;
-			_profileStore.GetValueItem("bIsCreated", out var item2);
-			((IValueBool)item2).Get(out _isCreated);
+			_profileStore.GetValueItem("bIsCreated", out var isCreatedItem);
+			((IValueBool)isCreatedItem).Get(out _isCreated);
 			// An uncreated profile keeps every other field null and never registers for device
 			// notifications, so later members must cope with that state.
 			if (!_isCreated)
 			{
 				return;
 			}
-			_profileStore.GetValueItem("szExeName", out var item3);
-			((IValueString)item3).Get(out var value);
-			_exeName = value;
-			string value2 = null;
+			_profileStore.GetValueItem("szExeName", out var exeNameItem);
+			((IValueString)exeNameItem).Get(out _exeName);
+			string packagePath = null;
 			try
 			{
 				// The package path is optional in the store; a failed read leaves it null and the
 				// profile is treated as a desktop executable.
-				_profileStore.GetValueItem("szPckgPath", out var item4);
-				((IValueString)item4).Get(out value2);
+				_profileStore.GetValueItem("szPckgPath", out var packagePathItem);
+				((IValueString)packagePathItem).Get(out packagePath);
 			}
 			catch
 			{
@@ -131,7 +130,7 @@ namespace SonicStudio3
 				// unavailable and loading stops.
 				try
 				{
-					_packageName = value2.Substring(value2.LastIndexOf("\\") + 1);
+					_packageName = packagePath.Substring(packagePath.LastIndexOf("\\") + 1);
 					((INSControl)NahimicSettingsControl.s_NahimicSettings).OpenApplication(_packageName, out var _);
 				}
 				catch
@@ -140,22 +139,21 @@ namespace SonicStudio3
 					return;
 				}
 			}
-			_profileStore.GetValueItem("szExeFullPath", out var item5);
-			((IValueString)item5).Get(out var value3);
-			_exeFullPath = value3;
+			_profileStore.GetValueItem("szExeFullPath", out var exeFullPathItem);
+			((IValueString)exeFullPathItem).Get(out _exeFullPath);
 			if (_exeFullPath != null)
 			{
 				_icon = ExeDataHelper.IconImageSourceFromExe(_exeFullPath);
 			}
 			// A package display name and icon take precedence over those taken from the executable
 			// when the package path is set.
-			if (StoreAppsHelper.IsSupported() && value2 != null && value2 != "")
+			if (StoreAppsHelper.IsSupported() && packagePath != null && packagePath != "")
 			{
-				_packagePath = value2;
-				_displayName = StoreAppsHelper.FindPackageDisplayName(value2);
+				_packagePath = packagePath;
+				_displayName = StoreAppsHelper.FindPackageDisplayName(packagePath);
 				try
 				{
-					_icon = FindPackageIcon(value2);
+					_icon = FindPackageIcon(packagePath);
 				}
 				catch
 				{
@@ -175,18 +173,18 @@ namespace SonicStudio3
 					_displayName = _exeName;
 				}
 			}
-			_profileStore.GetValueItem("szMMDeviceId", out var item6);
-			IValueString valueString = (IValueString)item6;
-			string value4 = null;
-			valueString.Get(out value4);
-			_profileStore.GetValueItem("bState", out var item7);
-			bool value5 = false;
-			((IValueBool)item7).Get(out value5);
+			_profileStore.GetValueItem("szMMDeviceId", out var deviceIdItem);
+			IValueString valueString = (IValueString)deviceIdItem;
+			string deviceId = null;
+			valueString.Get(out deviceId);
+			_profileStore.GetValueItem("bState", out var stateItem);
+			bool state = false;
+			((IValueBool)stateItem).Get(out state);
 			// A false state means the user chose the system default, so no device ID is kept in
 			// the current option.
-			if (value5)
+			if (state)
 			{
-				_currentDeviceRoutingOption = new DeviceRoutingOption(value4);
+				_currentDeviceRoutingOption = new DeviceRoutingOption(deviceId);
 			}
 			else
 			{
@@ -248,24 +246,24 @@ namespace SonicStudio3
 		private Bitmap AddWindowsThemeColorBackground(Image packageIcon)
 		{
 			Color windowColorizationColor = GetWindowColorizationColor(opaque: false);
-			Bitmap bitmap = new Bitmap(packageIcon.Width, packageIcon.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+			Bitmap background = new Bitmap(packageIcon.Width, packageIcon.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
 			// The theme color is painted first and the icon drawn over it, so transparent parts of
 			// the package logo take the window accent color.
-			Bitmap bitmap2 = new Bitmap(packageIcon.Width, packageIcon.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-			using (Graphics graphics = Graphics.FromImage(bitmap))
+			Bitmap composed = new Bitmap(packageIcon.Width, packageIcon.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+			using (Graphics graphics = Graphics.FromImage(background))
 			{
 				using (SolidBrush brush = new SolidBrush(windowColorizationColor))
 				{
-					graphics.FillRectangle(brush, 0, 0, bitmap.Width, bitmap.Height);
+					graphics.FillRectangle(brush, 0, 0, background.Width, background.Height);
 				}
 			}
-			using (Graphics graphics2 = Graphics.FromImage(bitmap2))
+			using (Graphics graphics2 = Graphics.FromImage(composed))
 			{
-				graphics2.DrawImage(bitmap, new Rectangle(new Point(0, 0), bitmap.Size), new Rectangle(new Point(0, 0), bitmap.Size), GraphicsUnit.Pixel);
+				graphics2.DrawImage(background, new Rectangle(new Point(0, 0), background.Size), new Rectangle(new Point(0, 0), background.Size), GraphicsUnit.Pixel);
 				graphics2.DrawImage(packageIcon, new Rectangle(new Point(0, 0), packageIcon.Size), new Rectangle(new Point(0, 0), packageIcon.Size), GraphicsUnit.Pixel);
 			}
-			bitmap.Dispose();
-			return bitmap2;
+			background.Dispose();
+			return composed;
 		}
 
 		private string GetIconPathFromXMLFile(string filePath)
@@ -428,11 +426,11 @@ namespace SonicStudio3
 				{
 					// The device ID is written only for a specific device; choosing the default
 					// keeps the previous ID in the store and only clears the state flag.
-					_profileStore.GetValueItem("szMMDeviceId", out var item3);
-					((IValueString)item3)?.Set(routingDeviceOption.MMDeviceID);
+					_profileStore.GetValueItem("szMMDeviceId", out var deviceIdItem);
+					((IValueString)deviceIdItem)?.Set(routingDeviceOption.MMDeviceID);
 				}
-				_profileStore.GetValueItem("bState", out var item2);
-				((IValueBool)item2)?.Set(routingDeviceOption.State);
+				_profileStore.GetValueItem("bState", out var stateItem);
+				((IValueBool)stateItem)?.Set(routingDeviceOption.State);
 				UpdateCurrentDeviceRoutingOptions(routingDeviceOption);
 			}
 		}
@@ -446,12 +444,12 @@ namespace SonicStudio3
 		private void UpdateDeviceRoutingOptionsList()
 		{
 			DeviceRoutingOptionsList.Clear();
-			bool flag = false;
+			bool deviceNotFound = false;
 			if (_mmEnumerator != null)
 			{
-				foreach (MMDevice item in _mmEnumerator.EnumerateAudioEndPoints(DataFlow.Render, DeviceState.Active))
+				foreach (MMDevice endpoint in _mmEnumerator.EnumerateAudioEndPoints(DataFlow.Render, DeviceState.Active))
 				{
-					DeviceRoutingOptionsList.Add(new DeviceRoutingOption(item.ID));
+					DeviceRoutingOptionsList.Add(new DeviceRoutingOption(endpoint.ID));
 				}
 				// A saved device that is present but not active is added as a fallback entry, so
 				// the user still sees the route in force.
@@ -462,9 +460,9 @@ namespace SonicStudio3
 						MMDevice device = _mmEnumerator.GetDevice(_currentDeviceRoutingOption.MMDeviceID);
 						if (device.State != DeviceState.Active)
 						{
-							DeviceRoutingOption deviceRoutingOption = new DeviceRoutingOption(_currentDeviceRoutingOption.MMDeviceID, IsDefaultFromUser: false, IsFallbackDefault: true);
-							DeviceRoutingOptionsList.Add(deviceRoutingOption);
-							UpdateCurrentDeviceRoutingOptions(deviceRoutingOption);
+							DeviceRoutingOption fallbackOption = new DeviceRoutingOption(_currentDeviceRoutingOption.MMDeviceID, IsDefaultFromUser: false, IsFallbackDefault: true);
+							DeviceRoutingOptionsList.Add(fallbackOption);
+							UpdateCurrentDeviceRoutingOptions(fallbackOption);
 						}
 						if (device.State == DeviceState.Active)
 						{
@@ -476,7 +474,7 @@ namespace SonicStudio3
 					{
 						// A device ID that the enumerator can no longer resolve makes the user
 						// default the current option below.
-						flag = true;
+						deviceNotFound = true;
 					}
 				}
 			}
@@ -484,11 +482,11 @@ namespace SonicStudio3
 			// shows the fallback instead.
 			if (_currentDeviceRoutingOption != null && !_currentDeviceRoutingOption.IsFallbackDefault)
 			{
-				DeviceRoutingOption deviceRoutingOption2 = new DeviceRoutingOption("", IsDefaultFromUser: true);
-				DeviceRoutingOptionsList.Add(deviceRoutingOption2);
-				if (_currentDeviceRoutingOption.IsDefaultFromUser | flag)
+				DeviceRoutingOption userDefaultOption = new DeviceRoutingOption("", IsDefaultFromUser: true);
+				DeviceRoutingOptionsList.Add(userDefaultOption);
+				if (_currentDeviceRoutingOption.IsDefaultFromUser | deviceNotFound)
 				{
-					UpdateCurrentDeviceRoutingOptions(deviceRoutingOption2);
+					UpdateCurrentDeviceRoutingOptions(userDefaultOption);
 				}
 			}
 			NotifyPropertyChanged("DeviceRoutingOptionsList");
