@@ -38,7 +38,7 @@ namespace SonicStudio3.Storage
             {
 				// Must run before SetProfilesSettings so that profiles saved without setting 303
 				// still get it written explicitly.
-				PatchForBackwardCompatibilty(rogA);
+				PatchForBackwardCompatibility(rogA);
                 // Profiles are created or filled first, because SetApplications and the profile
                 // switcher fallback refer to them by id.
                 SetProfilesSettings(rogA);
@@ -219,14 +219,14 @@ namespace SonicStudio3.Storage
 	    }
 
         /// <summary>
-        /// Settings that older snapshots may lack; PatchForBackwardCompatibilty inserts these into
+        /// Settings that older snapshots may lack; PatchForBackwardCompatibility inserts these into
         /// every profile that has no setting with the same Id.
         /// </summary>
         static List<AudioSetting> DefaultAudioSettings = new List<AudioSetting>() 
         { 
             new AudioSetting() 
             { 
-                Id = 303, Name = "kNhSet_RenderAmbientNRState", Value = false 
+                Id = (int)ENahimicSetting.kNhSet_RenderAmbientNRState, Name = "kNhSet_RenderAmbientNRState", Value = false 
             } 
         };
 
@@ -234,7 +234,7 @@ namespace SonicStudio3.Storage
 		/// The same AudioSetting instance is added to every profile that lacks it, so the profiles
 		/// share that object.
 		/// </summary>
-		private static void PatchForBackwardCompatibilty(RogA rogA)
+		private static void PatchForBackwardCompatibility(RogA rogA)
 		{
             foreach (AudioSetting defaultSetting in DefaultAudioSettings)
             {
@@ -268,12 +268,12 @@ namespace SonicStudio3.Storage
         {
             // The whole element, with its own tag, is handed to the switcher loader as one XML
             // string.
-            string mXML = rogA.ProfileSwitcherData.OuterXml.ToString();
+            string profileSwitcherXml = rogA.ProfileSwitcherData.OuterXml;
 
-            ProfileSwitcherLib.ProfileSwitcherComClass _ProfileSwitcher = new ProfileSwitcherLib.ProfileSwitcherComClass();
+            ProfileSwitcherLib.ProfileSwitcherComClass profileSwitcher = new ProfileSwitcherLib.ProfileSwitcherComClass();
             ProfileSwitcherLib.ILoader loader = null;
-            _ProfileSwitcher.GetLoader(ref loader);
-            loader.LoadFromXml(mXML);
+            profileSwitcher.GetLoader(ref loader);
+            loader.LoadFromXml(profileSwitcherXml);
         }
 
         /// <summary>
@@ -283,9 +283,9 @@ namespace SonicStudio3.Storage
         private static void SetDeviceRoutingSettings(RogA roga)
         {
             DeviceRoutingLoadSave.DeleteProfilesDataSystemStore();
-            foreach (DeviceRoutingSetting drGong in roga.DeviceRoutingSettings)
+            foreach (DeviceRoutingSetting routingSetting in roga.DeviceRoutingSettings)
             {
-                DeviceRoutingLoadSave.CreateDataSystemEntry(drGong);
+                DeviceRoutingLoadSave.CreateDataSystemEntry(routingSetting);
             }
         }
 
@@ -295,15 +295,15 @@ namespace SonicStudio3.Storage
         private static void SetDevicesSettings(RogA roga)
         {
             Guid deviceGuid;
-            NahimicSettingsControlExpertLib.INSDevice experDevice = null;
+            NahimicSettingsControlExpertLib.INSDevice expertDevice = null;
             NahimicSettingsControlExpertLib.INSStore nsStore;
             foreach (DeviceProfile deviceProfile in roga.DeviceProfiles)
             {
                 deviceGuid = deviceProfile.Id;
                 try
                 {
-                    NSControlExpert.OpenDevice(deviceGuid, ref experDevice);
-                    experDevice.OpenStore(out nsStore);
+                    NSControlExpert.OpenDevice(deviceGuid, ref expertDevice);
+                    expertDevice.OpenStore(out nsStore);
                 }
                 catch (Exception)
                 {
@@ -379,12 +379,12 @@ namespace SonicStudio3.Storage
             
 
 
-            DevicePresetEnumerator deviceGong = new DevicePresetEnumerator(new DevicePresetFilesEnumerator(App.DevicePresetsFolderPath));
+            DevicePresetEnumerator devicePresetEnum = new DevicePresetEnumerator(new DevicePresetFilesEnumerator(App.DevicePresetsFolderPath));
             
-            IEnumerable<DevicePreset> headphonePresets = deviceGong.GetDevicePresets(FormFactor.HEADPHONE);
+            IEnumerable<DevicePreset> headphonePresets = devicePresetEnum.GetDevicePresets(FormFactor.HEADPHONE);
             // Fallback when a form factor has no editable preset; the same instance is used for
             // every form factor that falls back.
-            DevicePresetXMLModel defaultxmI = new DevicePresetXMLModel()
+            DevicePresetXMLModel defaultPresetXml = new DevicePresetXMLModel()
             {
                 IsEditable = true,
                 EQState = true,
@@ -398,10 +398,10 @@ namespace SonicStudio3.Storage
             }
             catch
             {
-                roga.headphoneCustomDevicePreset = defaultxmI;
+                roga.headphoneCustomDevicePreset = defaultPresetXml;
             }
 
-            IEnumerable<DevicePreset> speakerPresets = deviceGong.GetDevicePresets(FormFactor.SPEAKER);
+            IEnumerable<DevicePreset> speakerPresets = devicePresetEnum.GetDevicePresets(FormFactor.SPEAKER);
             try
             {
                 DevicePreset speakerPresetXml = speakerPresets.First((DevicePreset preset) => preset.IsEditable);
@@ -409,10 +409,10 @@ namespace SonicStudio3.Storage
             }
             catch
             {
-                roga.speakerCustomDevicePreset = defaultxmI;
+                roga.speakerCustomDevicePreset = defaultPresetXml;
             }
 
-            IEnumerable<DevicePreset> internalPresets = deviceGong.GetDevicePresets(FormFactor.INTERNAL_SPEAKER);
+            IEnumerable<DevicePreset> internalPresets = devicePresetEnum.GetDevicePresets(FormFactor.INTERNAL_SPEAKER);
             try
             {
                 DevicePreset internalPresetxml = internalPresets.First((DevicePreset preset) => preset.IsEditable);
@@ -420,7 +420,7 @@ namespace SonicStudio3.Storage
             }
             catch
             {
-                roga.internalCustomDevicePreset = defaultxmI;
+                roga.internalCustomDevicePreset = defaultPresetXml;
             }
 
             return roga;
@@ -515,9 +515,9 @@ namespace SonicStudio3.Storage
 
         private static void GetProfileSwitcherSettings(RogA rogA)
         {
-            ProfileSwitcherLib.ProfileSwitcherComClass _ProfileSwitcher = new ProfileSwitcherLib.ProfileSwitcherComClass();
+            ProfileSwitcherLib.ProfileSwitcherComClass profileSwitcher = new ProfileSwitcherLib.ProfileSwitcherComClass();
             ProfileSwitcherLib.ISaver saver = null;
-            _ProfileSwitcher.GetSaver(ref saver);
+            profileSwitcher.GetSaver(ref saver);
             string profileSwitchData;
             saver.SaveToXml(out profileSwitchData);
 
@@ -532,33 +532,33 @@ namespace SonicStudio3.Storage
         {
             foreach (DeviceRoutingProfile drSource in SonicStudio.DeviceRoutingProfileService.DeviceRoutingProfiles)
             {
-                DeviceRoutingSetting drGong = new DeviceRoutingSetting();
+                DeviceRoutingSetting routingSetting = new DeviceRoutingSetting();
 
                 MMDevice device = drSource.CurrentDeviceRoutingOption.MMDevice;
-                drGong.MMDeviceId = drSource.CurrentDeviceRoutingOption.MMDeviceID;
+                routingSetting.MMDeviceId = drSource.CurrentDeviceRoutingOption.MMDeviceID;
 
-                drGong.Name = drSource.Name;
-                drGong.FullPath = drSource.FullPath;
-                drGong.PackagePath = drSource.PackagePath;
+                routingSetting.Name = drSource.Name;
+                routingSetting.FullPath = drSource.FullPath;
+                routingSetting.PackagePath = drSource.PackagePath;
 
                 // With no MMDevice the entry keeps its id but gets an empty Hwid, Type 10 and
                 // GeoLocation 0.
                 if (drSource.CurrentDeviceRoutingOption.MMDevice != null)
                 {
-                    drGong.Hwid = AudioDevice.GetHardwareId(device);
-                    drGong.Type = (int)AudioDevice.GetAudioType(device);
-                    drGong.GeoLocation = (int)AudioDevice.GetGeoLocation(device);
+                    routingSetting.Hwid = AudioDevice.GetHardwareId(device);
+                    routingSetting.Type = (int)AudioDevice.GetAudioType(device);
+                    routingSetting.GeoLocation = (int)AudioDevice.GetGeoLocation(device);
                 }
                 else
                 {
-                    drGong.Hwid = "";
-                    drGong.Type = 10;
-                    drGong.GeoLocation = 0;
+                    routingSetting.Hwid = "";
+                    routingSetting.Type = 10;
+                    routingSetting.GeoLocation = 0;
                 }
 
-                drGong.State = drSource.CurrentDeviceRoutingOption.State;
+                routingSetting.State = drSource.CurrentDeviceRoutingOption.State;
 
-                rogA.DeviceRoutingSettings.Add(drGong);
+                rogA.DeviceRoutingSettings.Add(routingSetting);
             }
         }
 
