@@ -37,18 +37,18 @@ namespace SonicStudio3
                 using (var devEnumerator = new NAudio.CoreAudioApi.MMDeviceEnumerator())
                 // Every endpoint is searched, in any flow and state. The first one matching hwid,
                 // type and geolocation wins. Endpoints whose properties throw are skipped.
-                foreach (var MMenDev in devEnumerator.EnumerateAudioEndPoints(NAudio.CoreAudioApi.DataFlow.All, NAudio.CoreAudioApi.DeviceState.All))
+                foreach (var endpoint in devEnumerator.EnumerateAudioEndPoints(NAudio.CoreAudioApi.DataFlow.All, NAudio.CoreAudioApi.DeviceState.All))
                 {
                     try
                     {
-                        if(AudioDeviceManager.AudioDevice.GetHardwareId(MMenDev) == profile.Hwid)
+                        if(AudioDeviceManager.AudioDevice.GetHardwareId(endpoint) == profile.Hwid)
                         {
-                            if((int)(AudioDeviceManager.AudioDevice.GetAudioType(MMenDev)) == profile.Type)
+                            if((int)(AudioDeviceManager.AudioDevice.GetAudioType(endpoint)) == profile.Type)
                             {
-                                if ((int)(AudioDeviceManager.AudioDevice.GetGeoLocation(MMenDev)) == profile.GeoLocation)
+                                if ((int)(AudioDeviceManager.AudioDevice.GetGeoLocation(endpoint)) == profile.GeoLocation)
                                 {
                                     bFoundDevice = true;
-                                    szID = MMenDev.ID;
+                                    szID = endpoint.ID;
                                     break;
                                 }
                             }
@@ -76,7 +76,7 @@ namespace SonicStudio3
             profileStore.GetValueItem("ID", out tempitem);
             DataSystem.IValueGuid itemguid = (DataSystem.IValueGuid) tempitem;
             Guid newId = Guid.NewGuid();
-            (itemguid).Set(newId);
+            itemguid.Set(newId);
 
             DataSystem.IItem item;
             profileStore.GetValueItem("szExeFullPath", out item);

@@ -155,21 +155,21 @@ namespace SonicStudio3
         {
             if (AudioDevice != null)
             {
-                System.Globalization.CultureInfo cul = System.Globalization.CultureInfo.InstalledUICulture;
+                System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.InstalledUICulture;
 
                 // This is a localized suffix with a leading space, taken from the system UI
                 // culture with en-us as the fallback. Install appends it to the display name and
                 // restore strips it, so both must build the same string.
-                string s2 = " " + (_languageManager.FindResource(cul.Name, "InjectAPODeviceNameEnabled")?.ToString() ?? _languageManager.FindResource("en-us", "InjectAPODeviceNameEnabled").ToString());
+                string enabledSuffix = " " + (_languageManager.FindResource(culture.Name, "InjectAPODeviceNameEnabled")?.ToString() ?? _languageManager.FindResource("en-us", "InjectAPODeviceNameEnabled").ToString());
                 if (IsInjected)
                 {
                     _apoInjectionCOM.Restore(AudioDevice.ID);
-                    AudioDevice.Name = AudioDevice.Name.Replace(s2, "");
+                    AudioDevice.Name = AudioDevice.Name.Replace(enabledSuffix, "");
                 }
                 else
                 {
                     _apoInjectionCOM.Install(AudioDevice.ID);
-                    AudioDevice.Name += s2;
+                    AudioDevice.Name += enabledSuffix;
 
                     IsFeedbackVisible = Visibility.Visible;
                     _dispatcherTimer.Start();

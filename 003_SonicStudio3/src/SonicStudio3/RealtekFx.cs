@@ -78,15 +78,15 @@ namespace SonicStudio3
 			}
 			// Disabled endpoints are included so the setting is already in place when a device is
 			// enabled.
-			foreach (MMDevice item in _mmEnumerator.EnumerateAudioEndPoints(DataFlow.Capture, DeviceState.Active | DeviceState.Disabled))
+			foreach (MMDevice device in _mmEnumerator.EnumerateAudioEndPoints(DataFlow.Capture, DeviceState.Active | DeviceState.Disabled))
 			{
-				if (item != null && AudioDevice.GetHardwareId(item)?.ToLower().Contains("ven_10ec") == true)
+				if (device != null && AudioDevice.GetHardwareId(device)?.ToLower().Contains("ven_10ec") == true)
 				{
-					AudioDeviceManager.PropVariant value2 = default(AudioDeviceManager.PropVariant);
+					AudioDeviceManager.PropVariant propVariant = default(AudioDeviceManager.PropVariant);
 					// The property is written as an unsigned integer, 1 for on and 0 for off.
-					value2.Init(value);
+					propVariant.Init(value);
 					SafePolicyConfig safePolicyConfig = new SafePolicyConfig();
-					safePolicyConfig.SetPropertyValue(item.ID, true, ref propertyKey, ref value2);
+					safePolicyConfig.SetPropertyValue(device.ID, true, ref propertyKey, ref propVariant);
 				}
 			}
 		}

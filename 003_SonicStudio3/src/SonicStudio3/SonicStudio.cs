@@ -423,8 +423,8 @@ namespace SonicStudio3
         public void RegisterMonitorDataSystem() {
 
             if (_profilesStore != null) {
-                IStoreMonitorCom monitOr = this;
-                this._profilesStore.RegisterMonitor(ref monitOr);
+                IStoreMonitorCom monitor = this;
+                this._profilesStore.RegisterMonitor(ref monitor);
                 _monitorObj = this;
             }
         }
@@ -432,9 +432,9 @@ namespace SonicStudio3
         public void UnregisterMonitorDataSystem() {
             if (_monitorObj != null) {
                 IStore profilesStore = _profilesStore;
-                IStoreMonitorCom monitOr = _monitorObj;
+                IStoreMonitorCom monitor = _monitorObj;
 
-                profilesStore.UnregisterMonitor(ref monitOr);
+                profilesStore.UnregisterMonitor(ref monitor);
                 _monitorObj = null;
             }
         }
