@@ -30,7 +30,7 @@ namespace SonicStudio3.Tools.NahimicSettings
             INSStore store;
             nsDevice.OpenStore(out store);
             INSSetting setting;
-            store.OpenSetting((ENahimicSetting)(int)nSetting, out setting);
+            store.OpenSetting((ENahimicSetting)nSetting, out setting);
             float value;
             setting.GetFloatSetting(out value);
 
