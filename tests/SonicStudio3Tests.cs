@@ -37,7 +37,7 @@ namespace Tests
             }
         }
 
-        // SS-19, SS-21: a snapshot keeps what it holds through its file.
+        // A snapshot keeps what it holds through its file.
         [Fact]
         public void SnapshotKeepsItsFieldsThroughItsFile()
         {
@@ -77,7 +77,7 @@ namespace Tests
             type.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
         }
 
-        // SS-19, SS-20: what the saver takes from the stores comes back into them through the
+        // What the saver takes from the stores comes back into them through the
         // snapshot file. RogASaver.Save and RogALoader.Load also read SonicStudio (a UserControl)
         // and App (an Application), which Mono can't load: their store steps are called in turn.
         [Fact]
@@ -129,7 +129,7 @@ namespace Tests
             return setting;
         }
 
-        // SS-9: a chosen preset reaches the driver device of the endpoint's form factor.
+        // A chosen preset reaches the driver device of the endpoint's form factor.
         [Fact]
         public void ChosenPresetReachesTheDeviceOfTheEndpoint()
         {
@@ -147,14 +147,14 @@ namespace Tests
             Assert.Equal(6f, value);
         }
 
-        // SS-9: an endpoint whose hardware id cannot be read gets its own form factor's presets (B7).
+        // An endpoint whose hardware id cannot be read gets its own form factor's presets.
         [Fact]
         public void UnreadableHardwareIdIsNotEqCompatible()
         {
             Assert.False(AudioDevicesService.IsAudioDeviceCompatibleWithEq(null));
         }
 
-        // SS-10: a custom EQ change of the device is saved into the preset's file; a shipped
+        // A custom EQ change of the device is saved into the preset's file; a shipped
         // preset sets every band of the device back.
         [Fact]
         public void CustomEqChangeIsSavedIntoThePreset()
@@ -179,7 +179,7 @@ namespace Tests
             Assert.Equal(Enumerable.Range((int)NS.ENahimicSetting.RenderEQ32, 10), speakers.EQGains.Select(g => g.Setting));
         }
 
-        // SS-1, SS-2: the routing switch reaches the driver's data system.
+        // The routing switch reaches the driver's data system.
         [Fact]
         public void RoutingSwitchReachesTheDataSystem()
         {
@@ -194,8 +194,8 @@ namespace Tests
             Assert.True(state);
         }
 
-        // SS-3: the profile enumeration stops at the first profile the callback accepts; a
-        // restore wipes the routing entries (SS-20).
+        // The profile enumeration stops at the first profile the callback accepts; a
+        // restore wipes the routing entries.
         [Fact]
         public void ProfileEnumerationStopsAtTheFirstAcceptedProfile()
         {
@@ -214,7 +214,7 @@ namespace Tests
             Assert.Null(item);
         }
 
-        // SS-23: the driver's devices are listed with the equalizer devices first, then by name.
+        // The driver's devices are listed with the equalizer devices first, then by name.
         [Fact]
         public void DriverDevicesListEqualizerDevicesFirst()
         {
@@ -231,7 +231,7 @@ namespace Tests
             Assert.Equal(rest.OrderBy(n => n, StringComparer.CurrentCulture), rest);
         }
 
-        // SS-20: a restore takes any boxed number a snapshot holds.
+        // A restore takes any boxed number a snapshot holds.
         [Fact]
         public void BoxedNumbersOfOtherTypesAreRestored()
         {
@@ -253,14 +253,14 @@ namespace Tests
             Assert.Equal(1.5f, value);
         }
 
-        // SS-17: a language list item is not equal to an object of another type.
+        // A language list item is not equal to an object of another type.
         [Fact]
         public void LanguageIsNotEqualToAnotherType()
         {
             Assert.False(new SS3::LanguageManager.Language(ENhLanguage.kNhLanguage_English).Equals("English"));
         }
 
-        // SS-17: every supported language names a culture, so its dictionary file can be found.
+        // Every supported language names a culture, so its dictionary file can be found.
         [Fact]
         public void SupportedLanguagesHaveCultureCodes()
         {
