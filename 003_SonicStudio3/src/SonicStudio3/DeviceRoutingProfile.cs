@@ -121,7 +121,7 @@ namespace SonicStudio3
 			}
 			try
 			{
-				((INSControl)NahimicSettingsControl.s_NahimicSettings).OpenApplication(_exeName, out var _);
+				NahimicSettingsControl.s_NahimicSettings.OpenApplication(_exeName, out var _);
 			}
 			catch
 			{
@@ -131,7 +131,7 @@ namespace SonicStudio3
 				try
 				{
 					_packageName = packagePath.Substring(packagePath.LastIndexOf("\\") + 1);
-					((INSControl)NahimicSettingsControl.s_NahimicSettings).OpenApplication(_packageName, out var _);
+					NahimicSettingsControl.s_NahimicSettings.OpenApplication(_packageName, out var _);
 				}
 				catch
 				{

@@ -226,8 +226,8 @@ namespace SonicStudio3
                         RogA o1 = _elements[j - 1];
                         RogA o2 = _elements[j];
 
-                        DateTime d1 = Convert.ToDateTime(o1.Date);
-                        DateTime d2 = Convert.ToDateTime(o2.Date);
+                        DateTime d1 = o1.Date;
+                        DateTime d2 = o2.Date;
                         if (d1 < d2)
                         {
                             Elements.Move(j, j - 1);

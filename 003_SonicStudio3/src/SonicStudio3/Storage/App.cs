@@ -20,12 +20,12 @@ namespace SonicStudio3.Storage
     {
         private static INSControl NSControl
         {
-            get { return (INSControl)NahimicSettingsControl.s_NahimicSettings; }
+            get { return NahimicSettingsControl.s_NahimicSettings; }
         }
 
         private static NahimicSettingsControlExpertLib.INSControlExpert NSControlExpert
         {
-            get { return (NahimicSettingsControlExpertLib.INSControlExpert)NahimicSettingsControlExpert.s_NahimicSettings; }
+            get { return NahimicSettingsControlExpert.s_NahimicSettings; }
         }
 
         /// <summary>
@@ -319,12 +319,12 @@ namespace SonicStudio3.Storage
 	{
         private static INSControl NSControl
         {
-            get { return (INSControl)NahimicSettingsControl.s_NahimicSettings; }
+            get { return NahimicSettingsControl.s_NahimicSettings; }
         }
 
         private static NahimicSettingsControlExpertLib.INSControlExpert NSControlExpert
         {
-            get { return (NahimicSettingsControlExpertLib.INSControlExpert)NahimicSettingsControlExpert.s_NahimicSettings; }
+            get { return NahimicSettingsControlExpert.s_NahimicSettings; }
         }
 
 		/// <summary>
