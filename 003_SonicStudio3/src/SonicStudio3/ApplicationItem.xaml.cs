@@ -288,7 +288,7 @@ namespace SonicStudio3
                     // rerouting may not reach a stream that is already running.
                     if (this.AudioSessionVolumeSlider.IsActiveAudioSession)
                     {
-                        deviceRoutingProfile.ActiveRootingWarningTextBlockVisibility();
+                        deviceRoutingProfile.ActiveRoutingWarningTextBlockVisibility();
                     }
                 }
             }

@@ -80,7 +80,7 @@ namespace SonicStudio3
 
 		private LanguageManagerCOM _languageManagerCOM;
 
-		private bool _rootingWarningTextBlockVisibility;
+		private bool _routingWarningTextBlockVisibility;
 
 		public event PropertyChangedEventHandler PropertyChanged;
 
@@ -372,11 +372,11 @@ namespace SonicStudio3
 
 		public DeviceRoutingOption CurrentDeviceRoutingOption => _currentDeviceRoutingOption;
 
-		public Visibility RootingWarningTextBlockVisibility
+		public Visibility RoutingWarningTextBlockVisibility
 		{
 			get
 			{
-				if (_rootingWarningTextBlockVisibility)
+				if (_routingWarningTextBlockVisibility)
 				{
 					return Visibility.Visible;
 				}
@@ -397,10 +397,10 @@ namespace SonicStudio3
 			}
 		}
 
-		public void ActiveRootingWarningTextBlockVisibility()
+		public void ActiveRoutingWarningTextBlockVisibility()
 		{
-			_rootingWarningTextBlockVisibility = true;
-			NotifyPropertyChanged("RootingWarningTextBlockVisibility");
+			_routingWarningTextBlockVisibility = true;
+			NotifyPropertyChanged("RoutingWarningTextBlockVisibility");
 			// Each call starts a separate timer; the warning hides after 7 seconds and each timer
 			// stops itself on its first tick.
 			DispatcherTimer dispatcherTimer = new DispatcherTimer();
@@ -412,8 +412,8 @@ namespace SonicStudio3
 		private void dispatcherTimer_Tick(object sender, EventArgs e)
 		{
 			(sender as DispatcherTimer).Stop();
-			_rootingWarningTextBlockVisibility = false;
-			NotifyPropertyChanged("RootingWarningTextBlockVisibility");
+			_routingWarningTextBlockVisibility = false;
+			NotifyPropertyChanged("RoutingWarningTextBlockVisibility");
 		}
 
 		public void ApplyRoute(DeviceRoutingOption routingDeviceOption)
