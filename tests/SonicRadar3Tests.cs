@@ -98,7 +98,7 @@ namespace Tests
             Assert.Equal("Profiles.Profile[1]", apps.First().StorePath);
         }
 
-        // SR-17: the General tab shows the suite's file version.
+        // The General tab shows the suite's file version.
         [Fact]
         public void FileVersionIsTheSuites()
         {
