@@ -283,8 +283,8 @@ namespace SonicRadar3
         private void updateSonicMapperDisplayTimer_Tick(object sender, EventArgs e)
         {
             int arraySizeBytes = 0;
-            int height = 0;
             int width = 0;
+            int height = 0;
 
             SonicMapperDisplay.GetCurrentImageBytes(_pGfxClient, ref arraySizeBytes);
 
@@ -297,9 +297,9 @@ namespace SonicRadar3
             // bitmap.
             IntPtr pLockedArray = Marshal.AllocHGlobal(Marshal.SizeOf(currentImageBytes[0]) * currentImageBytes.Length);
 
-            SonicMapperDisplay.GetCurrentImage(_pGfxClient, ref height, ref width, pLockedArray);
+            SonicMapperDisplay.GetCurrentImage(_pGfxClient, ref width, ref height, pLockedArray);
 
-            _smDisplayImage.WritePixels(new Int32Rect(0, 0, height, width), pLockedArray, arraySizeBytes, (int)height * 4, 0, 0);
+            _smDisplayImage.WritePixels(new Int32Rect(0, 0, width, height), pLockedArray, arraySizeBytes, width * 4, 0, 0);
 
             Marshal.FreeHGlobal(pLockedArray);
 
