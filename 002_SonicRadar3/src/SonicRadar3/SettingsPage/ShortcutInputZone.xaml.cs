@@ -143,7 +143,7 @@ namespace SonicRadar3.SettingsPage
                     var key = KeyInterop.KeyFromVirtualKey(keycodes[i]);
                     // Compares WPF Key enum values after conversion, not the raw virtual-key
                     // bytes.
-                    if ((int)key >= 90 && (int)key <= 98) //can not contain F1 to F9
+                    if (key >= Key.F1 && key <= Key.F9) //can not contain F1 to F9
                     {
                         return false;
                     }
