@@ -57,11 +57,11 @@ namespace SonicRadar3
         public ApplicationInfo(string path)
         {
             // "SonicMapperDataSystem.Profiles.Profile[0]"
-            string blabla = "SonicMapperDataSystem.";
+            string storeDataSystemName = "SonicMapperDataSystem.";
             // Strips the "SonicMapperDataSystem." prefix by length only, without checking its text.
             // The example above becomes "Profiles.Profile[0]". A path shorter than the prefix throws
             // ArgumentOutOfRangeException.
-            _storePath = path.Substring(blabla.Length);
+            _storePath = path.Substring(storeDataSystemName.Length);
 
             // The store path is relative to the data system opened by this name.
             DataSystemEnumeratorClass Enumerator = new DataSystemEnumeratorClass();

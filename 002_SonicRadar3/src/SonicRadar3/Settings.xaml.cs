@@ -47,7 +47,7 @@ namespace SonicRadar3
         /// Runs on a thread-pool thread, not the UI thread. Supported games are added and orphans
         /// removed before the Profiles store is listed, so the list reflects that scan.
         /// </summary>
-        private void OnUpdateApplicationsTimer(Object obj)
+        private void OnUpdateApplicationsTimer(Object state)
         {
             SonicMapperProfileCOMDllLib.GameScanningCOMClass scanner = new SonicMapperProfileCOMDllLib.GameScanningCOMClass();
             ((SonicMapperProfileCOMDllLib.IGameScanningCOM)scanner).AddSupportedGames();
