@@ -292,7 +292,7 @@ namespace SonicRadar3
 
                     // The limits come from the store item's own min and max, read in
                     // UpdateCurrentSkinIndex.
-                    scaleRatio = (float)Math.Max(Math.Min(scaleRatio, _fmaximumScaleRatio), _fminimumScaleRatio);
+                    scaleRatio = Math.Max(Math.Min(scaleRatio, _fmaximumScaleRatio), _fminimumScaleRatio);
 
 
                     _scaleRatioValueFloat.Set(scaleRatio);
@@ -303,16 +303,15 @@ namespace SonicRadar3
                 }
                 else if (_eCurrentAction == ECurrentAction.kMove)
                 {
-                    // Despite the names, these are the center coordinates after applying the drag
-                    // delta.
-                    double hudPosRightX = hudPosX + hudDeltaX + Width * 0.5;
-                    double hudPosDownY = hudPosY + hudDeltaY + Height * 0.5;
+                    // The center coordinates after applying the drag delta.
+                    double hudNewCenterX = hudPosX + hudDeltaX + Width * 0.5;
+                    double hudNewCenterY = hudPosY + hudDeltaY + Height * 0.5;
 
                     // Maps the center to -1 at the left or top canvas edge, 0 in the middle and 1
                     // at the right or bottom. On an 800 wide canvas, center x 600 gives -1 + 1200
                     // / 800 = 0.5.
-                    float RadarRatioPosX = (float)(-1.0 + 2.0 * hudPosRightX / _canvas.ActualWidth);
-                    float RadarRatioPosY = (float)(-1.0 + 2.0 * hudPosDownY / _canvas.ActualHeight);
+                    float RadarRatioPosX = (float)(-1.0 + 2.0 * hudNewCenterX / _canvas.ActualWidth);
+                    float RadarRatioPosY = (float)(-1.0 + 2.0 * hudNewCenterY / _canvas.ActualHeight);
 
                     // A step that would put the center outside the canvas is dropped whole, not
                     // clamped, so the placeholder stops short of the edge.
@@ -433,10 +432,10 @@ namespace SonicRadar3
 
             if (Is3DType)
             {
-                IDataSystemEnumerator _dataSystemEnumerator = new DataSystemEnumeratorClass();
+                IDataSystemEnumerator cursor3DDataSystemEnumerator = new DataSystemEnumeratorClass();
                 IItem graphicalFeedbackStoreItem = null;
 
-                _dataSystemEnumerator.OpenDataSystem("SonicMapperChannelsDataSystem", ref _cursor3DDataSystemStore);
+                cursor3DDataSystemEnumerator.OpenDataSystem("SonicMapperChannelsDataSystem", ref _cursor3DDataSystemStore);
                 _cursor3DDataSystemStore.GetStoreItem("CommonGraphics.Cursor3D.GraphicalFeedback", out graphicalFeedbackStoreItem);
                 _cursor3DStoreItem = (IStore)graphicalFeedbackStoreItem;
                 monitor = this;
