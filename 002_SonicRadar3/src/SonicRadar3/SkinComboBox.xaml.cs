@@ -49,11 +49,10 @@ namespace SonicRadar3
                 _dataSystemStore.GetStoreItem("Skins", out pItem);
                 _skinsStore = (DataSystem.IStore)pItem;
 
-                IStore pSkinsStore = _skinsStore as IStore;
-                IStoreMonitorCom storeMonitorCom = (IStoreMonitorCom)this;
+                IStoreMonitorCom storeMonitorCom = this;
                 // After registration the store reports changes through OnValueChanged, OnItemAdded
                 // and OnItemDeleted. Dispatcher_ShutdownStarted undoes it.
-                pSkinsStore.RegisterMonitor(ref storeMonitorCom);
+                _skinsStore.RegisterMonitor(ref storeMonitorCom);
 
                 // The list must be filled first, because UpdateCurrentSkin matches the stored id
                 // against _skinList.
@@ -78,9 +77,8 @@ namespace SonicRadar3
 
         private void Dispatcher_ShutdownStarted(object sender, EventArgs e)
         {
-            IStore pSkinsStore = _skinsStore as IStore;
-            IStoreMonitorCom storeMonitorCom = (IStoreMonitorCom)this;
-            pSkinsStore.UnregisterMonitor(ref storeMonitorCom);
+            IStoreMonitorCom storeMonitorCom = this;
+            _skinsStore.UnregisterMonitor(ref storeMonitorCom);
         }
 
         private void UpdateSkinList()
@@ -91,7 +89,7 @@ namespace SonicRadar3
             _dataSystemStore.GetStoreItem("Skins", out pItem);
             IStore pStore = (DataSystem.IStore)pItem;
             guidKind = new Guid();
-            IItemEnumTargetCom enumTargetCom = (IItemEnumTargetCom)this;
+            IItemEnumTargetCom enumTargetCom = this;
             // Each direct child of Skins is delivered to OnEnumeratedItem.
             pStore.EnumItems(ref enumTargetCom, EItemEnumDepth.kChildrenOnly, ref guidKind);
         }
