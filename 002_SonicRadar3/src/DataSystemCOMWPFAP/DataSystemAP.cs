@@ -638,7 +638,7 @@ namespace DataSystemCOMWPFAP
                 string szPath = "";
                 if (_itemBool != null)
                 {
-                    ((IItem)_itemBool).GetPath(ref szPath);
+                    _itemBool.GetPath(ref szPath);
                     // The monitor reports changes to every item in the store, so changes to any
                     // other path are ignored.
                     if (szPath != path)
@@ -650,7 +650,7 @@ namespace DataSystemCOMWPFAP
                 }
                 else if (_itemFloat != null)
                 {
-                    ((IItem)_itemFloat).GetPath(ref szPath);
+                    _itemFloat.GetPath(ref szPath);
                     if (szPath != path)
                         return;
 
@@ -660,7 +660,7 @@ namespace DataSystemCOMWPFAP
                 }
                 else if (_itemU32 != null)
                 {
-                    ((IItem)_itemU32).GetPath(ref szPath);
+                    _itemU32.GetPath(ref szPath);
                     if (szPath != path)
                         return;
 
@@ -848,7 +848,7 @@ namespace DataSystemCOMWPFAP
                 }
                 set
                 {
-                    (_commonAP.ValueList[0] as IValueFloat).Set((float)value);
+                    (_commonAP.ValueList[0] as IValueFloat).Set(value);
                 }
             }
 
