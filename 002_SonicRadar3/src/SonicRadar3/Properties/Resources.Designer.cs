@@ -3,7 +3,7 @@ namespace SonicRadar3.Properties {
     ///   Une classe de ressource fortement typée destinée, entre autres, à la consultation des chaînes localisées.
     /// </summary>
     // Cette classe a été générée automatiquement par la classe StronglyTypedResourceBuilder
-    // au moyen d'un outil such que ResGen ou Visual Studio.
+    // au moyen d'un outil tel que ResGen ou Visual Studio.
     // Pour ajouter ou supprimer un membre, modifiez votre fichier .ResX, puis réexécutez ResGen
     // avec l'option /str ou régénérez votre projet VS.
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
