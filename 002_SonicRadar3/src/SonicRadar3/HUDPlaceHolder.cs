@@ -469,7 +469,7 @@ namespace SonicRadar3
 
                 // Cursor3D values are used directly as canvas pixels: left, top, width and height.
                 // They are not -1 to 1 ratios.
-                Rect frame = new Rect((double)c3dPosX, (double)c3dPosY, (double)c3dWidth, (double)c3dHeight);
+                Rect frame = new Rect(c3dPosX, c3dPosY, c3dWidth, c3dHeight);
                 SetFrame(frame);
             }
 
@@ -604,15 +604,15 @@ namespace SonicRadar3
             {
                 float radarWidth = currentScaleRatio * (float)_canvas.ActualHeight * _widthScaleRatio + radarMargin;
                 float radarHeigth = currentScaleRatio * (float)_canvas.ActualHeight + radarMargin;
-                Width = (double)radarWidth;
-                Height = (double)radarHeigth;
+                Width = radarWidth;
+                Height = radarHeigth;
             }
             else
             {
                 // Pointer3D size is taken from _cursor3Dw and _cursor3Dh rather than from the
                 // scale.
-                Width = (double)_cursor3Dw;
-                Height = (double)_cursor3Dh;
+                Width = _cursor3Dw;
+                Height = _cursor3Dh;
             }
             float radarPosX = (float)(_canvas.ActualWidth * 0.5 + currentRadarRatioPosX * _canvas.ActualWidth * 0.5 - Width * 0.5);
             float radarPosY = (float)(_canvas.ActualHeight * 0.5 + currentRadarRatioPosY * _canvas.ActualHeight * 0.5 - Height * 0.5);
@@ -772,7 +772,7 @@ namespace SonicRadar3
                         _cursor3DPosX.Get(out posX);
                         _cursor3DPosY.Get(out posY);
 
-                        Rect frame = new Rect((double)posX, (double)posY, (double)width, (double)height);
+                        Rect frame = new Rect(posX, posY, width, height);
                         SetFrame(frame);
                     }
                     else
