@@ -292,7 +292,7 @@ namespace SonicRadar3
 
                     // The limits come from the store item's own min and max, read in
                     // UpdateCurrentSkinIndex.
-                    scaleRatio = (float)Math.Max(Math.Min(scaleRatio, _fmaximumScaleRatio), _fminimumScaleRatio);
+                    scaleRatio = Math.Max(Math.Min(scaleRatio, _fmaximumScaleRatio), _fminimumScaleRatio);
 
 
                     _scaleRatioValueFloat.Set(scaleRatio);
@@ -303,16 +303,15 @@ namespace SonicRadar3
                 }
                 else if (_eCurrentAction == ECurrentAction.kMove)
                 {
-                    // Despite the names, these are the center coordinates after applying the drag
-                    // delta.
-                    double hudPosRightX = hudPosX + hudDeltaX + Width * 0.5;
-                    double hudPosDownY = hudPosY + hudDeltaY + Height * 0.5;
+                    // The center coordinates after applying the drag delta.
+                    double hudNewCenterX = hudPosX + hudDeltaX + Width * 0.5;
+                    double hudNewCenterY = hudPosY + hudDeltaY + Height * 0.5;
 
                     // Maps the center to -1 at the left or top canvas edge, 0 in the middle and 1
                     // at the right or bottom. On an 800 wide canvas, center x 600 gives -1 + 1200
                     // / 800 = 0.5.
-                    float RadarRatioPosX = (float)(-1.0 + 2.0 * hudPosRightX / _canvas.ActualWidth);
-                    float RadarRatioPosY = (float)(-1.0 + 2.0 * hudPosDownY / _canvas.ActualHeight);
+                    float RadarRatioPosX = (float)(-1.0 + 2.0 * hudNewCenterX / _canvas.ActualWidth);
+                    float RadarRatioPosY = (float)(-1.0 + 2.0 * hudNewCenterY / _canvas.ActualHeight);
 
                     // A step that would put the center outside the canvas is dropped whole, not
                     // clamped, so the placeholder stops short of the edge.
@@ -433,10 +432,10 @@ namespace SonicRadar3
 
             if (Is3DType)
             {
-                IDataSystemEnumerator _dataSystemEnumerator = new DataSystemEnumeratorClass();
+                IDataSystemEnumerator cursor3DDataSystemEnumerator = new DataSystemEnumeratorClass();
                 IItem graphicalFeedbackStoreItem = null;
 
-                _dataSystemEnumerator.OpenDataSystem("SonicMapperChannelsDataSystem", ref _cursor3DDataSystemStore);
+                cursor3DDataSystemEnumerator.OpenDataSystem("SonicMapperChannelsDataSystem", ref _cursor3DDataSystemStore);
                 _cursor3DDataSystemStore.GetStoreItem("CommonGraphics.Cursor3D.GraphicalFeedback", out graphicalFeedbackStoreItem);
                 _cursor3DStoreItem = (IStore)graphicalFeedbackStoreItem;
                 monitor = this;
@@ -470,7 +469,7 @@ namespace SonicRadar3
 
                 // Cursor3D values are used directly as canvas pixels: left, top, width and height.
                 // They are not -1 to 1 ratios.
-                Rect frame = new Rect((double)c3dPosX, (double)c3dPosY, (double)c3dWidth, (double)c3dHeight);
+                Rect frame = new Rect(c3dPosX, c3dPosY, c3dWidth, c3dHeight);
                 SetFrame(frame);
             }
 
@@ -605,15 +604,15 @@ namespace SonicRadar3
             {
                 float radarWidth = currentScaleRatio * (float)_canvas.ActualHeight * _widthScaleRatio + radarMargin;
                 float radarHeigth = currentScaleRatio * (float)_canvas.ActualHeight + radarMargin;
-                Width = (double)radarWidth;
-                Height = (double)radarHeigth;
+                Width = radarWidth;
+                Height = radarHeigth;
             }
             else
             {
                 // Pointer3D size is taken from _cursor3Dw and _cursor3Dh rather than from the
                 // scale.
-                Width = (double)_cursor3Dw;
-                Height = (double)_cursor3Dh;
+                Width = _cursor3Dw;
+                Height = _cursor3Dh;
             }
             float radarPosX = (float)(_canvas.ActualWidth * 0.5 + currentRadarRatioPosX * _canvas.ActualWidth * 0.5 - Width * 0.5);
             float radarPosY = (float)(_canvas.ActualHeight * 0.5 + currentRadarRatioPosY * _canvas.ActualHeight * 0.5 - Height * 0.5);
@@ -773,7 +772,7 @@ namespace SonicRadar3
                         _cursor3DPosX.Get(out posX);
                         _cursor3DPosY.Get(out posY);
 
-                        Rect frame = new Rect((double)posX, (double)posY, (double)width, (double)height);
+                        Rect frame = new Rect(posX, posY, width, height);
                         SetFrame(frame);
                     }
                     else
