@@ -438,7 +438,7 @@ namespace PellaRen
                             bool state = value != 0;
                             INSStore store;
                             INSSetting setting;
-                            ((INSControl)NahimicSettingsControl.s_NahimicSettings).OpenStore(out store);
+                            NahimicSettingsControl.s_NahimicSettings.OpenStore(out store);
                             store.OpenSetting(ENahimicSetting.eSonicRadarState, out setting);
                             setting.SetBoolSetting(state);
                             // Each overlay adjustment postpones a pending delayed close, so the
@@ -457,7 +457,7 @@ namespace PellaRen
                             bool visible = value != 0u;
                             INSStore store;
                             INSSetting setting;
-                            ((INSControl)NahimicSettingsControl.s_NahimicSettings).OpenStore(out store);
+                            NahimicSettingsControl.s_NahimicSettings.OpenStore(out store);
                             store.OpenSetting(ENahimicSetting.eSonicRadarVisible, out setting);
                             setting.SetBoolSetting(visible);
                         }
