@@ -20,11 +20,11 @@ namespace PellaRen
             System.Windows.Controls.TextBlock textBlock = new System.Windows.Controls.TextBlock();
             textBlock.Margin = new System.Windows.Thickness(10.0f, 20.0f, 10.0f, 30.0f);
 
-            System.Windows.Documents.Run run0 = new System.Windows.Documents.Run("(C) 2013, BRIVERIATeKcomputer.Inc");
+            System.Windows.Documents.Run runCopyright = new System.Windows.Documents.Run("(C) 2013, BRIVERIATeKcomputer.Inc");
             System.Windows.Documents.Run runWebSite = new System.Windows.Documents.Run("www.vendor.example");
-            System.Windows.Documents.Run run1 = new System.Windows.Documents.Run("Sonic Radar v1.2.4");
-            System.Windows.Documents.Run run2 = new System.Windows.Documents.Run("DirectX 9, DirectX 10, DirectX 11");
-            System.Windows.Documents.Run run3 = new System.Windows.Documents.Run("OpenGL");
+            System.Windows.Documents.Run runVersion = new System.Windows.Documents.Run("Sonic Radar v1.2.4");
+            System.Windows.Documents.Run runDirectX = new System.Windows.Documents.Run("DirectX 9, DirectX 10, DirectX 11");
+            System.Windows.Documents.Run runOpenGL = new System.Windows.Documents.Run("OpenGL");
 
             // Clicking the link raises RequestNavigate; a Hyperlink outside a navigation host does
             // not open anything by itself, so RunWebSite starts the browser.
@@ -32,13 +32,13 @@ namespace PellaRen
             hl.RequestNavigate += new System.Windows.Navigation.RequestNavigateEventHandler(RunWebSite);
             hl.NavigateUri = new System.Uri("http://www.vendor.example");
 
-            textBlock.Inlines.Add(run1);
+            textBlock.Inlines.Add(runVersion);
             textBlock.Inlines.Add(System.Environment.NewLine);
-            textBlock.Inlines.Add(run2);
+            textBlock.Inlines.Add(runDirectX);
             textBlock.Inlines.Add(System.Environment.NewLine);
-            textBlock.Inlines.Add(run3);
+            textBlock.Inlines.Add(runOpenGL);
             textBlock.Inlines.Add(System.Environment.NewLine);
-            textBlock.Inlines.Add(run0);
+            textBlock.Inlines.Add(runCopyright);
             textBlock.Inlines.Add(System.Environment.NewLine);
             textBlock.Inlines.Add(hl);
             PanelAboutInfo.Children.Add(textBlock);
