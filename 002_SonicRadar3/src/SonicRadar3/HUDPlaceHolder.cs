@@ -132,14 +132,14 @@ namespace SonicRadar3
         /// </summary>
         private static void OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            HUDPlaceHolder hudPlaceHoder = d as HUDPlaceHolder;
-            if (hudPlaceHoder != null)
+            HUDPlaceHolder hudPlaceHolder = d as HUDPlaceHolder;
+            if (hudPlaceHolder != null)
             {
                 Rect newValue = (Rect)e.NewValue;
                 Rect oldValue = (Rect)e.OldValue;
-                if (hudPlaceHoder.ValueChanged != null)
+                if (hudPlaceHolder.ValueChanged != null)
                 {
-                    hudPlaceHoder.ValueChanged(d, new RoutedPropertyChangedEventArgs<Rect>(oldValue, newValue));
+                    hudPlaceHolder.ValueChanged(d, new RoutedPropertyChangedEventArgs<Rect>(oldValue, newValue));
                 }
             }
         }
@@ -603,9 +603,9 @@ namespace SonicRadar3
             if (!Is3DType)
             {
                 float radarWidth = currentScaleRatio * (float)_canvas.ActualHeight * _widthScaleRatio + radarMargin;
-                float radarHeigth = currentScaleRatio * (float)_canvas.ActualHeight + radarMargin;
+                float radarHeight = currentScaleRatio * (float)_canvas.ActualHeight + radarMargin;
                 Width = radarWidth;
-                Height = radarHeigth;
+                Height = radarHeight;
             }
             else
             {
