@@ -19,7 +19,7 @@ namespace PellaRen
 
         Button _minimize;
         FrameworkElement _title;
-        bool _isDraging;
+        bool _isDragging;
         bool _isDemoPlaying;
         bool _isCancel;
         Parameters _parameters;
@@ -324,7 +324,7 @@ namespace PellaRen
 
         void SMPositionThumb_MouseMove(object sender, MouseEventArgs e)
         {
-            if (_isDraging)
+            if (_isDragging)
             {
                 Point p = Mouse.GetPosition(ScreenDisplayCanvas);
                 double delta = SMPositionThumb.ActualWidth / 2.0;
@@ -366,7 +366,7 @@ namespace PellaRen
 
         void SMPositionThumb_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            _isDraging = true;
+            _isDragging = true;
             // Mouse capture keeps MouseMove and MouseUp arriving while the pointer is dragged
             // outside the small thumb.
             SMPositionThumb.CaptureMouse();
@@ -374,7 +374,7 @@ namespace PellaRen
 
         void SMPositionThumb_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            _isDraging = false;
+            _isDragging = false;
             SMPositionThumb.ReleaseMouseCapture();
         }
 

@@ -58,7 +58,7 @@ namespace PellaRen
         private WriteableBitmap _smDisplayImage;
         private DispatcherTimer m_updateSonicMapperDisplayTimer;
         /// <summary>
-        /// One-shot timer used by delayedClose. postponClose re-arms it for another second.
+        /// One-shot timer used by delayedClose. postponeClose re-arms it for another second.
         /// </summary>
         private System.Threading.Timer closeTimer;
 
@@ -308,7 +308,7 @@ namespace PellaRen
         /// Pushes the pending close another 1000 ms into the future. It does nothing when no
         /// delayed close was scheduled.
         /// </summary>
-        private void postponClose()
+        private void postponeClose()
         {
             if (closeTimer != null)
             {
@@ -443,7 +443,7 @@ namespace PellaRen
                             setting.SetBoolSetting(state);
                             // Each overlay adjustment postpones a pending delayed close, so the
                             // window stays open while the launcher is still sending.
-                            nhConfigWindow.postponClose();
+                            nhConfigWindow.postponeClose();
                         }
                         break;
 
@@ -511,7 +511,7 @@ namespace PellaRen
                             {
                                 nhConfigWindow.appParameters.Opacity = opacity;
                             }
-                            nhConfigWindow.postponClose();
+                            nhConfigWindow.postponeClose();
                         }
                         break;
 
@@ -530,7 +530,7 @@ namespace PellaRen
                             {
                                 nhConfigWindow._advanceWindow.SetSMThumbPosition(position);
                             }
-                            nhConfigWindow.postponClose();
+                            nhConfigWindow.postponeClose();
                         }
                         break;
 
@@ -560,7 +560,7 @@ namespace PellaRen
                                     activePreset.ActiveNextEnhancer(nhConfigWindow.appParameters.UseEnhancerColor);
                                 }
                                 nhConfigWindow.UpdatePresetDisplay();
-                                nhConfigWindow.postponClose();
+                                nhConfigWindow.postponeClose();
                             }
                         }));
                         break;
@@ -579,7 +579,7 @@ namespace PellaRen
                                     activePreset.ToggleAudioEnhancerState();
                                 }
                                 nhConfigWindow.UpdatePresetDisplay();
-                                nhConfigWindow.postponClose();
+                                nhConfigWindow.postponeClose();
                             }
                         }));
                         break;
@@ -1093,26 +1093,26 @@ namespace PellaRen
         private void UpdateHighlightEnhancer(int id)
         {
             bool isChecked = false;
-            UIElement highlight = Enhancer1Highlist;
+            UIElement highlight = Enhancer1Highlight;
             switch (id)
             {
                 case 1:
                     // IsChecked.Value throws if the radio is ever in the indeterminate (null)
                     // state.
                     isChecked = Enhancer1Radio.IsChecked.Value;
-                    highlight = Enhancer1Highlist;
+                    highlight = Enhancer1Highlight;
                     break;
                 case 2:
                     isChecked = Enhancer2Radio.IsChecked.Value;
-                    highlight = Enhancer2Highlist;
+                    highlight = Enhancer2Highlight;
                     break;
                 case 3:
                     isChecked = Enhancer3Radio.IsChecked.Value;
-                    highlight = Enhancer3Highlist;
+                    highlight = Enhancer3Highlight;
                     break;
                 case 4:
                     isChecked = Enhancer4Radio.IsChecked.Value;
-                    highlight = Enhancer4Highlist;
+                    highlight = Enhancer4Highlight;
                     break;
             }
 

@@ -91,12 +91,12 @@ namespace PellaRen
         /// code.
         /// </summary>
         [DllImport(SMDisplayDLLName, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
-        public static extern IntPtr CaptureShortcut(IntPtr pgfxClient, int uBindActionId, out int uBundoundActionId, out int uKeys);
+        public static extern IntPtr CaptureShortcut(IntPtr pgfxClient, int uBindActionId, out int uBoundActionId, out int uKeys);
 
         [DllImport(SMDisplayDLLName, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
         public static extern IntPtr CaptureShortcutCancel(IntPtr pgfxClient);
 
         [DllImport(SMDisplayDLLName, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
-        public static extern IntPtr BindShortcut(IntPtr pgfxClient, int uKeys, int uBindActionId, out int uBundoundActionId);
+        public static extern IntPtr BindShortcut(IntPtr pgfxClient, int uKeys, int uBindActionId, out int uBoundActionId);
     }
 }
