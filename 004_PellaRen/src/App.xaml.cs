@@ -551,7 +551,7 @@ namespace PellaRen
         /// Timer callback that runs on a thread-pool thread. It ends the process once the main
         /// window is gone.
         /// </summary>
-        public static void CheckNhLauncherState(object o)
+        public static void CheckNhLauncherState(object state)
         {
             try
             {

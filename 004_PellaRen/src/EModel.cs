@@ -2,7 +2,7 @@ namespace PellaRen
 {
     /// <summary>
     /// Bar models of the overlay, sent to the launcher as uint and stored by name in the settings
-    /// file. The launcher's numbers are not in the code: None is 0, the others follow in order.
+    /// file. None is 0, the others follow in order.
     /// </summary>
     public enum EModel
     {

@@ -33,7 +33,7 @@ namespace PellaRen
         	 * A Generic Preset with all enhancer off except the Full Range
         	 */
             Preset1.ID = 1;
-            // The Name values ending in DictKey look like lookup keys rather than display text, so
+            // The Name values ending in DictKey are resource keys, not display text, so
             // renaming one affects whatever looks it up.
             Preset1.Name = "GenericDictKey";
 

@@ -30,7 +30,7 @@ namespace PellaRen
         /// Guards the teardown in Window_Closing. It stays false when Loaded never completed, so a
         /// window that failed early does not try to save or to stop the display.
         /// </summary>
-        private bool windowsHasBeenLoaded;
+        private bool windowHasBeenLoaded;
         /// <summary>
         /// Set while UpdateEnhancerDisplay pushes model state into the radios. Check and uncheck
         /// handlers then skip writing back to the preset.
@@ -144,7 +144,7 @@ namespace PellaRen
                 this.Visibility = Visibility.Visible;
 
                 // The native display and the frame timer only exist in UI mode. Window_Closing
-                // stops them on windowsHasBeenLoaded, which is also set in no-UI mode.
+                // stops them on windowHasBeenLoaded, which is also set in no-UI mode.
                 _pGFXClient = SonicMapperDisplay.Init(true);
 
                 HwndSource displaySource = (HwndSource)PresentationSource.FromVisual(SonicMapperDisplayImage);
@@ -196,22 +196,22 @@ namespace PellaRen
                 {
                     if (appParameters.PresetManager.Preset1 != null)
                     {
-                        ToolTipTextBoxPreset1.SetResourceReference(TextBlock.TextProperty, appParameters.PresetManager.Preset1.Name);
+                        ToolTipTextBlockPreset1.SetResourceReference(TextBlock.TextProperty, appParameters.PresetManager.Preset1.Name);
                         Preset1.SetResourceReference(ContentControl.ContentProperty, appParameters.PresetManager.Preset1.Name);
                     }
                     if (appParameters.PresetManager.Preset2 != null)
                     {
-                        ToolTipTextBoxPreset2.SetResourceReference(TextBlock.TextProperty, appParameters.PresetManager.Preset2.Name);
+                        ToolTipTextBlockPreset2.SetResourceReference(TextBlock.TextProperty, appParameters.PresetManager.Preset2.Name);
                         Preset2.SetResourceReference(ContentControl.ContentProperty, appParameters.PresetManager.Preset2.Name);
                     }
                     if (appParameters.PresetManager.Preset3 != null)
                     {
-                        ToolTipTextBoxPreset3.SetResourceReference(TextBlock.TextProperty, appParameters.PresetManager.Preset3.Name);
+                        ToolTipTextBlockPreset3.SetResourceReference(TextBlock.TextProperty, appParameters.PresetManager.Preset3.Name);
                         Preset3.SetResourceReference(ContentControl.ContentProperty, appParameters.PresetManager.Preset3.Name);
                     }
                     if (appParameters.PresetManager.Preset4 != null)
                     {
-                        ToolTipTextBoxPreset4.SetResourceReference(TextBlock.TextProperty, appParameters.PresetManager.Preset4.Name);
+                        ToolTipTextBlockPreset4.SetResourceReference(TextBlock.TextProperty, appParameters.PresetManager.Preset4.Name);
                         Preset4.SetResourceReference(ContentControl.ContentProperty, appParameters.PresetManager.Preset4.Name);
                     }
                 }
@@ -248,7 +248,7 @@ namespace PellaRen
                 _title.MouseLeftButtonDown += new MouseButtonEventHandler(title_MouseLeftButtonDown);
             }
 
-            windowsHasBeenLoaded = true;
+            windowHasBeenLoaded = true;
 
             // Toggling Topmost brings the window in front of other applications without leaving it
             // pinned on top. A no-UI window stays hidden.
@@ -295,7 +295,7 @@ namespace PellaRen
         /// </summary>
         private void delayedClose()
         {
-            closeTimer = new System.Threading.Timer(obj =>
+            closeTimer = new System.Threading.Timer(state =>
             {
                 this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                 {
@@ -721,7 +721,7 @@ namespace PellaRen
                 _advanceWindow.Close();
             }
 
-            if (windowsHasBeenLoaded)
+            if (windowHasBeenLoaded)
             {
                 // Saving happens before the native display is stopped. A serialization exception
                 // skips the timer stop and the native cleanup.
