@@ -3,8 +3,8 @@ using System.Windows.Controls;
 namespace SonicRadar3
 {
     /// <summary>
-    /// Audio player slot of the main window. The code names no media, file or store item for it,
-    /// so it plays nothing; the main window stops it when leaving preview and on closing.
+    /// Audio player slot of the main window. It plays nothing; the main window stops it when
+    /// leaving preview and on closing.
     /// </summary>
     public class AudioPlayerControl : UserControl
     {

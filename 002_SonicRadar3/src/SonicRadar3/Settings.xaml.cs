@@ -60,12 +60,12 @@ namespace SonicRadar3
 
             DataSystem.IStore pUserProfilesStore = (DataSystem.IStore)pUserProfilesItem;
             
-            System.Guid pGuidUserProfile = System.Guid.Empty;
+            System.Guid guidKind = System.Guid.Empty;
             DataSystem.IItemEnumTargetCom pEnumTarget = this;
             // The bound list is changed on the UI thread only, rebuilt from each scan.
             Dispatcher.BeginInvoke(new Action(() => _appList.Clear()));
             // Each root-level item is reported back through OnEnumeratedItem.
-            pUserProfilesStore.EnumItems(ref pEnumTarget, DataSystem.EItemEnumDepth.EItemEnumDepth_Root, ref pGuidUserProfile);
+            pUserProfilesStore.EnumItems(ref pEnumTarget, DataSystem.EItemEnumDepth.EItemEnumDepth_Root, ref guidKind);
         }
 
         void DataSystem.IItemEnumTargetCom.OnEnumeratedItem(string path, out bool pvbStop)
