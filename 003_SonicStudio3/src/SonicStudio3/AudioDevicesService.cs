@@ -599,9 +599,7 @@ namespace SonicStudio3
         public static bool IsAboutApoInjection (PropertyKey key)
         {
             // A match requires both the GUID and the property id 1 to be equal.
-            PropertyKey apoInjectionPropStore = CustomPropertyKeys.PKEY_IsAPOInstalled;
-
-            if (apoInjectionPropStore.Equals(key))
+            if (CustomPropertyKeys.PKEY_IsAPOInstalled.Equals(key))
             {
                 return true;
             }
@@ -641,10 +639,10 @@ namespace SonicStudio3
             string strY = y.Name + " " + y.Description;
 
             CultureInfo culture = CultureInfo.InstalledUICulture;
-            LanguageManager.Manager m = new LanguageManager.Manager();
+            LanguageManager.Manager languageManager = new LanguageManager.Manager();
             // The resource is looked up for the installed UI culture, falling back to en-us when
             // that culture has no entry. The leading space is included so the separator goes too.
-            string injectAPODeviceNameEnabled = " " + (m.FindResource(culture.Name, "InjectAPODeviceNameEnabled")?.ToString() ?? m.FindResource("en-us", "InjectAPODeviceNameEnabled").ToString());
+            string injectAPODeviceNameEnabled = " " + (languageManager.FindResource(culture.Name, "InjectAPODeviceNameEnabled")?.ToString() ?? languageManager.FindResource("en-us", "InjectAPODeviceNameEnabled").ToString());
 
             strX = strX.Replace(injectAPODeviceNameEnabled, "");
             strY = strY.Replace(injectAPODeviceNameEnabled, "");

@@ -219,11 +219,11 @@ namespace SonicStudio3
 
 		private ImageSource FindPackageIcon(string packagePath)
 		{
-			string path = Path.Combine(packagePath, "AppxManifest.xml");
+			string manifestPath = Path.Combine(packagePath, "AppxManifest.xml");
 			// Package logos are stored with scale or theme qualifiers in the file name, so
 			// "Logo.png" becomes the pattern "Logo*.png" and the first match is used.
-			string filePath = GetIconPathFromXMLFile(path).Replace(".png", "*.png");
-			string[] files = Directory.GetFiles(packagePath, filePath);
+			string logoPattern = GetIconPathFromXMLFile(manifestPath).Replace(".png", "*.png");
+			string[] files = Directory.GetFiles(packagePath, logoPattern);
 			if (files.Length != 0)
 			{
 				using (Image image = Image.FromFile(files[0], true))
@@ -250,17 +250,17 @@ namespace SonicStudio3
 			// The theme color is painted first and the icon drawn over it, so transparent parts of
 			// the package logo take the window accent color.
 			Bitmap composed = new Bitmap(packageIcon.Width, packageIcon.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-			using (Graphics graphics = Graphics.FromImage(background))
+			using (Graphics backgroundGraphics = Graphics.FromImage(background))
 			{
 				using (SolidBrush brush = new SolidBrush(windowColorizationColor))
 				{
-					graphics.FillRectangle(brush, 0, 0, background.Width, background.Height);
+					backgroundGraphics.FillRectangle(brush, 0, 0, background.Width, background.Height);
 				}
 			}
-			using (Graphics graphics2 = Graphics.FromImage(composed))
+			using (Graphics composedGraphics = Graphics.FromImage(composed))
 			{
-				graphics2.DrawImage(background, new Rectangle(new Point(0, 0), background.Size), new Rectangle(new Point(0, 0), background.Size), GraphicsUnit.Pixel);
-				graphics2.DrawImage(packageIcon, new Rectangle(new Point(0, 0), packageIcon.Size), new Rectangle(new Point(0, 0), packageIcon.Size), GraphicsUnit.Pixel);
+				composedGraphics.DrawImage(background, new Rectangle(new Point(0, 0), background.Size), new Rectangle(new Point(0, 0), background.Size), GraphicsUnit.Pixel);
+				composedGraphics.DrawImage(packageIcon, new Rectangle(new Point(0, 0), packageIcon.Size), new Rectangle(new Point(0, 0), packageIcon.Size), GraphicsUnit.Pixel);
 			}
 			background.Dispose();
 			return composed;

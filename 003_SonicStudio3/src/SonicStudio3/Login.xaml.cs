@@ -108,7 +108,7 @@ namespace SonicStudio3
             e.Handled = true;
         }
 
-        private void TextBoxPassword_PreviewKeyDown(object sender, KeyEventArgs e)
+        private void PasswordBox_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             // Pressing Enter in the password box submits the login, the same as clicking the
             // button.

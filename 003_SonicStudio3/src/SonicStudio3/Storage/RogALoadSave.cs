@@ -393,8 +393,8 @@ namespace SonicStudio3.Storage
             {
                 // Only the first editable preset per form factor is saved; First throws when there
                 // is none, which the catch turns into the fallback.
-                DevicePreset headphonePresetXml = headphonePresets.First((DevicePreset preset) => preset.IsEditable);
-                roga.headphoneCustomDevicePreset = new DevicePresetXMLModel(headphonePresetXml);
+                DevicePreset headphonePreset = headphonePresets.First((DevicePreset preset) => preset.IsEditable);
+                roga.headphoneCustomDevicePreset = new DevicePresetXMLModel(headphonePreset);
             }
             catch
             {
@@ -404,8 +404,8 @@ namespace SonicStudio3.Storage
             IEnumerable<DevicePreset> speakerPresets = devicePresetEnum.GetDevicePresets(FormFactor.SPEAKER);
             try
             {
-                DevicePreset speakerPresetXml = speakerPresets.First((DevicePreset preset) => preset.IsEditable);
-                roga.speakerCustomDevicePreset = new DevicePresetXMLModel(speakerPresetXml);
+                DevicePreset speakerPreset = speakerPresets.First((DevicePreset preset) => preset.IsEditable);
+                roga.speakerCustomDevicePreset = new DevicePresetXMLModel(speakerPreset);
             }
             catch
             {
@@ -415,8 +415,8 @@ namespace SonicStudio3.Storage
             IEnumerable<DevicePreset> internalPresets = devicePresetEnum.GetDevicePresets(FormFactor.INTERNAL_SPEAKER);
             try
             {
-                DevicePreset internalPresetxml = internalPresets.First((DevicePreset preset) => preset.IsEditable);
-                roga.internalCustomDevicePreset = new DevicePresetXMLModel(internalPresetxml);
+                DevicePreset internalPreset = internalPresets.First((DevicePreset preset) => preset.IsEditable);
+                roga.internalCustomDevicePreset = new DevicePresetXMLModel(internalPreset);
             }
             catch
             {
