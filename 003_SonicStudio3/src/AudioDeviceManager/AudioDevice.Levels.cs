@@ -11,7 +11,7 @@ namespace AudioDeviceManager
     {
         public static readonly string ID_REALTEK = "ven_10ec";
         public static readonly string ID_CONEXANT = "ven_14f1";
-        // The OEM id is not known here; it repeats the vendor id, so it adds no match.
+        // The OEM id repeats the vendor id, so it adds no match.
         public static readonly string ID_CONEXANToem = ID_CONEXANT;
 
         int IControlChangeNotify.OnNotify(uint processId, IntPtr eventContext)
@@ -68,7 +68,7 @@ namespace AudioDeviceManager
         public float GetRearLevel() { return GetPartLevel(_RearPart); }
         public void SetRearLevel(float value) { SetPartLevel(_RearPart, value); }
         public float GetSubwooferLevel() { return GetPartLevel(_SubwooferPart); }
-        public void SetSubLevel(float value) { SetPartLevel(_SubwooferPart, value); }
+        public void SetSubwooferLevel(float value) { SetPartLevel(_SubwooferPart, value); }
         public float GetCenterLevel() { return GetPartLevel(_CenterPart); }
         public void SetCenterLevel(float value) { SetPartLevel(_CenterPart, value); }
         public float GetSideLevel() { return GetPartLevel(_SidePart); }

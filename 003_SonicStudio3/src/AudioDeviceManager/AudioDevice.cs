@@ -1079,7 +1079,7 @@ namespace AudioDeviceManager
         public float SubwooferLevel
         {
             get { return GetSubwooferLevel(); }
-            set { SetSubLevel(value); }
+            set { SetSubwooferLevel(value); }
         }
 
         public bool HasCenterLevel()
@@ -1491,7 +1491,7 @@ namespace AudioDeviceManager
             PropVariant propVariant;
             // A failed call or a type other than a wide string gives null. A stored string that is
             // not a valid Guid makes the Guid constructor throw.
-            if (policyConfig.GetPropertyValue(ID, bFxStore, ref key, out propVariant) != 0 || propVariant.varType != 31 /*VT_LPWSTR*/)
+            if (policyConfig.GetPropertyValue(ID, bFxStore, ref key, out propVariant) != 0 || propVariant.varType != (short)VarEnum.VT_LPWSTR)
                 return null;
 
             var str = Marshal.PtrToStringUni(propVariant.pwszVal);
@@ -1500,12 +1500,12 @@ namespace AudioDeviceManager
             return guid;
         }
 
-        private static uint? GetPropertyUint(String ID, PropertyKey key, bool bFxStore)
+        private static uint? GetPropertyUint(String deviceId, PropertyKey key, bool bFxStore)
         {
             var policyConfig = new SafePolicyConfig();
             PropVariant propVariant;
             // Only a VT_UI4 value is accepted; any other stored type reads as null.
-            if (policyConfig.GetPropertyValue(ID, bFxStore, ref key, out propVariant) != 0 || propVariant.varType != 19 /*VT_UI4*/)
+            if (policyConfig.GetPropertyValue(deviceId, bFxStore, ref key, out propVariant) != 0 || propVariant.varType != (short)VarEnum.VT_UI4)
                 return null;
 
             var value = propVariant.uintVal;
@@ -1529,7 +1529,7 @@ namespace AudioDeviceManager
         {
             var policyConfig = new SafePolicyConfig();
             PropVariant propVariant;
-            if (policyConfig.GetPropertyValue(ID, bFxStore, ref key, out propVariant) != 0 || propVariant.varType != 31 /*VT_LPWSTR*/)
+            if (policyConfig.GetPropertyValue(ID, bFxStore, ref key, out propVariant) != 0 || propVariant.varType != (short)VarEnum.VT_LPWSTR)
                 return null;
 
             var strValue = Marshal.PtrToStringAuto(propVariant.pwszVal);

@@ -66,8 +66,8 @@ namespace AudioDeviceManager
     /// <summary>
     /// Endpoint property keys under the names the project uses; the first three are NAudio's own
     /// keys. The APO-installed key is the one AudioDevicesService reads. The driver's form factor
-    /// override and device profile keys (FX store) are not known here; Guid.Empty stands for their
-    /// set, so they are never found and read as unset.
+    /// override and device profile keys (FX store) use Guid.Empty as their set, so they are never
+    /// found and read as unset.
     /// </summary>
     public static class CustomPropertyKeys
     {
@@ -108,12 +108,12 @@ namespace AudioDeviceManager
         {
             if (value is string)
             {
-                varType = 31; // VT_LPWSTR
+                varType = (short)VarEnum.VT_LPWSTR;
                 pwszVal = Marshal.StringToCoTaskMemUni((string)value);
             }
             else if (value is uint)
             {
-                varType = 19; // VT_UI4
+                varType = (short)VarEnum.VT_UI4;
                 uintVal = (uint)value;
             }
             else

@@ -232,9 +232,9 @@ namespace AudioDeviceManager
         /// Any other number has no level. GetChannelVolume and SetChannelVolume use the same
         /// numbering.
         /// </summary>
-        private bool HasChannelVolume(int c)
+        private bool HasChannelVolume(int channel)
         {
-            switch (c)
+            switch (channel)
             {
                 case 1:
                     return m_ADevice.HasFrontLevel();
@@ -251,9 +251,9 @@ namespace AudioDeviceManager
             }
         }
 
-        private float GetChannelVolume(int c)
+        private float GetChannelVolume(int channel)
         {
-            switch (c)
+            switch (channel)
             {
                 case 1:
                     return m_ADevice.FrontLevel;

@@ -74,7 +74,7 @@ namespace NahimicSettingsWPFControls
                 NahimicSettingsControlExpertLib.INSStore deviceStore;
                 device.OpenStore(out deviceStore);
                 NahimicSettingsControlExpertLib.INSSetting deviceSetting;
-                deviceStore.OpenSetting((NahimicSettingsControlExpertLib.ENahimicSetting)(int)eSetting, out deviceSetting);
+                deviceStore.OpenSetting((NahimicSettingsControlExpertLib.ENahimicSetting)eSetting, out deviceSetting);
                 // The device's setting is taken as a settings-store setting, whose float traits range the slider.
                 return (INSSetting)deviceSetting;
             }
